@@ -1,0 +1,12 @@
+using Xamarin.Forms;
+
+namespace ZalriTix.CustomControls
+{
+    public class DefaultTemplate : AbsoluteLayout
+    {
+        public DefaultTemplate()
+        {
+
+        }
+    }
+}
