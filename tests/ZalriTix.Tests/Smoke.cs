@@ -1,0 +1,9 @@
+using Xunit;
+
+namespace ZalriTix.Tests;
+
+public class Smoke
+{
+    [Fact]
+    public void Builds() => Assert.True(true);
+}
