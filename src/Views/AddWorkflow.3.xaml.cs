@@ -3,7 +3,6 @@ using Xamarin.Forms.Xaml;
 
 namespace ZalriTix.Views
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class AddWorkflow : ContentPage
     {
         private DataTemplate CreateTemplateItemTemplate()

@@ -12,6 +12,21 @@ namespace ZalriTix.Views
 {
     public partial class DashboardNew : ContentPage
     {
+        private Grid gPendingCount;
+        private StackLayout stPR;
+        private ProgressRing pr;
+        private FlowListView flowListView;
+
+        /// <summary>
+        /// Builds the pending-task card for each item of the flow list.
+        /// </summary>
+        private class PendingTaskTemplateLoader
+        {
+            public object[] parentValues;
+            public DashboardNew root;
+            public object LoadDataTemplate() => root.LoadSectionTemplate();
+        }
+
         private void InitializeComponent()
         {
             var booleanConverter = new InverseBoolConverter();
@@ -97,7 +112,7 @@ namespace ZalriTix.Views
             pr.SetValue(ProgressRing.RingProgressColorProperty, new Color(0.2, 0.8, 0.2, 1));
             pr.SetValue(ProgressRing.AnimationLengthProperty, 3000u);
             stPR.Children.Add(pr);
-            progressLayout.Children.Add(stPR);
+            ((System.Collections.Generic.ICollection<View>)progressLayout.Children).Add(stPR);
 
             var percentStack = new StackLayout
             {
@@ -118,9 +133,9 @@ namespace ZalriTix.Views
             percentLabel.SetBinding(Label.TextProperty, new Binding("CompletedPercent", stringFormat: "{0} %"));
             percentLabel.SetValue(Label.TextColorProperty, AppResource<Color>("WhiteText"));
             percentLabel.SetValue(Label.FontSizeProperty, 25d);
-            percentLabel.SetValue(Label.FontFamilyProperty, AppResource<string>("FontFamily.MuliRegular"));
+            percentLabel.SetValue(Label.FontFamilyProperty, AppResource<OnPlatform<string>>("FontFamily.MuliRegular"));
             percentStack.Children.Add(percentLabel);
-            progressLayout.Children.Add(percentStack);
+            ((System.Collections.Generic.ICollection<View>)progressLayout.Children).Add(percentStack);
 
             progressStack.Children.Add(progressLayout);
             gPendingCount.Children.Add(progressStack);
@@ -179,7 +194,7 @@ namespace ZalriTix.Views
                 HorizontalTextAlignment = TextAlignment.Center
             };
             emptyLabel.SetValue(Label.FontSizeProperty, 20d);
-            emptyLabel.SetValue(Label.FontFamilyProperty, AppResource<string>("FontFamily.MuliRegular"));
+            emptyLabel.SetValue(Label.FontFamilyProperty, AppResource<OnPlatform<string>>("FontFamily.MuliRegular"));
             emptyStack.Children.Add(emptyLabel);
             listStack.Children.Add(emptyStack);
 
@@ -237,8 +252,8 @@ namespace ZalriTix.Views
 
             if (useMuliFont)
             {
-                titleLabel.SetValue(Label.FontFamilyProperty, AppResource<string>("FontFamily.MuliRegular"));
-                countLabel.SetValue(Label.FontFamilyProperty, AppResource<string>("FontFamily.MuliRegular"));
+                titleLabel.SetValue(Label.FontFamilyProperty, AppResource<OnPlatform<string>>("FontFamily.MuliRegular"));
+                countLabel.SetValue(Label.FontFamilyProperty, AppResource<OnPlatform<string>>("FontFamily.MuliRegular"));
             }
 
             var titleStack = new StackLayout

@@ -138,7 +138,7 @@ namespace ZalriTix.Views
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
-                    string strPwd = Preferences.Get("Password", string.Empty);
+                    string strPwd = await SecureStorage.GetAsync("Password") ?? string.Empty;
                     string strRole = Preferences.Get("Role", string.Empty);
                     LoggedInUserDetails loginResponse = await serv.GetUserPwdStatus(crypt.EncString(strPwd), Preferences.Get("UserName", string.Empty), Preferences.Get("Client", string.Empty));
                     IsAdmin = loginResponse.Admin;
