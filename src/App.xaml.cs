@@ -187,7 +187,7 @@ namespace ZalriTix
                 // is ignored without an alert.
                 if (jresult != null && ValidateJSON(Convert.ToString(jresult)))
                 {
-                    List<RecordStatus> jResultList = JsonConvert.DeserializeObject<List<RecordStatus>>(jresult, new JsonSerializerSettings
+                    List<RecordStatus> jResultList = JsonConvert.DeserializeObject<List<RecordStatus>>(Convert.ToString(jresult), new JsonSerializerSettings
                     {
                         NullValueHandling = NullValueHandling.Ignore
                     });

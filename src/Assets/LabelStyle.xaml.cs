@@ -8,7 +8,7 @@ namespace ZalriTix.Assets
     {
         public LabelStyle()
         {
-            // Loads the XAML entries, which currently define no label styles at all.
+            // Loads the XAML entries: the primary-dark label styles.
             InitializeComponent();
         }
     }

@@ -1,4 +1,5 @@
 using ZalriTix.Helpers;
+using ZalriTix.Models;
 using ZalriTix.Services;
 using ZalriTix.Views;
 using System;

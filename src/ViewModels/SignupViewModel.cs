@@ -328,7 +328,7 @@ namespace ZalriTix.ViewModels
                     if (confirmResult != null && confirmResult == true)
                     {
                         var google = new GoogleService();
-                        await tracker.Track(client: "", strUsername: "", operation: "Clicked google signup", IP: "");
+                        await tracker.Track("", "", "Clicked google signup", "");
                         var accessToken = await commFunction.WelbevikAuthenticator("Google");
                         var googleDetails = await google.GetGoogleUserDetails(accessToken);
                         // A null Google result ends the flow silently. An auth failure that throws

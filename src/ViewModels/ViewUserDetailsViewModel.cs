@@ -3,7 +3,6 @@ using ZalriTix.Helpers;
 using ZalriTix.Interfaces;
 using ZalriTix.Models;
 using ZalriTix.Services;
-using ZalriTix.Templates;
 using ZalriTix.TriggerAction;
 using ZalriTix.Views;
 using Newtonsoft.Json;
@@ -293,7 +292,7 @@ namespace ZalriTix.ViewModels
                         {
                             string staus = UserStatus == true ? "Yes" : "No";
 
-                            string json = await servUsers.ActivateUser(LoggedInUsername, Client, UserName, staus, UserRole);
+                            string json = Convert.ToString(await servUsers.ActivateUser(LoggedInUsername, Client, UserName, staus, UserRole));
 
                             // The status is read from Table[0].Status of the reply. A missing
                             // "Table" gives null, and the following ToLower then throws into the

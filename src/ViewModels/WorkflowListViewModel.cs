@@ -12,7 +12,6 @@ using System.Net.Http;
 using XF.Material.Forms.UI;
 using Xamarin.Essentials;
 using XF.Material.Forms.UI.Dialogs;
-using AWSS3Bucket;
 using Xamarin.Forms.Internals;
 using ZalriTix.Views;
 using XF.Material.Forms.UI.Dialogs.Configurations;

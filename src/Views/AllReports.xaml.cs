@@ -8,7 +8,7 @@ using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
 namespace ZalriTix.Views
 {
     [XamlCompilation(XamlCompilationOptions.Compile)]
-    public partial class AllReports : TabbedPage
+    public partial class AllReports : Xamarin.Forms.TabbedPage
     {
         public AllReports()
         {
@@ -27,7 +27,7 @@ namespace ZalriTix.Views
             if (_Item == null)
                 return;
 
-            ((ListView)sender).SelectedItem = null;
+            ((Xamarin.Forms.ListView)sender).SelectedItem = null;
             // Comparison is case-insensitive via ToLower; a null Report_Type yields null, so it
             // falls to the system report view, as does any type other than "table report".
             if (_Item.Report_Type?.ToLower() == "table report")

@@ -11,7 +11,6 @@ using Amazon;
 using Amazon.S3;
 using Amazon.S3.Model;
 using Amazon.S3.Transfer;
-using ZalriTix.Models.Services;
 
 namespace ZalriTix.Views
 {

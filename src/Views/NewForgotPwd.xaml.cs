@@ -1,6 +1,5 @@
 using System.CodeDom.Compiler;
 using ZalriTix.Models;
-using ZalriTix.Toast;
 using ZalriTix.ViewModels;
 using Xamarin.Essentials;
 using Xamarin.Forms;

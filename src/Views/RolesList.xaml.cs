@@ -1,6 +1,4 @@
 using ZalriTix.Helpers;
-using ZalriTix.Helpers.Loading;
-using ZalriTix.Helpers.SelectionFromList;
 using ZalriTix.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

@@ -9,7 +9,7 @@ using Xamarin.Forms.Xaml;
 namespace ZalriTix.Views
 {
 	[XamlCompilation(XamlCompilationOptions.Compile)]
-	public partial class Workflows : TabbedPage
+	public partial class Workflows : Xamarin.Forms.TabbedPage
 	{
 		public Workflows()
 		{
