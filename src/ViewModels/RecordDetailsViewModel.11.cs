@@ -11,7 +11,6 @@ using ZalriTix.Services;
 using ZalriTix.Views;
 using ZalriTix.Models;
 using XF.Material.Forms.UI.Dialogs;
-using ZalriTix.Enums;
 using Plugin.DownloadManager.Abstractions;
 using Plugin.DownloadManager;
 using XF.Material.Forms.UI.Dialogs.Configurations;

@@ -1,7 +1,6 @@
 using ZalriTix.CustomControls;
 using ZalriTix.CustomControls.RadioButton;
 using ZalriTix.Models;
-using ZalriTix.Resx;
 using ZalriTix.Services;
 using ZalriTix.Views;
 using Newtonsoft.Json;

@@ -1,11 +1,7 @@
 using ZalriTix.CustomControls;
-using ZalriTix.CustomControls.MultiSelectSearchControl;
 using ZalriTix.Interfaces;
 using ZalriTix.Models;
 using ZalriTix.Services;
-using ZalriTix.Services.Auth;
-using ZalriTix.Services.SQLite;
-using ZalriTix.Services.WebService;
 using ZalriTix.Views;
 using DLToolkit.Forms.Controls;
 using Newtonsoft.Json;
@@ -17,8 +13,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using RD = ZalriTix.Models.FieldDetails;
-using ResourceTextBox = Resources.TextBoxValidation;
-using ResourceNotify = ZalriTix.Services.Loc;
 
 namespace ZalriTix.ViewModels
 {

@@ -203,7 +203,7 @@ namespace ZalriTix.ViewModels
             }
             // The first field listed is the one the lookup is run for, and the joined values go
             // with it.
-            await LookupHandler(arrLookupFld[0], "-", "-", 0, 0, "0", "", strCntlValue);
+            LookupHandler(arrLookupFld[0], "-", "-", 0, 0, Cntl);
         }
 
         /// <summary>
@@ -321,7 +321,7 @@ namespace ZalriTix.ViewModels
             }
             // The first entry of strDefaultValue names the lookup field. The joined values are
             // passed with it.
-            await LookupHandler(arrLookupFld[0], "-", "-", 0, 0, "0", "", strCntlValue);
+            LookupHandler(arrLookupFld[0], "-", "-", 0, 0, Cntl);
         }
 
         /// <summary>

@@ -1,6 +1,5 @@
 using ZalriTix.Helpers;
 using ZalriTix.Models;
-using ZalriTix.Pages;
 using ZalriTix.CustomControls;
 using ZalriTix.Converters;
 using System;

@@ -1,7 +1,6 @@
 using ZalriTix.Helpers;
 using ZalriTix.Services;
 using ZalriTix.Views;
-using ZalriTix.Views.Popups;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Plugin.Geolocator;

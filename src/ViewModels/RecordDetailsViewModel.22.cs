@@ -6,12 +6,10 @@ using System.Reflection;
 using ZalriTix.CustomControls;
 using ZalriTix.CustomControls.RadioButton;
 using ZalriTix.Custom_Renderer;
-using ZalriTix.Default_Styling;
 using ZalriTix.Services;
 using DLToolkit.Forms.Controls;
 using ZalriTix.Helpers;
 using ZalriTix.Models;
-using ZalriTix.Logger;
 using Xamarin.Forms;
 using XF.Material.Forms.UI.Dialogs;
 using Xamarin.Essentials;
@@ -19,10 +17,8 @@ using System.IO;
 using System.ComponentModel;
 using Plugin.DownloadManager;
 using Rg.Plugins.Popup.Extensions;
-using ZalriTix.Animations;
 using Plugin.Permissions;
 using Plugin.Permissions.Abstractions;
-using ZalriTix.Controllers;
 
 namespace ZalriTix.ViewModels
 {

@@ -35,33 +35,6 @@ namespace ZalriTix.ViewModels
 {
     public partial class RecordDetailsViewModel : INotifyPropertyChanged
     {
-        #region Decalaration
-        private readonly WelbevikTracking tracker;
-        private readonly SSTCryptographer cryptographer;
-        private readonly IWelbevikService welbevikServ;
-        private readonly INavigation _navigationService;
-        private readonly CommonFunctions commfns;
-
-        List<ExtendedMaterialLabel> fileCntl;
-
-        #endregion Decalaration
-
-        #region Member Varaibles
-
-        public Label UploadFielFieldControl { get; set; }
-        public Label UploadSignFieldControl { get; set; }
-        public string Username { get; set; }
-        public string Client { get; set; }
-        public string EncStatus { get; set; }
-        public string EncKey { get; set; }
-
-        public object FieldDetails { get; set; }
-        
-
-        public Page Page { get; set; }
-
-        #endregion Member Variables
-
         #region UI Controls
 
         public MaterialCard CreateFileFieldControl(FieldDetails fDetails, ref List<ExtendedMaterialLabel> fileCntl, ref List<object> AllControl,
@@ -586,28 +559,42 @@ namespace ZalriTix.ViewModels
         #region Conditional Part
 
         /// <summary>
+        /// Wires the form's rule tables (math, conditional mandatory, read-only and invisible, web
+        /// API) onto the controls built so far.
+        /// </summary>
+        private Task LoadCustomActivities()
+        {
+            RunMathOperations();
+            RunConditionalMandatory();
+            RunConditionalReadonly();
+            RunConditionalInvisible();
+            RunWebAPI();
+            return Task.CompletedTask;
+        }
+
+        /// <summary>
         /// These async void wrappers let the rule binders be started without awaiting them. An
         /// exception they raise is not caught here.
         /// </summary>
         private async void RunMathOperations()
         {
-            await BindMathOperations();
+            await MATH_OPERATION();
         }
 
         private async void RunConditionalMandatory()
         {
-            await BindConditionalMandatory();
+            await ConditionalMandatory_Async();
         }
 
         private async void RunConditionalReadonly()
         {
-            await BindConditionalReadonly();
+            await CONDITIONAL_READONLY();
         }
 
 
         private async void RunConditionalInvisible()
         {
-            await BindConditionalInvisible();
+            await ConditionalInvisible_Async();
         }
 
 

@@ -1,7 +1,6 @@
 using ZalriTix.CustomControls;
 using ZalriTix.CustomControls.RadioButton;
 using ZalriTix.Helpers;
-using ZalriTix.Helpers.MasterPages;
 using ZalriTix.Models;
 using ZalriTix.Services;
 using ZalriTix.Views;
@@ -432,6 +431,9 @@ namespace ZalriTix.ViewModels
             }
         }
 
+        private readonly List<ConditionalOperationParams> conditionalFields = new List<ConditionalOperationParams>();
+        public List<WebAPIFields> WebAPIFields { get; } = new List<WebAPIFields>();
+
         /// <summary>
         /// To add readonly condition on fields by change event
         /// </summary>
@@ -439,21 +441,20 @@ namespace ZalriTix.ViewModels
         {
             try
             {
-                // Every entry in conditionalFields must have a conditionControl whose runtime type
-                // matches conditionControlType. A mismatch throws and ends wiring for all
-                // remaining entries.
+                // Each entry in conditionalFields is wired by the runtime type of its FromCntl; a
+                // cast that fails throws and ends wiring for all remaining entries.
                 foreach (ConditionalOperationParams readonlyParams in conditionalFields)
                 {
-                    // The branch depends on whether conditionField is set. Only the branch below
+                    // The branch depends on whether StrField is set. Only the branch below
                     // handles a button group, and its text field listens to TextUpdated.
-                    if (readonlyParams.conditionField != null)
+                    if (readonlyParams.StrField != null)
                     {
                         // On change call for user interactable controls other than EM failback
-                        switch (readonlyParams.conditionControlType.ToLower())
+                        switch (readonlyParams.FromCntl.GetType().Name.ToLower())
                         {
                             case "extendedmaterialtextfield":
                                 {
-                                    var Data = (ExtendedMaterialTextField)readonlyParams.conditionControl;
+                                    var Data = (ExtendedMaterialTextField)readonlyParams.FromCntl;
 
                                     Data.TextUpdated += (s, ev) =>
                                     {
@@ -463,7 +464,7 @@ namespace ZalriTix.ViewModels
                                 }
                             case "extendededitor":
                                 {
-                                    var Data = (ExtendedEditor)readonlyParams.conditionControl;
+                                    var Data = (ExtendedEditor)readonlyParams.FromCntl;
                                     Data.TextUpdated += (s, ev) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, s);
@@ -472,7 +473,7 @@ namespace ZalriTix.ViewModels
                                 }
                             case "extendedbutton":
                                 {
-                                    var Data = (ExtendedButton)readonlyParams.conditionControl;
+                                    var Data = (ExtendedButton)readonlyParams.FromCntl;
                                     Data.TextUpdated += (s, ev) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, s);
@@ -488,7 +489,7 @@ namespace ZalriTix.ViewModels
                                 }
                             case "extendeddatepicker":
                                 {
-                                    var Data = (ExtendedDatePicker)readonlyParams.conditionControl;
+                                    var Data = (ExtendedDatePicker)readonlyParams.FromCntl;
                                     Data.TextUpdated += (s, ev) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, s);
@@ -497,7 +498,7 @@ namespace ZalriTix.ViewModels
                                 }
                             case "extendedtimepicker":
                                 {
-                                    var Data = (ExtendedTimePicker)readonlyParams.conditionControl;
+                                    var Data = (ExtendedTimePicker)readonlyParams.FromCntl;
                                     Data.TextUpdated += (s, ev) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, s);
@@ -506,7 +507,7 @@ namespace ZalriTix.ViewModels
                                 }
                             case "extendedpicker":
                                 {
-                                    var Data = (ExtendedPicker)readonlyParams.conditionControl;
+                                    var Data = (ExtendedPicker)readonlyParams.FromCntl;
                                     Data.SelectedIndexChanged += (s, ev) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, s);
@@ -515,7 +516,7 @@ namespace ZalriTix.ViewModels
                                 }
                             case "extendedmaterialswitch":
                                 {
-                                    var Data = (ExtendedMaterialSwitch)readonlyParams.conditionControl;
+                                    var Data = (ExtendedMaterialSwitch)readonlyParams.FromCntl;
                                     Data.Activated += (s, ev) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, s);
@@ -524,7 +525,7 @@ namespace ZalriTix.ViewModels
                                 }
                             case "bindableradiogroup":
                                 {
-                                    var Data = (BindableRadioGroup)readonlyParams.conditionControl;
+                                    var Data = (BindableRadioGroup)readonlyParams.FromCntl;
                                     Data.CheckedChanged += (s, ev) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, s);
@@ -533,12 +534,12 @@ namespace ZalriTix.ViewModels
                                 }
                             case "buttongroup":
                                 {
-                                    var Data = (ButtonGroup)readonlyParams.conditionControl;
+                                    var Data = (ButtonGroup)readonlyParams.FromCntl;
                                     // The clicked index is ignored. The handler receives the
                                     // approval status from apprControls instead of a control, so
-                                    // that status must already be updated when ButtonClicked is
+                                    // that status must already be updated when Clicked is
                                     // raised.
-                                    Data.ButtonClicked += (int s) =>
+                                    Data.Clicked += (int s) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, apprControls.ApprovalStatus);
                                     };
@@ -549,14 +550,14 @@ namespace ZalriTix.ViewModels
                     else
                     {
                         // On change call for user interactable controls other than EM failback
-                        switch (readonlyParams.conditionControlType.ToLower())
+                        switch (readonlyParams.FromCntl.GetType().Name.ToLower())
                         {
                             case "extendedmaterialtextfield":
                                 {
-                                    // When conditionField is null, the text field reacts to any
+                                    // When StrField is null, the text field reacts to any
                                     // Text property change, including changes made in code.
                                     // TextUpdated is not used here.
-                                    var Data = (ExtendedMaterialTextField)readonlyParams.conditionControl;
+                                    var Data = (ExtendedMaterialTextField)readonlyParams.FromCntl;
 
                                     Data.PropertyChanged += (sender, e) =>
                                     {
@@ -569,7 +570,7 @@ namespace ZalriTix.ViewModels
                                 }
                             case "extendededitor":
                                 {
-                                    var Data = (ExtendedEditor)readonlyParams.conditionControl;
+                                    var Data = (ExtendedEditor)readonlyParams.FromCntl;
                                     Data.TextUpdated += (s, ev) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, s);
@@ -580,7 +581,7 @@ namespace ZalriTix.ViewModels
                             // re-evaluate the condition twice.
                             case "extendedbutton":
                                 {
-                                    var Data = (ExtendedButton)readonlyParams.conditionControl;
+                                    var Data = (ExtendedButton)readonlyParams.FromCntl;
                                     Data.TextUpdated += (s, ev) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, s);
@@ -596,7 +597,7 @@ namespace ZalriTix.ViewModels
                                 }
                             case "extendeddatepicker":
                                 {
-                                    var Data = (ExtendedDatePicker)readonlyParams.conditionControl;
+                                    var Data = (ExtendedDatePicker)readonlyParams.FromCntl;
                                     Data.TextUpdated += (s, ev) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, s);
@@ -605,7 +606,7 @@ namespace ZalriTix.ViewModels
                                 }
                             case "extendedtimepicker":
                                 {
-                                    var Data = (ExtendedTimePicker)readonlyParams.conditionControl;
+                                    var Data = (ExtendedTimePicker)readonlyParams.FromCntl;
                                     Data.TextUpdated += (s, ev) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, s);
@@ -614,7 +615,7 @@ namespace ZalriTix.ViewModels
                                 }
                             case "extendedpicker":
                                 {
-                                    var Data = (ExtendedPicker)readonlyParams.conditionControl;
+                                    var Data = (ExtendedPicker)readonlyParams.FromCntl;
                                     Data.SelectedIndexChanged += (s, ev) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, s);
@@ -623,7 +624,7 @@ namespace ZalriTix.ViewModels
                                 }
                             case "extendedmaterialswitch":
                                 {
-                                    var Data = (ExtendedMaterialSwitch)readonlyParams.conditionControl;
+                                    var Data = (ExtendedMaterialSwitch)readonlyParams.FromCntl;
                                     Data.Activated += (s, ev) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, s);
@@ -632,7 +633,7 @@ namespace ZalriTix.ViewModels
                                 }
                             case "bindableradiogroup":
                                 {
-                                    var Data = (BindableRadioGroup)readonlyParams.conditionControl;
+                                    var Data = (BindableRadioGroup)readonlyParams.FromCntl;
                                     Data.CheckedChanged += (s, ev) =>
                                     {
                                         ConditionReadonlyHandler(readonlyParams, s);
@@ -665,11 +666,11 @@ namespace ZalriTix.ViewModels
                 foreach (WebAPIFields APIitem in WebAPIFields)
                 {
                     // Entries with no matching control are skipped without notice.
-                    foreach (string strField in APIitem.cntlFields)
+                    foreach (string strField in APIitem.Field.Split(','))
                     {
                         // The field name is lowered before matching, so strControlChangeName
                         // values must already be stored in lower case, or the match always fails.
-                        var Cntl = allControls.FirstOrDefault(C => C.strControlChangeName == strField.ToLower())?.cnt;
+                        var Cntl = cflowfns.FindElementByField(strField, AllSectionControls);
 
                         if (Cntl != null)
                         {

@@ -1,4 +1,3 @@
-using ZalriTix.Controllers;
 using ZalriTix.CustomControls;
 using ZalriTix.Models;
 using ZalriTix.Services;
@@ -213,14 +212,6 @@ namespace ZalriTix.ViewModels
             }
 
         }
-        /// <summary>
-        /// The control argument is ignored, and the rule is always re-evaluated from
-        /// readonlyParams.
-        /// </summary>
-        private void ConditionReadonlyHandler(ConditionalOperationParams readonlyParams, Object setCntl)
-        {
-            ConditionReadonly(readonlyParams);
-        }
         public async Task CONDITIONAL_READONLY()
         {
             try
@@ -383,11 +374,6 @@ namespace ZalriTix.ViewModels
 
         }
         //Mandatory
-        public void ConditionMandatoryHandler(ConditionalOperationParams param, object setCntl)
-        {
-            // The control argument is ignored, and the rule is always re-evaluated from param.
-            ConditionMandatory(param);
-        }
         public async Task MANDATORY()
         {
             try

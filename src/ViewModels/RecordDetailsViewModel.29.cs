@@ -11,7 +11,6 @@ using Toasts.Forms.Plugin.Abstractions;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using XF.Material.Forms.UI.Dialogs;
-using static ZalriTix.Models.AWSAccessKeysModel;
 using static System.Net.Mime.MediaTypeNames;
 
 namespace ZalriTix.ViewModels

@@ -1,7 +1,6 @@
 using ZalriTix.Helpers;
 using ZalriTix.Models;
 using ZalriTix.Views;
-using ByteSize;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -14,16 +13,11 @@ using ZalriTix.Custom_Renderer;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using ZalriTix.CustomControls;
-using AWSS3;
 using Xamarin.Forms.Internals;
 using TEditor;
-using ZalriTix.Models.TableControls;
-using ZalriTix.Models.MaterialControls;
 using XF.Material.Forms.UI.Dialogs.Configurations;
-using ZalriTix.CustomControls.MaterialControls;
 using HtmlAgilityPack;
 using System.Collections.Concurrent;
-using Xamarin.Forms.Specifics;
 using XF.Material.Forms;
 using XF.Material.Forms.UI;
 

@@ -355,7 +355,7 @@ namespace ZalriTix.ViewModels
                         break;
                 }
                 await ValidationOTMByIndex(rpt.Index, otmTbl, intRowIndex);
-                await LoadCustomActivitiesOTMByIndex(rpt.Index, otmTbl, intRowIndex);
+                await ExecuteAddMultiSectionRecords(otmTbl, intRowIndex);
             }
             catch (Exception ex)
             {
@@ -523,7 +523,7 @@ namespace ZalriTix.ViewModels
                 FooterCalculationOnTable("", otmTbl, true);
 
                 await ValidationOTMByIndex(rpt.Index, otmTbl, intRowIndex);
-                await LoadCustomActivitiesOTMByIndex(rpt.Index, otmTbl, intRowIndex);
+                await ExecuteAddMultiSectionRecords(otmTbl, intRowIndex);
 
                 // Runs after the ItemsSource reassignment, so the repeater's Children already
                 // reflect the shortened table; labels are renumbered by position, so the first

@@ -1,4 +1,3 @@
-using ZalriTix.Config;
 using ZalriTix.Models;
 using ZalriTix.Services;
 using Newtonsoft.Json;

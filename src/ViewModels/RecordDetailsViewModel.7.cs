@@ -24,7 +24,6 @@ using Xamarin.Forms.Xaml;
 using ZXing;
 using ZXing.Net.Mobile.Forms;
 using ZXing.QrCode;
-using static ZalriTix.Models.croworkflow;
 using RadioButton = ZalriTix.CustomControls.RadioButton.RadioButton;
 using Stream = System.IO.Stream;
 

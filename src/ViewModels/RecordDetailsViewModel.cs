@@ -24,7 +24,6 @@ using ZalriTix.Custom_Renderer;
 using ZalriTix.Models;
 using ZalriTix.Constants;
 using ZalriTix.Helpers;
-using ZalriTix.Resources;
 using ZalriTix.Services;
 using ZalriTix.Views;
 
