@@ -119,7 +119,7 @@ namespace ZalriTix.ViewModels
 
                     Margin = new Thickness(10.0),
                     Text = "\uF574",
-                    FontFamily = Xamarin.Forms.Application.Current.Resources["FontAwesomeSolid"] as string,
+                    FontFamily = (OnPlatform<string>)Xamarin.Forms.Application.Current.Resources["FontAwesomeSolid"],
                     TextColor = Color.Black,
                     FontSize = 25,
                 };
@@ -130,7 +130,7 @@ namespace ZalriTix.ViewModels
 
                     Margin = new Thickness(10.0),
                     Text = "\uF56D",
-                    FontFamily = Xamarin.Forms.Application.Current.Resources["FontAwesomeSolid"] as string,
+                    FontFamily = (OnPlatform<string>)Xamarin.Forms.Application.Current.Resources["FontAwesomeSolid"],
                     TextColor = Color.Black,
                     FontSize = 25,
                 };
@@ -142,7 +142,7 @@ namespace ZalriTix.ViewModels
 
                     Margin = new Thickness(10.0),
                     Text = "\uF1F8",
-                    FontFamily = Xamarin.Forms.Application.Current.Resources["FontAwesomeSolid"] as string,
+                    FontFamily = (OnPlatform<string>)Xamarin.Forms.Application.Current.Resources["FontAwesomeSolid"],
                     TextColor = Color.FromHex("#FF5722"),
                     FontSize = 25,
                 };
