@@ -1,4 +1,4 @@
-// Shared by the stand-ins below: the app-data folder, and the page dialogs through which the user
+// Shared by the stand-ins of this project: the app-data folder, and the page dialogs through which the user
 // answers for the phone's hardware and other apps.
 using System;
 using System.IO;
