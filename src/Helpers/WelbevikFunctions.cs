@@ -1,7 +1,6 @@
 using ZalriTix.Behaviors;
 using ZalriTix.CustomControls;
 using ZalriTix.CustomControls.RadioButton;
-using ZalriTix.ModalPages;
 using ZalriTix.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -6,7 +6,6 @@ using Xamarin.Essentials;
 using Xamarin.Forms;
 using Plugin.Geolocator;
 using Rg.Plugins.Popup.Pages;
-using ZalriTix.Pages;
 using System.Collections.Generic;
 using ZalriTix.Interfaces;
 
