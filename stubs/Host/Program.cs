@@ -1,0 +1,59 @@
+// Stands in for the phone: the program's start. Typed commands come from standard input, one a line,
+// and each answer (the screen, or a one-line error) goes to standard output.
+//   set <element> <value>   text, picker item, date yyyy-MM-dd, time HH:mm, switch/check box on|off
+//   tap <element>           button, tap gesture, toolbar/menu item, list item, tab, a list (pull to refresh)
+//   answer [<text>]         the latest dialog: a button's text, an option, a prompt's text; none = cancel
+//   back | resume | notify key=value ... | quit
+// An element is named by x:Name / StyleId / ClassId, else by its text or placeholder; "#n" picks the n-th.
+// The screen: "== <title> ==", then one line per visible element: <kind> [<name>] ["<text>"] [key="value"...]
+// [on|off] [disabled] [tap]; list items indented under their list, each item's first line marked "- ";
+// then "-- menu --" (a flyout page's menu) and "-- dialog --" (open dialogs, the latest last).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using Xamarin.Forms;
+
+namespace Host
+{
+    public static class Program
+    {
+        public static void Main() => Run(Hooks.CreateApp);
+
+        public static void Run(Func<Application> create, Phone phone = null)
+        {
+            phone ??= new Phone();
+            phone.Start(create);
+            Console.Write(phone.Screen);
+            for (string line; (line = Console.ReadLine()) != null;)
+            {
+                line = line.Trim();
+                if (line == "") continue;
+                if (Console.IsInputRedirected) Console.WriteLine("> " + line);
+                if (line == "quit") break;
+                Console.Write(phone.Do(line));
+            }
+            phone.Stop();
+        }
+    }
+
+    // The app's wiring, as a phone's platform project does it. Filled in once this project references
+    // ../../src/ZalriTix.csproj and ../Plugins/Plugins.csproj.
+    public static class Hooks
+    {
+        // The app's data folder on this machine.
+        public static string AppData => Environment.GetEnvironmentVariable("ZALRITIX_DATA")
+            ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ZalriTix");
+
+        // HOOK: the app to run: () => new ZalriTix.App().
+        public static Application CreateApp() => throw new NotImplementedException("the host does not reference the app yet");
+
+        // HOOK, before the app is created: register in DependencyService what the platform project hands in:
+        // IFileStore (GetFilePath(name) -> a path under AppData), ISharedFileService (ViewFile -> phone.ShowDialog
+        // naming the file), IToastMessage (Long/ShortMessage -> phone.ShowDialog), IGeoLocation, ILatestVersion
+        // (the store reports no newer version) and the toast notificator (IToastNotificator).
+        public static void RegisterServices(Phone phone) { }
+
+        // HOOK: a push notification opened with this data: raise the push stand-in's notification-opened event.
+        public static void Notify(Phone phone, IDictionary<string, object> data) { }
+    }
+}
