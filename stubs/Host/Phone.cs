@@ -209,23 +209,17 @@ namespace Host
         string Set(string rest)
         {
             // The element's name may have spaces: the shortest leading words naming an element win.
-            string name = null, value = null; Node node = null;
-            if (rest.StartsWith('"') && rest.IndexOf('"', 1) is int q && q > 0)
-            {
-                name = rest[1..q]; value = rest[(q + 1)..].TrimStart();
-                Find(name, out node, Settable);
-            }
+            var splits = new List<(string name, string value)>();
+            if (rest.StartsWith('"') && rest.IndexOf('"', 1) is int q && q > 0) splits.Add((rest[1..q], rest[(q + 1)..].TrimStart()));
             else
-                for (int i = 0; i <= rest.Length && node == null; i++)
-                    if (i == rest.Length || rest[i] == ' ')
-                    {
-                        name = rest[..i]; value = i < rest.Length ? rest[(i + 1)..] : "";
-                        Find(name, out node, Settable);
-                    }
+                for (int i = 1; i <= rest.Length; i++)
+                    if (i == rest.Length || rest[i] == ' ') splits.Add((rest[..i], i < rest.Length ? rest[(i + 1)..] : ""));
+            Node node = null;
+            var (name, value) = splits.FirstOrDefault(s => Find(s.name, out node, Settable) == null);
             if (node == null)
             {
-                name = rest.StartsWith('"') ? name : rest.Split(' ')[0];
-                return Find(name, out _) ?? $"error: cannot set \"{name}\"";
+                name = splits.Select(s => s.name).FirstOrDefault(n => Find(n, out _) == null);
+                return name != null ? $"error: cannot set \"{name}\"" : $"error: no element \"{splits.FirstOrDefault().name ?? rest}\"";
             }
             var el = node.El;
             bool? on = value.ToLowerInvariant() switch { "on" or "true" => true, "off" or "false" => false, _ => null };
