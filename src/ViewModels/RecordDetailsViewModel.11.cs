@@ -60,7 +60,7 @@ namespace ZalriTix.ViewModels
 
                         // An empty string is sent when no time zone name has been stored.
                         var timeZoneName = Preferences.Get("TimeZoneName", string.Empty);
-                        var res = await welbevikServ.SaveRecord(fValues, Client, Username, GroupID, IsClosed: "0", IsDraft: draftFlag, TimeZoneName: timeZoneName, DateFormat: DateFormat, DeptID: DeptID,groupname: GroupName);
+                        var res = await welbevikServ.SaveRecord(fValues, Client, Username, GroupID, "0", draftFlag, timeZoneName, DateFormat, DeptID, GroupName);
                         // Tracking runs before the response is parsed. A save that the server
                         // rejects is still tracked.
                         await tracker.Track(this.Username, this.Client,"Save record", this.DeptName + " - Is Draft = " + draftFlag);
@@ -175,7 +175,7 @@ namespace ZalriTix.ViewModels
                             return;
                     }
                     var timeZoneName = Preferences.Get("TimeZoneName", string.Empty);
-                    var res = await welbevikServ.SaveRecord(fValues, Client, Username, GroupID, IsClosed: "0", IsDraft: draftFlag, TimeZoneName: timeZoneName, DateFormat: DateFormat, DeptID: DeptID,groupname: GroupName);
+                    var res = await welbevikServ.SaveRecord(fValues, Client, Username, GroupID, "0", draftFlag, timeZoneName, DateFormat, DeptID, GroupName);
 
                     await tracker.Track(this.Username, this.Client, "Save record", this.DeptName + " - Is Draft = " + draftFlag);
 
@@ -296,7 +296,7 @@ namespace ZalriTix.ViewModels
                     var timeZoneName = Preferences.Get("TimeZoneName", string.Empty);
                     // Besides RecordID and RecOpenTime, this call takes the same arguments as
                     // SaveRecord.
-                    var res = await welbevikServ.UpdateRecord(fValues, Client, Username, GroupID, IsClosed: "0", IsDraft: draftFlag, recID: RecordID,RecOpenTime: RecOpenTime, TimeZoneName: timeZoneName, DateFormat: DateFormat, DeptID: DeptID,groupname:GroupName);
+                    var res = await welbevikServ.UpdateRecord(fValues, Client, Username, GroupID, "0", draftFlag, RecordID, RecOpenTime, timeZoneName, DateFormat, DeptID, GroupName);
 
                     // The tracked text names the record id, department and group instead of the
                     // draft flag.
@@ -392,7 +392,7 @@ namespace ZalriTix.ViewModels
                             return;
                     }
                     var timeZoneName = Preferences.Get("TimeZoneName", string.Empty);
-                    var res = await welbevikServ.UpdateRecord(fValues, Client, Username, GroupID, IsClosed: "0", IsDraft: draftFlag,recID: RecordID, RecOpenTime: RecOpenTime, TimeZoneName: timeZoneName, DateFormat: DateFormat, DeptID: DeptID, groupname: GroupName);
+                    var res = await welbevikServ.UpdateRecord(fValues, Client, Username, GroupID, "0", draftFlag, RecordID, RecOpenTime, timeZoneName, DateFormat, DeptID, GroupName);
 
                     await tracker.Track(Username, Client, "Update record", RecordID + " is saved. Dept - " + DeptName + " Group id - " + GroupID);
 

@@ -34,7 +34,7 @@ namespace ZalriTix.ViewModels
 
                 var TimeZoneName = Preferences.Get("TimeZoneName", String.Empty);
                 commfns.ShowToastMessage("Creating file...");
-                string tblData = await welbevikServ.RecordPDFExport(RecordID, GroupID, DeptName, "", Client, Username, TimeZoneName, DateFormat, "");
+                string tblData = Convert.ToString(await welbevikServ.RecordPDFExport(RecordID, GroupID, DeptName, "", Client, Username, TimeZoneName, DateFormat, ""));
 
                 // RecordPDFExport reports failure with the literal "error". Any other value is
                 // taken as the file's server path and reused below both as the download key and as

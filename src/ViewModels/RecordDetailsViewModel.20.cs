@@ -599,7 +599,7 @@ namespace ZalriTix.ViewModels
                 }
 
 
-                string res = await this.welbevikServ.ExternalAPI(param, objInputParams, finalURL);
+                string res = Convert.ToString(await this.welbevikServ.ExternalAPI(param, objInputParams, finalURL));
                 // The service signals failure with the literal text "error", compared without
                 // regard to case. In that case no control is changed.
                 if (res?.ToLower() != "error")

@@ -244,7 +244,7 @@ namespace ZalriTix.ViewModels
                         {
                             var json = await servUsers.ResetUserPwd(Preferences.Get("UserName", string.Empty), Preferences.Get("Client", string.Empty), UserDetails.User_Name, txtResetpwd.Text, notifySwitch.IsActivated.ToString());
 
-                            string statusMsg = json;
+                            string statusMsg = Convert.ToString(json);
                             if (statusMsg.ToLower() == "error")
                                 await MaterialDialog.Instance.AlertAsync("Oops! Not able to reset user's password. Error Code - 106", "Welbevik Alert", "OK");
                             else if (statusMsg.ToLower() == "success")

@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Essentials;
 using Xamarin.Forms;
+using XF.Material.Forms;
 using XF.Material.Forms.UI;
 using XF.Material.Forms.UI.Dialogs;
 

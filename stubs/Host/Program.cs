@@ -36,24 +36,30 @@ namespace Host
         }
     }
 
-    // The app's wiring, as a phone's platform project does it. Filled in once this project references
-    // ../../src/ZalriTix.csproj and ../Plugins/Plugins.csproj.
+    // The app's wiring, as a phone's platform project does it.
     public static class Hooks
     {
         // The app's data folder on this machine.
         public static string AppData => Environment.GetEnvironmentVariable("ZALRITIX_DATA")
             ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "ZalriTix");
 
-        // HOOK: the app to run: () => new ZalriTix.App().
-        public static Application CreateApp() => throw new NotImplementedException("the host does not reference the app yet");
+        public static Application CreateApp() => new ZalriTix.App();
 
-        // HOOK, before the app is created: register in DependencyService what the platform project hands in:
-        // IFileStore (GetFilePath(name) -> a path under AppData), ISharedFileService (ViewFile -> phone.ShowDialog
-        // naming the file), IToastMessage (Long/ShortMessage -> phone.ShowDialog), IGeoLocation, ILatestVersion
-        // (the store reports no newer version) and the toast notificator (IToastNotificator).
-        public static void RegisterServices(Phone phone) { }
+        // Before the app is created: what the platform project hands in through DependencyService.
+        public static void RegisterServices(Phone phone)
+        {
+            Directory.CreateDirectory(AppData);
+            var toast = new Toast(phone);
+            DependencyService.RegisterSingleton<ZalriTix.Interfaces.IFileStore>(new FileStore());
+            DependencyService.RegisterSingleton<ZalriTix.Interfaces.ISharedFileService>(new FileViewer(phone));
+            DependencyService.RegisterSingleton<ZalriTix.Interfaces.IToastMessage>(toast);
+            DependencyService.RegisterSingleton<Plugin.Toasts.IToastNotificator>(toast);
+            DependencyService.RegisterSingleton<ZalriTix.Interfaces.IGeoLocation>(new GeoLocation());
+            DependencyService.RegisterSingleton<ZalriTix.Interfaces.ILatestVersion>(new LatestVersion(phone));
+        }
 
-        // HOOK: a push notification opened with this data: raise the push stand-in's notification-opened event.
-        public static void Notify(Phone phone, IDictionary<string, object> data) { }
+        // A push notification opened with this data.
+        public static void Notify(Phone phone, IDictionary<string, object> data) =>
+            ((Plugin.FirebasePushNotification.FirebasePushNotificationStandIn)Plugin.FirebasePushNotification.CrossFirebasePushNotification.Current).RaiseNotificationOpened(data);
     }
 }
