@@ -1,9 +1,0 @@
-using Xunit;
-
-namespace ZalriTix.Tests;
-
-public class Smoke
-{
-    [Fact]
-    public void Builds() => Assert.True(true);
-}
