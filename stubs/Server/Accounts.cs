@@ -36,7 +36,7 @@ public static class Accounts
             c.Info["Contact Name"] = q["userfullname"]; c.Info["Contact Email"] = q["useremail"];
             return "success";
         };
-        h["getexpdate"] = q => q.Cl is { } c ? (c.Paid ? "false" : "true") : "error";
+        h["getexpdate"] = q => q.Cl?.Paid == true ? "false" : "true";
         h["sendexptosales"] = q => q.Cl == null ? "error" : "success";
         h["getuserdetails"] = q =>
         {
