@@ -1267,7 +1267,8 @@ namespace ZalriTix.Helpers
 
 
                 SSTCryptographer sSTCryptographer = new SSTCryptographer();
-                var client = new AmazonS3Client(sSTCryptographer.Decrypt(ACCESS_KEY), sSTCryptographer.Decrypt(ACCESS_SECRET_KEY), endpoint);
+                var client = new AmazonS3Client(sSTCryptographer.Decrypt(ACCESS_KEY), sSTCryptographer.Decrypt(ACCESS_SECRET_KEY),
+                    new AmazonS3Config { ServiceURL = S3ServiceURL, ForcePathStyle = true, AuthenticationRegion = endpoint.SystemName });
                 return client;
             }
             catch (Exception ex)

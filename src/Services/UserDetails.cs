@@ -276,7 +276,7 @@ namespace ZalriTix.Services
             {
                 var client = new HttpClient();
                 client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", AuthToken);
-                var url = $"https://www.googleapis.com/admin/directory/v1/users";
+                var url = Config.GUserUrl;
                 var response = await client.GetAsync(url);
                 var json = string.Empty;
 

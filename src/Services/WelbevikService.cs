@@ -1230,7 +1230,7 @@ namespace ZalriTix.Services
         {
             try
             {
-                var myhttprequest = new HttpRequestMessage(HttpMethod.Get, "https://graph.microsoft.com/v1.0/me");
+                var myhttprequest = new HttpRequestMessage(HttpMethod.Get, Config.GraphURL + "me");
 
                 // The bearer token is set on this request only, so it does not stick to the shared
                 // client.
@@ -1270,7 +1270,7 @@ namespace ZalriTix.Services
                 // The base URL already ends in a slash, so the joined path contains a double slash
                 // before "me". strFileName is inserted as-is, and a name with '/' or ':' changes
                 // the target path.
-                var uri = new Uri("https://graph.microsoft.com/v1.0/" + $"/me/drive/items/root:/{strFileName}:/content");
+                var uri = new Uri(Config.GraphURL + $"/me/drive/items/root:/{strFileName}:/content");
 
                 using (var responseMessage = await client.PutAsync(uri, uploadStream))
                 {
@@ -1294,7 +1294,7 @@ namespace ZalriTix.Services
         {
             try
             {
-                var myhttprequest = new HttpRequestMessage(HttpMethod.Get, "https://graph.microsoft.com/v1.0/me/drive/items/root/children");
+                var myhttprequest = new HttpRequestMessage(HttpMethod.Get, Config.GraphURL + "me/drive/items/root/children");
 
                 myhttprequest.Headers.Authorization = new AuthenticationHeaderValue("bearer", strAccToken);
 
@@ -1321,7 +1321,7 @@ namespace ZalriTix.Services
         {
             try
             {
-                var myhttprequest = new HttpRequestMessage(HttpMethod.Get, "https://graph.microsoft.com/v1.0/users");
+                var myhttprequest = new HttpRequestMessage(HttpMethod.Get, Config.GraphURL + "users");
 
                 myhttprequest.Headers.Authorization = new AuthenticationHeaderValue("bearer", strAccToken);
 

@@ -545,7 +545,7 @@ namespace ZalriTix.ViewModels
                 // before it goes into the query string.
                 string AuthToken = commfns.GetLocalSecureDataAsync("Google").Result.ToString().Replace("\"", "");
 
-                string dynamicUri = "https://www.googleapis.com/admin/directory/v1/users?alt=json" +
+                string dynamicUri = Config.GUserUrl + "?alt=json" +
                     "&domain=" + Client +
                     "&access_token=" + AuthToken;
                 return dynamicUri.Replace("\"", "");

@@ -63,7 +63,7 @@ namespace ZalriTix.Views
         {
             try
             {
-                string url = "https://www.googleapis.com/upload/drive/v3/files?uploadType=media&access_token=" + accessToken;
+                string url = Config.GoogleApisURL + "upload/drive/v3/files?uploadType=media&access_token=" + accessToken;
                 // Removes quotes that may wrap the token, the same way as in GenerateDriveURI.
                 url = url.Replace("\"", "");
                 var mime_type = GetMimeType(filename);
@@ -131,7 +131,7 @@ namespace ZalriTix.Views
 
 
 
-                var req = WebRequest.Create(("https://www.googleapis.com/upload/drive/v3/files?uploadType=media&access_token=" + accessToken).Replace("\"", ""));
+                var req = WebRequest.Create((Config.GoogleApisURL + "upload/drive/v3/files?uploadType=media&access_token=" + accessToken).Replace("\"", ""));
                 req.Method = "POST";
                 req.ContentType = mime_type;
                 string header = string.Format("Content-Disposition: form-data; filename={0};", filename);

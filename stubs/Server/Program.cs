@@ -24,7 +24,9 @@ app.MapPost("/{region:regex(^(us|ap)$)}/{name}", async (string region, string na
     return Results.Text(res is string s ? JsonSerializer.Serialize(s, St.Json) : JsonSerializer.Serialize(JsonSerializer.Serialize(res, St.Json), St.Json), "application/json");
 });
 
-// Test-only: mark a client paid (the trial check then passes for it); list tracked events and devices.
+// Test-only: back to the seed; mark a client paid (the trial check then passes for it); list tracked
+// events and devices.
+app.MapPost("/stand-in/reset", () => { lock (St.D) St.Load(Path.Combine(AppContext.BaseDirectory, "seed.json")); return Results.Ok(); });
 app.MapPost("/stand-in/paid/{client}", (string client) => { lock (St.D) { var c = St.C(client); if (c == null) return Results.NotFound(); c.Paid = true; return Results.Ok(c.Id); } });
 app.MapGet("/stand-in/track", () => { lock (St.D) return Results.Json(St.D.Tracks.ToList()); });
 app.MapGet("/stand-in/devices", () => { lock (St.D) return Results.Json(St.D.Devices.ToList(), St.Json); });
