@@ -37,7 +37,7 @@ namespace ZalriTix.Helpers
             {
                 Preferences.Remove("UserName");
                 Preferences.Remove("Client");
-                Preferences.Remove("Password");
+                SecureStorage.SetAsync("Password", string.Empty);
                 Preferences.Remove("RememberMe");
             }
 

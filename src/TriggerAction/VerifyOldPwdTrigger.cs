@@ -9,13 +9,13 @@ namespace ZalriTix.TriggerAction
     // Verify Old password
     public class VerifyOldPwdTrigger: TriggerAction<MaterialTextField>
     {
-        protected override void Invoke(MaterialTextField sender)
+        protected override async void Invoke(MaterialTextField sender)
         {
             bool hasError = false;
             MaterialTextField materialField = sender;
             try
             {
-                string strStoredPwd = Preferences.Get("Password", string.Empty);
+                string strStoredPwd = await SecureStorage.GetAsync("Password") ?? string.Empty;
 
                 if (materialField.Text != null && materialField.Text != strStoredPwd)
                 {

@@ -256,7 +256,7 @@ namespace ZalriTix.ViewModels
                         // A new sign-up never starts with remember-me, and any stored password is
                         // cleared.
                         Preferences.Set("RememberMe", false);
-                        Preferences.Set("Password", string.Empty);
+                        await SecureStorage.SetAsync("Password", string.Empty);
                         string strClient = Preferences.Get("Client", string.Empty);
                         string strUserName = Preferences.Get("UserName", string.Empty);
                         string strToken = Preferences.Get("FCMToken", string.Empty);
