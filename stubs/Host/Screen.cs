@@ -160,6 +160,7 @@ namespace Host
                     line.Append(" items=").Append(Q(string.Join("|", p.Items)));
                     break;
                 case Entry { IsPassword: true }: line.Append(" password"); break;
+                case View when Prop(e, "InputType")?.ToString() == "Password": line.Append(" password"); break;
                 case ListView lv:
                     if (lv.IsPullToRefreshEnabled) line.Append(" refresh");
                     if (lv.IsRefreshing) line.Append(" refreshing");
