@@ -230,9 +230,7 @@ namespace ZalriTix.ViewModels
                     if (commfns.DoIHaveInternet() == false)
                         return;
 
-                    // This check does not guard against a null Text. If the field was never
-                    // edited, this can throw outside any try, inside an async command.
-                    if (txtResetpwd.Text.Length > 0)
+                    if (txtResetpwd.Text?.Length > 0)
                     {
                         // The busy check comes after the dialog closes, so a second reset started
                         // while one is running is dropped silently.

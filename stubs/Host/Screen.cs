@@ -181,7 +181,7 @@ namespace Host
                 foreach (var kv in map) names.TryAdd(kv.Value, kv.Key);
         }
 
-        // The element a user names: x:Name / StyleId / ClassId first, else text or placeholder; "#n" picks the n-th.
+        // The element a user names: x:Name / StyleId / ClassId first, else text or placeholder, else kind; "#n" picks the n-th.
         string Find(string spec, out Node node, Func<Node, bool> ok = null)
         {
             ok ??= _ => true;
@@ -190,7 +190,9 @@ namespace Host
                 bool Is(string x) => x != null && string.Equals(x.Trim(), s, StringComparison.OrdinalIgnoreCase);
                 var all = Build().Where(n => (n.El != null || n.Tap != null) && ok(n)).ToList();
                 var found = all.Where(n => Is(n.Name)).ToList();
-                return found.Count > 0 ? found : all.Where(n => Is(n.Text) || Is(n.Hint)).ToList();
+                if (found.Count == 0) found = all.Where(n => Is(n.Text) || Is(n.Hint)).ToList();
+                // An element with neither name nor text (a switch after its label) by its kind.
+                return found.Count > 0 ? found : all.Where(n => Is(n.Line.TrimStart('-', ' ').Split(' ')[0])).ToList();
             }
             var hits = Match(spec.Trim());
             int nth = 1;

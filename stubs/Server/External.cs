@@ -53,8 +53,9 @@ public static class External
         // Google APIs.
         app.MapGet("/googleapis/oauth2/v2/userinfo", (HttpRequest rq) => As(rq, p => Results.Json(new
         { id = Id(p), email = p.Email, verified_email = true, name = p.Name, given_name = p.Given, family_name = p.Family, picture = "", locale = "en", hd = Domain(p) })));
+        // The app sends its client id as the domain: a client id stands for that client's domain.
         app.MapGet("/googleapis/admin/directory/v1/users", (HttpRequest rq, string domain) => As(rq, p => Results.Json(new
-        { kind = "admin#directory#users", users = D.People.Where(x => Domain(x) == (string.IsNullOrEmpty(domain) ? Domain(p) : domain.ToLower())).Select(GUser).ToList() })));
+        { kind = "admin#directory#users", users = D.People.Where(x => Domain(x) == (string.IsNullOrEmpty(domain) ? Domain(p) : C(domain)?.Domain is { Length: > 0 } d ? d : domain.ToLower())).Select(GUser).ToList() })));
         app.MapGet("/googleapis/admin/directory/v1/users/{email}", (HttpRequest rq, string email) =>
             As(rq, p => D.People.Find(x => Eq(x.Email, email)) is { } u && Domain(u) == Domain(p) ? Results.Json(GUser(u)) : Results.NotFound()));
         app.MapGet("/googleapis/drive/v2/files", (HttpRequest rq, string q) => As(rq, p => Results.Json(new

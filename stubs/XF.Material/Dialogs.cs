@@ -61,12 +61,18 @@ namespace XF.Material.Forms.UI.Dialogs
         // back null.
         public Task<bool?> ShowCustomContentAsync(View view, string message, string title, string confirmingText = "OK",
             string dismissiveText = "Cancel", MaterialAlertDialogConfiguration configuration = null)
-            => Device.InvokeOnMainThreadAsync(async () =>
+        {
+            async Task<bool?> Show()
             {
                 var page = new MaterialCustomContentPage(Page.Navigation, view, message, title, confirmingText, dismissiveText);
                 await Page.Navigation.PushModalAsync(page);
-                return await page.Result;
-            });
+                // The work that waits here now waits for the user, as on an alert: it no longer counts as running.
+                var main = System.Threading.SynchronizationContext.Current;
+                main?.OperationCompleted();
+                try { return await page.Result; } finally { main?.OperationStarted(); }
+            }
+            return Device.IsInvokeRequired ? Device.InvokeOnMainThreadAsync(Show) : Show();
+        }
     }
 }
 
