@@ -93,4 +93,103 @@ public class UsersRolesTests : Job
             Do($"tap {Trash}#2", "answer Delete"));
         Assert.Contains("label \"Manager\"", Do("answer OK"));
     }
+
+    [Theory]
+    [InlineData("Office 365", "lee@demo.example", "Lee Park")]
+    [InlineData("Google", "kim@demo.example", "Kim Ray")]
+    public void DirectoryUsersNotYetInTheAppCanBeAdded(string provider, string email, string name)
+    {
+        Backend.MarkPaid("demo");
+        Start();
+        Do("tap Sign In with " + provider, "answer admin@demo.example");
+        if (provider == "Office 365") Do("answer USA");
+        var menu = Do("tap Users", "tap Add User");
+        Assert.Contains("button \"Add Other Users\"", menu);
+        Assert.Contains(provider == "Google" ? "button \"Add Google Users\"" : "button \"Add Office 365 User\"", menu);
+        Assert.DoesNotContain(provider == "Google" ? "Add Office 365 User" : "Add Google Users", menu);
+
+        var page = Do($"tap {(provider == "Google" ? "Add Google Users" : "Add Office 365 User")}", "set Email john@demo.example");
+        Assert.Contains("materialtextfield \"\" placeholder=\"Name\"", page);
+        Assert.DoesNotContain("placeholder=\"Password\"", page);
+        page = Do($"set Email {email}");
+        Assert.Contains($"materialtextfield \"{name}\" placeholder=\"Name\"", page);
+        Assert.Contains($"materialtextfield \"{email}\" placeholder=\"Login ID\" disabled", page);
+        Do("tap btnAddRoles", "answer Employee", "set materialswitch#1 off");
+        Assert.Contains("\"New user created successfully.\"", Do("tap Save"));
+        Assert.Contains($"label \"{name}\"", Do("answer OK"));
+        Assert.Equal((email, "Employee"), ((string)StoredUser(email)["Email_ID"], (string)StoredUser(email)["Roles"]));
+        Assert.DoesNotContain("Reset Password", Do($"tap {name}"));
+    }
+
+    [Fact]
+    public void AddUserRefusesMissingFieldsBadEmailTakenLoginAndTheLicenceLimit()
+    {
+        Admin();
+        Assert.Contains("\"Please fill all mandatory fields.\"", Do("tap Users", "tap Add User", "tap Save"));
+        Do("answer OK", "set Name Ann Other", "set Email ann@demo", "set Login ID ann", "set Password Ann@123");
+        Assert.Contains("\"Please fill all mandatory fields.\"", Do("tap Save"));
+        Assert.Contains("\"Please enter valid email\"", Do("answer OK", "tap btnAddRoles", "answer Employee", "tap Save"));
+        Assert.Contains("\"Oops! Maximum number of users allowed with your license has been reached.\"", Do("answer OK", "set Email ann@demo.example", "tap Save"));
+        Assert.Contains("\"The login id john already exists.\"", Do("answer OK", "set materialswitch#1 off", "set Login ID john", "tap Save"));
+        Assert.Equal(4, Api("getalllogindetails")["Table"].AsArray().Count);
+    }
+
+    [Fact]
+    public void StatusChangeAsksFirstAndAnActiveUserFreesALicence()
+    {
+        Admin();
+        Do("tap Users", "tap John Doe", "set materialswitch off");
+        var screen = Do("answer Cancel");
+        Assert.Contains("label \"Active\"", screen);
+        Assert.Contains("materialswitch on", screen);
+        Assert.Contains("\"The User John Doe's access disabled\"", Do("set materialswitch off", "answer Yes"));
+        Assert.Equal("No", (string)StoredUser("john")["Is_Active"]);
+        Assert.Contains("label \"2 Active Users\"", Do("answer OK", "back"));
+        Assert.Contains("\"The User Sam Stone's access activated\"", Do("tap Sam Stone", "set materialswitch on", "answer Yes"));
+        Assert.Contains("label \"3 Active Users\"", Do("answer OK", "back"));
+        Assert.Equal("Yes", (string)StoredUser("sam")["Is_Active"]);
+    }
+
+    [Fact]
+    public void EditNeedsNameAndValidEmailAndResetNeedsAPasswordOfLettersDigitsUnderscore()
+    {
+        Admin();
+        Do("tap Users", "tap Mary Major");
+        foreach (var (field, value) in new[] { ("Email", ""), ("Email", "mary@demo"), ("Name", "") })
+        {
+            Assert.Contains("\"Please enter all mandatory fields.\"", Do($"set {field} {value}", "tap Update"));
+            Do("answer OK", "set Name Mary Major", "set Email mary@demo.example");
+        }
+        Assert.Contains("\"User details updated successfully.\"", Do("tap Update"));
+        Assert.Equal("Employee,Manager", (string)StoredUser("mary@demo.example")["Roles"]);
+
+        Do("answer OK", "tap John Doe", "tap Reset Password");
+        Assert.Contains("\"Please enter new password to reset.\"", Do("tap Reset"));
+        Assert.Contains("materialtextfield \"Jo_hn9\" placeholder=\"New Password\"", Do("answer OK", "tap Reset Password", "set New Password Jo_hn9!"));
+        Do("tap Reset", "answer OK");
+        Assert.Equal("success", Login("john", "Jo_hn9"));
+    }
+
+    [Fact]
+    public void RoleNameKeepsLettersDigitsUnderscoreAndACancelledDeleteKeepsTheRole()
+    {
+        Admin();
+        Assert.Contains("materialtextfield \"QualityTeam\"", Do("tap Roles", "tap Add Role", "set Enter Role Name Quality Team!"));
+        Do("tap Add Role", "answer OK");
+        Assert.Contains(Api("getallroleslist").AsArray(), r => (string)r["Roles"] == "QualityTeam");
+        Do($"tap {Trash}#3", "answer Cancel");
+        Assert.Contains("label \"Finance\"", Phone.Screen);
+        Assert.Contains(Api("getallroleslist").AsArray(), r => (string)r["Roles"] == "Finance");
+    }
+
+    [Fact]
+    public void OnlyAdminsAreOfferedUsersAndRoles()
+    {
+        Backend.MarkPaid("demo");
+        Start();
+        var screen = Do("set txtClientID demo", "set txtUsername john", "set txtPwd John@123", "tap Login");
+        Assert.Contains("label \"Reports\"", screen);
+        Assert.DoesNotContain("label \"Users\"", screen);
+        Assert.DoesNotContain("label \"Roles\"", screen);
+    }
 }
