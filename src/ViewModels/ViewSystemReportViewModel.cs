@@ -216,8 +216,8 @@ namespace ZalriTix.ViewModels
         }
 
         /// <summary>
-        /// Sets ShareFlag to "true" and never sets it back, so after one share, later Get Report
-        /// taps also download a file instead of drawing a table.
+        /// Sets ShareFlag to "true" for this one run and back to "false" after it, so later Get
+        /// Report taps draw the table again.
         /// </summary>
         async Task GetExcelFileURL()
         {
@@ -226,6 +226,7 @@ namespace ZalriTix.ViewModels
                 IsBusy = true;
                 ShareFlag = "true";
                 await GetTableReport();
+                ShareFlag = "false";
                 IsBusy = false;
             }
             catch (Exception ex)

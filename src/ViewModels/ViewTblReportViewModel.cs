@@ -139,7 +139,7 @@ namespace ZalriTix.ViewModels
             RptDetails = rptDetails;
             stReportContainer = st;
             _navigationService = Nav;
-            SearchFields = "";
+            SearchFields = FieldName = Operator = FieldValue = FieldDispName = "";
             CmdGetreport = new Command(async () =>
             {
                 if (commFunction.DoIHaveInternet())
@@ -285,8 +285,8 @@ namespace ZalriTix.ViewModels
                 JToken objRecDetails = resReportTable["Table"];
                 stReportContainer.Children.Clear();
 
-                // A null FieldDispName, or a missing "Table" key, makes this throw, and the catch
-                // swallows it without drawing anything.
+                // A missing "Table" key makes this throw, and the catch swallows it without
+                // drawing anything.
                 if (objRecDetails.Count() > 0)
                 {
                     Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>

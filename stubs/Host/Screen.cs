@@ -124,7 +124,7 @@ namespace Host
                 Label => "label", Button => "button", ImageButton => "imagebutton", Entry => "entry", Editor => "editor",
                 SearchBar => "searchbar", Picker => "picker", DatePicker => "date", TimePicker => "time", Switch => "switch",
                 CheckBox => "checkbox", ListView or ItemsView => "list", TextCell => "cell", SwitchCell => "switchcell",
-                EntryCell => "entrycell", ActivityIndicator { IsRunning: true } => "busy", _ => null,
+                EntryCell => "entrycell", ActivityIndicator { IsRunning: true } => "busy", WebView => "web", _ => null,
             };
             text ??= e switch
             {
@@ -137,6 +137,7 @@ namespace Host
                 TextCell c => c.Text,
                 SwitchCell s => s.Text,
                 EntryCell c => c.Text,
+                WebView { Source: HtmlWebViewSource h } => Html(h.Html),
                 _ => HasProp(e, "Text") ? Prop(e, "Text") as string ?? "" : null,
             };
             bool tap = e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
@@ -204,6 +205,8 @@ namespace Host
             o.GetType().GetProperties().FirstOrDefault(p => p.Name == name && p.GetIndexParameters().Length == 0)?.GetValue(o);
         static bool HasProp(object o, string name) => o.GetType().GetProperties().Any(p => p.Name == name && p.PropertyType == typeof(string));
         static string Source(ImageSource s) => s switch { FileImageSource f => f.File, UriImageSource u => u.Uri?.ToString(), _ => null };
+        // A web view's page as its text: scripts and styles left out, each tag a "|" between texts.
+        static string Html(string h) => Regex.Replace(Regex.Replace(h ?? "", "<(script|style).*?</\\1>|<[^>]+>", "|", RegexOptions.Singleline), @"\s*(\|\s*)+", " | ").Trim(' ', '|');
         static string Buttons(params string[] buttons) => string.Concat(buttons.Where(b => b != null).Select(b => $" [{b}]"));
         static string Q(string s) => "\"" + (s ?? "").Replace("\\", "\\\\").Replace("\"", "\\\"").Replace("\r", "").Replace("\n", "\\n") + "\"";
     }
