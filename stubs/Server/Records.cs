@@ -354,10 +354,13 @@ public static class Records
     static IEnumerable<(string to, string from)> Targets(Row lk) => List(lk.GetValueOrDefault("Targets")).Select(t => t.Split(':')).Select(p => (p[0], p.Length > 1 ? p[1] : p[0]));
 
     // ---- Dashboard: what waits for this user.
-    static IEnumerable<Row> Pending(User u) => D.Records.Select(r => (r, w: W(r.Dept))).Where(x => x.w.Flag == "1" && Waits(u, x.w, x.r))
+    // A task of the user's role that another user has since approved or rejected stays listed, its group gone (Group_Name "").
+    static IEnumerable<Row> Pending(User u) => D.Records.Select(r => (r, w: W(r.Dept))).Where(x => x.w.Flag == "1" && u.Client == x.w.Client && u.Active == "Yes" && !x.r.Draft)
+        .SelectMany(x => x.w.Stages.Select((s, i) => (x.r, x.w, i, live: i == x.r.Stage))).Where(x => x.live ? Waits(u, x.w, x.r)
+            : x.w.Stages[x.i].Type == "approval" && HasRole(u, x.w.Stages[x.i].Role) && x.r.Steps[x.i].By is var b && b != "" && !Eq(b, u.Name))
         .OrderByDescending(x => x.r.Changed)
         .Select(x => R("Temp_ID", x.w.Id, "Dept_ID", x.w.Id, "Dept_Name", x.w.Name, "Dashboard_Field", x.w.DashField == "" ? "" : Disp(x.w, x.w.DashField),
-            "Dashboard_Value", Out(Field(x.w, x.w.DashField), x.r.Values.GetValueOrDefault(x.w.DashField), u.DateFormat), "GROUP_ID", x.w.Stages[x.r.Stage].Id,
-            "Group_Name", x.w.Stages[x.r.Stage].Name, "Record_ID", x.r.Id, "Link_ID", x.r.Id, "Time", Plain(x.r.Changed), "Time_Stamp", Stamp(x.r.Changed, u.DateFormat)));
+            "Dashboard_Value", Out(Field(x.w, x.w.DashField), x.r.Values.GetValueOrDefault(x.w.DashField), u.DateFormat), "GROUP_ID", x.w.Stages[x.i].Id,
+            "Group_Name", x.live ? x.w.Stages[x.i].Name : "", "Record_ID", x.r.Id, "Link_ID", x.r.Id, "Time", Plain(x.r.Changed), "Time_Stamp", Stamp(x.r.Changed, u.DateFormat)));
     static int DoneToday(User u) => D.Records.Where(r => W(r.Dept).Client == u.Client).SelectMany(r => r.Steps).Count(s => s.By == u.Name && s.When?.Date == DateTime.Today);
 }
