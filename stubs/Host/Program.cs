@@ -49,6 +49,8 @@ namespace Host
         public static void RegisterServices(Phone phone)
         {
             Directory.CreateDirectory(AppData);
+            // A new start is a new process: the push plugin starts without the handlers of an earlier app.
+            Plugin.FirebasePushNotification.CrossFirebasePushNotification.Current = new Plugin.FirebasePushNotification.FirebasePushNotificationStandIn();
             var toast = new Toast(phone);
             DependencyService.RegisterSingleton<ZalriTix.Interfaces.IFileStore>(new FileStore());
             DependencyService.RegisterSingleton<ZalriTix.Interfaces.ISharedFileService>(new FileViewer(phone));

@@ -52,6 +52,6 @@ namespace Plugin.FirebasePushNotification
 
     public static class CrossFirebasePushNotification
     {
-        public static IFirebasePushNotification Current { get; } = new FirebasePushNotificationStandIn();
+        public static IFirebasePushNotification Current { get; set; } = new FirebasePushNotificationStandIn();
     }
 }
