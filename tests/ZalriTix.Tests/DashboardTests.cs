@@ -25,8 +25,8 @@ public class DashboardTests : Job
     {
         var screen = LogIn("mary@demo.example", "Mary@123");
         Assert.Contains("label \"Total Tasks\"\nlabel \"2\"\nlabel \"Completed Today\"\nlabel \"0\"\nlabel \"Pending Tasks\"\nlabel \"2\"\nlabel \"0 %\"", screen);
-        Assert.Contains("  - label \"1004\"\n    label \"8 days ago\"\n    label \"Purchase Request\"\n    label \"Item : Laptop\"\n    label \"Manager Approval\"", screen);
-        Assert.Contains("  - label \"1001\"", screen);
+        Assert.Matches("  - label \"1004\"\n    label \".+ ago\"\n    label \"Purchase Request\"\n    label \"Item : Laptop\"\n    label \"Manager Approval\"", screen);
+        Assert.Contains("    label \"Employee Name : John Doe\"\n    label \"Manager Approval\"", screen);
         Assert.Contains("== # 1004 ==", Do("tap 1004"));
         Assert.Contains("== Dashboard ==", Do("back"));
     }
