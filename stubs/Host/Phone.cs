@@ -274,6 +274,7 @@ namespace Host
                 case MenuItem m: ((IMenuItemController)m).Activate(); return null;
                 case ListView lv when lv.IsPullToRefreshEnabled: lv.SendRefreshing(); return null;
                 case RefreshView rv: rv.IsRefreshing = true; return null;
+                case SearchBar sb: sb.OnSearchButtonPressed(); return null;
             }
             for (var a = el; a != null && a is not Page; a = a.Parent)
             {

@@ -1,10 +1,12 @@
 // Stands in for the phone: the program's start. Typed commands come from standard input, one a line,
 // and each answer (the screen, or a one-line error) goes to standard output.
 //   set <element> <value>   text, picker item, date yyyy-MM-dd, time HH:mm, switch/check box on|off
-//   tap <element>           button, tap gesture, toolbar/menu item, list item, tab, a list (pull to refresh)
+//   tap <element>           button, tap gesture, toolbar/menu item, list item, tab, a list (pull to refresh),
+//                           a search bar (its search key)
 //   answer [<text>]         the latest dialog: a button's text, an option, a prompt's text; none = cancel
 //   back | resume | notify key=value ... | quit
-// An element is named by x:Name / StyleId / ClassId, else by its text or placeholder; "#n" picks the n-th.
+// An element is named by x:Name / StyleId / ClassId, else by its text or placeholder, else (nameless and
+// textless, e.g. "list") by its kind; "#n" picks the n-th.
 // The screen: "== <title> ==", then one line per visible element: <kind> [<name>] ["<text>"] [key="value"...]
 // [on|off] [disabled] [tap]; list items indented under their list, each item's first line marked "- ";
 // then "-- menu --" (a flyout page's menu) and "-- dialog --" (open dialogs, the latest last).

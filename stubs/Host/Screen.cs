@@ -190,7 +190,9 @@ namespace Host
                 bool Is(string x) => x != null && string.Equals(x.Trim(), s, StringComparison.OrdinalIgnoreCase);
                 var all = Build().Where(n => (n.El != null || n.Tap != null) && ok(n)).ToList();
                 var found = all.Where(n => Is(n.Name)).ToList();
-                return found.Count > 0 ? found : all.Where(n => Is(n.Text) || Is(n.Hint)).ToList();
+                if (found.Count == 0) found = all.Where(n => Is(n.Text) || Is(n.Hint)).ToList();
+                // An element with neither name nor text (a list built in code) is named by its kind.
+                return found.Count > 0 ? found : all.Where(n => n.Name == null && n.Text == null && Is(n.Line.Split(' ')[0])).ToList();
             }
             var hits = Match(spec.Trim());
             int nth = 1;
