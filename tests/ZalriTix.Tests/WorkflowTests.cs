@@ -18,11 +18,12 @@ public class WorkflowTests : Job
         return Do("tap Workflows List");
     }
 
-    // The record ids the backend lists for a stage (as the admin sees it).
-    string Ids(string grp) => Post("getgrouprecordslist", $"\"grpid\":\"{grp}\",\"search\":null");
+    // The backend's record list of a stage, as the admin sees it.
+    string Ids(string grp) => Post("getgrouprecordslist", $",\"grpid\":\"{grp}\",\"search\":null");
 
-    string Post(string name, string fields) => Backend.Http.PostAsync(Backend.Url + "us/" + name + "/", new StringContent(
-        "{\"client\":\"demo\",\"username\":\"admin\",\"key\":\"k\"," + fields + "}", Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+    // A call of the app's own API, made by the admin elsewhere (another phone).
+    string Post(string name, string fields = "") => Backend.Http.PostAsync(Backend.Url + "us/" + name + "/", new StringContent(
+        "{\"client\":\"demo\",\"username\":\"admin\",\"key\":\"k\"" + fields + "}", Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
 
     [Fact]
     public void WorkflowsAndLookupsAreListedAndOpen()
@@ -31,7 +32,7 @@ public class WorkflowTests : Job
         Assert.Contains("label \"Leave Request\"", screen);
         Assert.Contains("label \"Purchase Request\"", screen);
         Assert.Contains("label \"Obretec Enquiry\"", screen);
-        Assert.DoesNotContain("\"Employees\"", screen.Replace("tab \"Lookups\"", ""));
+        Assert.DoesNotContain("label \"Employees\"", screen);
         Assert.Contains("label \"Employees\"", Do("tap Lookups"));
         screen = Do("tap Workflows", "tap Purchase Request");
         Assert.Contains("== Purchase Request ==", screen);
@@ -104,5 +105,56 @@ public class WorkflowTests : Job
         screen = Do("answer OK");
         Assert.Contains("label \"Expense Reimbursement\"", screen);
         Assert.Contains("== Expense Reimbursement ==", Do("tap Expense Reimbursement"));
+    }
+
+    [Fact]
+    public void RecordButtonsFollowTheStageAndTheUser()
+    {
+        Workflows("mary@demo.example", "Mary@123");
+        var screen = Do("tap Leave Request");
+        Assert.Contains("items=\"Leave Initiation|Manager Approval|Completed\"", screen);
+        Assert.Contains("toolbar \"Add New\"", screen);
+        screen = Do("set ddlGrpList Manager Approval", "tap 1001");
+        Assert.Contains("button \"Details\"", screen);
+        Assert.DoesNotContain("button \"Clone\"", screen);
+        Assert.DoesNotContain("button \"Delete\"", screen);
+        Assert.DoesNotContain("Add New", screen);
+    }
+
+    [Fact]
+    public void RefreshShowsWhatChangedElsewhereAndOneCardOpensAtATime()
+    {
+        Workflows();
+        Assert.Contains("label \"1 Records\"", Do("tap Leave Request"));
+        Post("clonerecord", ",\"groupid\":\"11\",\"recordid\":\"1003\"");
+        var screen = Do("tap list");
+        Assert.Contains("label \"2 Records\"", screen);
+        Assert.Contains("label \"5001\"", screen);
+        screen = Do("tap 1003", "tap 5001");
+        Assert.Single(screen.Split("button \"Details\"").Skip(1));
+        Assert.True(screen.IndexOf("button \"Details\"") < screen.IndexOf("label \"1003\""));
+        Assert.DoesNotContain("button \"Details\"", Do("tap 5001"));
+        Assert.Contains("button \"Details\"", Do("tap 5001"));
+    }
+
+    [Fact]
+    public void CloneOrDeleteOfARecordGoneMeanwhileFails()
+    {
+        Workflows();
+        Do("tap Leave Request", "tap 1003");
+        Post("deleterecord", ",\"groupid\":\"11\",\"recordid\":\"1003\"");
+        Assert.Contains("\"Oops! Not able to clone a record. Error Code - 35\"", Do("tap Clone", "answer Yes, Clone"));
+        Assert.Contains("\"Oops! Not able to delete a record. Error Code - 34\"", Do("answer OK", "tap Delete", "answer Yes, Delete"));
+        Assert.Contains("label \"1003\"", Do("answer OK"));
+    }
+
+    [Fact]
+    public void ImportingATemplateTwiceFails()
+    {
+        Workflows();
+        Do("tap Add Workflow", "tap Leave Management", "tap Use this Workflow");
+        Assert.Contains("== (ViewTemplate) ==", Do("answer Cancel"));
+        Assert.Contains("alert \"Welbevik\" \"Unable to install the app. Please try again later.\"", Do("tap Use this Workflow"));
+        Assert.Single(Post("getallworkflowlookuplist").Split("Disp_Name\\\":\\\"Leave Management").Skip(1));
     }
 }
