@@ -636,15 +636,16 @@ namespace ZalriTix.ViewModels
 									break;
 							}
 						}
-						// Unlike ExecuteConditionaMathCalc, strDupValue is passed whenever the
-						// value is non-empty. Entries that were not ##Name## stay null in it.
+						// As in ExecuteConditionaMathCalc, strDupValue is passed only for a ##Name##
+						// value; a plain value is compared as it is.
+						var dupValue = strDupValue[i] != null ? strDupValue : null;
 						if (strOperator[i].ToString().ToLower() == "in" || strOperator[i].ToString().ToLower() == "not in")
 						{
-							strExpETF += cflowfns.BuildContainsConditionString(strParseField, strValue, strFieldDatatype, strOperator, strOpenBrackets, strCloseBrackets, i, strDupValue);
+							strExpETF += cflowfns.BuildContainsConditionString(strParseField, strValue, strFieldDatatype, strOperator, strOpenBrackets, strCloseBrackets, i, dupValue);
 						}
 						else
 						{
-							strExpETF += cflowfns.BuildConditionString(strParseField, strValue, strFieldDatatype, strOperator, strOpenBrackets, strCloseBrackets, i, strDupValue);
+							strExpETF += cflowfns.BuildConditionString(strParseField, strValue, strFieldDatatype, strOperator, strOpenBrackets, strCloseBrackets, i, dupValue);
 						}
 					}
 					else if (strOperator[i].ToString().ToLower() == "in" || strOperator[i].ToString().ToLower() == "not in")

@@ -4,7 +4,7 @@
 //   tap <element>           button, tap gesture, toolbar/menu item, list item, tab, a list (pull to refresh)
 //   answer [<text>]         the latest dialog: a button's text, an option, a prompt's text; none = cancel
 //   back | resume | notify key=value ... | quit
-// An element is named by x:Name / StyleId / ClassId, else by its text or placeholder; "#n" picks the n-th.
+// An element is named by x:Name / StyleId / FieldName (a form field) / ClassId, else by its text or placeholder; "#n" picks the n-th.
 // The screen: "== <title> ==", then one line per visible element: <kind> [<name>] ["<text>"] [key="value"...]
 // [on|off] [disabled] [tap]; list items indented under their list, each item's first line marked "- ";
 // then "-- menu --" (a flyout page's menu) and "-- dialog --" (open dialogs, the latest last).

@@ -142,7 +142,8 @@ namespace Host
             bool tap = e is View v && v.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
             var state = States.Select(s => Prop(e, s)).OfType<bool>().Cast<bool?>().FirstOrDefault();
             if (kind == null && (text != null && e is not Image || tap || state != null)) kind = e.GetType().Name.ToLowerInvariant();
-            string name = names.GetValueOrDefault(e) ?? e.StyleId ?? e.ClassId, hint = Prop(e, "Placeholder") as string;
+            // A form field built at run time is named by its FieldName (the field under its label).
+            string name = names.GetValueOrDefault(e) ?? e.StyleId ?? (Prop(e, "FieldName") is string { Length: > 0 } f ? f : e.ClassId), hint = Prop(e, "Placeholder") as string;
             // An empty label-like view shows nothing; a field (input or with a placeholder) still shows.
             bool field = e is InputView or Picker or DatePicker or TimePicker or EntryCell or Button or ImageButton || HasProp(e, "Placeholder");
             if (kind == null || string.IsNullOrEmpty(text) && HasProp(e, "Text") && !tap && state == null && !field) return null;
@@ -181,7 +182,7 @@ namespace Host
                 foreach (var kv in map) names.TryAdd(kv.Value, kv.Key);
         }
 
-        // The element a user names: x:Name / StyleId / ClassId first, else text or placeholder; "#n" picks the n-th.
+        // The element a user names: x:Name / StyleId / FieldName / ClassId first, else text or placeholder; "#n" picks the n-th.
         string Find(string spec, out Node node, Func<Node, bool> ok = null)
         {
             ok ??= _ => true;
