@@ -90,6 +90,8 @@ namespace Host
 
         void Open(object args) { lock (dialogs) dialogs.Add(args); }
         object TopDialog { get { lock (dialogs) return dialogs.LastOrDefault(); } }
+        // A dialog drawn as a modal page (a custom-content alert) also waits for the user.
+        bool WaitsForUser => loop.Invoke(() => Modals().LastOrDefault() is XF.Material.Forms.UI.Internals.MaterialCustomContentPage);
 
         string Run(string cmd, string rest)
         {
@@ -118,13 +120,13 @@ namespace Host
         }
 
         // Idle: the main queue quiet for QuietMs, no HTTP request in flight, and no async void work
-        // pending unless a dialog waits for the user.
+        // pending unless a dialog (or a custom-content dialog page) waits for the user.
         void WaitIdle()
         {
             var clock = Stopwatch.StartNew();
             while (clock.Elapsed < Timeout)
             {
-                if (loop.QuietFor(QuietMs) && Volatile.Read(ref http) <= 0 && (loop.Pending <= 0 || TopDialog != null)) return;
+                if (loop.QuietFor(QuietMs) && Volatile.Read(ref http) <= 0 && (loop.Pending <= 0 || TopDialog != null || WaitsForUser)) return;
                 Thread.Sleep(10);
             }
             Console.Error.WriteLine($"host: not idle after {Timeout.TotalSeconds}s");

@@ -25,11 +25,12 @@ app.MapPost("/{region:regex(^(us|ap)$)}/{name}", async (string region, string na
 });
 
 // Test-only: back to the seed; mark a client paid (the trial check then passes for it); list tracked
-// events and devices.
+// events and devices; show a stored record with its comments.
 app.MapPost("/stand-in/reset", () => { lock (St.D) St.Load(Path.Combine(AppContext.BaseDirectory, "seed.json")); return Results.Ok(); });
 app.MapPost("/stand-in/paid/{client}", (string client) => { lock (St.D) { var c = St.C(client); if (c == null) return Results.NotFound(); c.Paid = true; return Results.Ok(c.Id); } });
 app.MapGet("/stand-in/track", () => { lock (St.D) return Results.Json(St.D.Tracks.ToList()); });
 app.MapGet("/stand-in/devices", () => { lock (St.D) return Results.Json(St.D.Devices.ToList(), St.Json); });
+app.MapGet("/stand-in/record/{id}", (string id) => { lock (St.D) return St.Rec(id) is { } r ? Results.Json(new { r, comments = St.D.Comments.Where(c => c.Rec == r.Id).ToList() }, St.Json) : Results.NotFound(); });
 
 External.Map(app);
 app.Run();
