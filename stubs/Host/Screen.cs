@@ -103,6 +103,10 @@ namespace Host
                     }
                     return;
                 case ViewCell vc: Walk(vc.View, indent); return;
+                // A map shows its pins.
+                case Xamarin.Forms.Maps.Map map:
+                    foreach (var p in map.Pins) Add(indent + 2, $"pin {Q(p.Label)} {Q(p.Address)} {p.Position.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture)},{p.Position.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture)}");
+                    break;
             }
             foreach (var c in ((IElementController)e).LogicalChildren) Walk(c, indent);
         }
