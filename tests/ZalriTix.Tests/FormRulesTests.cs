@@ -81,10 +81,14 @@ public class FormRulesTests : FormJob
     }
 
     [Fact]
-    public void AValueTakenByAnotherRecordIsRefused()
+    public void UniqueValuesAreCheckedAcrossRecordsAndTableRows()
     {
         NewForm("Leave Request", "Employee Details");
         Assert.Contains("alert \"Welbevik Alert\" \"Request Code 'LR1001' already exists.\"", Do("set Request_Code LR1001", "tap Save as Draft"));
         Assert.Contains("404", Assert.ThrowsAny<Exception>(() => Record(5001)).ToString());
+        var s = Do("answer OK", "back", "back", "tap Obretec Enquiry", "tap 1005", "tap Details", "tap Tables", "tap Products", "tap Add New",
+            "set G1_31_Product_Code#2 P-CP100", "set G1_31_ObretecQuantity#2 1", "tap Save as Draft");
+        Assert.Contains("alert \"Welbevik Alert\" \"Product Code 'P-CP100' is repeated in the table.\"", s);
+        Assert.Equal(1, Record(1005).GetProperty("r").GetProperty("Tables").GetProperty("G1").GetArrayLength());
     }
 }
