@@ -80,7 +80,7 @@ namespace ZalriTix.ViewModels
                                 if (apprControls.ApprovalStatus != null)
                                 {
                                     Newparams.FromCntl = apprControls.ApprovalStatus;
-                                    this.apprControls.ApprovalStatus.Clicked += (s => ConditionMandatoryHandler(Newparams, s));
+                                    this.apprControls.ApprovalStatus.Clicked += (s => ConditionMandatoryHandler(Newparams, apprControls.ApprovalStatus));
                                     // Evaluates once now so the output field reflects the current
                                     // approval state before any click.
                                     ConditionMandatory(Newparams);

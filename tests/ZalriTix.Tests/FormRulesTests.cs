@@ -49,6 +49,16 @@ public class FormRulesTests : FormJob
     }
 
     [Fact]
+    public void StatusButtonsDriveRulesOnTheApprovalStatus()
+    {
+        LogIn("mary@demo.example", "Mary@123");
+        const string star = "label \"Vendor City\"\nlabel \"*\"";
+        Assert.Contains(star, Do("tap 1004", "tap Item Details"));
+        Assert.DoesNotContain(star, Do("tap Approvals", "tap Rejected", "tap Sections"));
+        Assert.Contains(star, Do("tap Approvals", "tap Approved", "tap Sections"));
+    }
+
+    [Fact]
     public void MathAndWebApiFieldsFollowTheirInputs()
     {
         NewForm("Purchase Request", "Item Details");
