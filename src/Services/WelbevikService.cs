@@ -712,7 +712,8 @@ namespace ZalriTix.Services
                 {
                     BucketName = App.Appconfig?.BucketName,
                     Key = strFilePath,
-                    Expires = DateTime.Now.AddMinutes(5)
+                    Expires = DateTime.Now.AddMinutes(5),
+                    Protocol = Config.S3ServiceURL.StartsWith("http:") ? Amazon.S3.Protocol.HTTP : Amazon.S3.Protocol.HTTPS
                 };
 
                 string url = amazonClient.GetPreSignedURL(request);
