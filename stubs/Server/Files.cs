@@ -17,7 +17,7 @@ public static class Files
             int.TryParse(q["lineid"], out var rec);
             var same = D.Files.Where(f => Of(f, rec, q["groupid"], u) && f.Name == q["filename"]).ToList();
             D.Files.Add(new FileRow { Id = NewId(), Rec = rec, Client = c.Id, Group = q["groupid"], Name = q["filename"], Path = q["filepath"], User = u.Name,
-                Version = same.Count == 0 ? 1 : same.Max(f => f.Version) + 1, Description = q["description"], IsGoogle = q["isgoogle"], IsOffice = q["isoffice"],
+                Version = same.Count == 0 ? 1 : same.Max(f => f.Version) + 1, Description = q["description"], IsGoogle = q["isgoogle"] == "1" ? "true" : "false", IsOffice = q["isoffice"] == "1" ? "true" : "false",
                 DriveId = q["driveid"], EncKey = q["enckey"] });
             return DS(Attachments(rec, q["groupid"], u));
         };
