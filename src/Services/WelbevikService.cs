@@ -713,6 +713,7 @@ namespace ZalriTix.Services
                     BucketName = App.Appconfig?.BucketName,
                     Key = strFilePath,
                     Expires = DateTime.Now.AddMinutes(5),
+                    // The link takes the scheme of the configured S3 address (plain http for the stand-in).
                     Protocol = Config.S3ServiceURL.StartsWith("http:") ? Amazon.S3.Protocol.HTTP : Amazon.S3.Protocol.HTTPS
                 };
 

@@ -225,7 +225,7 @@ public static class Records
                 "Group_Type", st.Type, "Dept_Name", w.Name, "Main_Group_ID", w.Stages[0].Id, "Group_Name", st.Name)),
             w.Sections.Select((x, i) => R("Section", i + 1, "Section_Name", x.Name, "Section_Type", x.Type, "PDF_Flag", "true"))
         };
-        foreach (var sec in w.Sections) t.Add(sec.Fields.Select(f => { var r = new Row(f); if (!edit) r["Is_Enable"] = "no"; return r; }).ToList());
+        foreach (var sec in w.Sections) t.Add(sec.Fields.Select(f => { var r = new Row(f); if (!edit) r["Is_Enable"] = "yes"; return r; }).ToList());
         t.Add(w.Stages.Select((x, i) => R("Group_ID", x.Id, "Group_Type", x.Type, "Current_Stage", i == si ? "1" : "0", "Group_Display_Name", x.Name)));
         t.Add(new[] { ("Approved_By", "Approved By", "TextBox", ""), ("Approved_Date", "Approved Date", "TextBox", ""), ("Approval_Status", "Status", "DropDownList", w.Statuses),
             ("Approval_Comments", "Comments", "TextBoxMultiLine", "") }.Select((a, i) => NewField(R("Field_ID", st.Id + "9" + i, "Field_Name", a.Item1, "Display_Name", a.Item2, "Field_Type", a.Item3, "Valid_Values", a.Item4))));
@@ -301,7 +301,7 @@ public static class Records
         string S(string k) => fv[k]?.ToString() ?? "";
         void Put(string names, string vals) { var v = Split(vals); var n = Split(names); for (int i = 0; i < n.Length; i++) if (Field(w, n[i]) is { } f) r.Values[n[i]] = In(f, v.ElementAtOrDefault(i), df); }
         var st = w.Stages[si]; var step = r.Steps[si]; var ap = Split(S("ApprovalValue"));
-        // Fields are editable only at the first stage (fielddetailv5 sends Is_Enable "no" elsewhere), so only there are values taken.
+        // Fields are editable only at the first stage (fielddetailv5 sends Is_Enable "yes", locked, elsewhere), so only there are values taken.
         if (st.Type == "initiate") { Put(S("MainSecFieldName"), S("MainSecFieldValue")); Put(S("LargeSecFieldName"), S("LargeSecFieldValue")); }
         var names = fv["OTMGridFieldName"] as JsonArray; var vals = fv["OTMGridval"] as JsonArray;
         foreach (var sec in w.Sections.Where(x => st.Type == "initiate" && x.Type == "otm" && x.Fields.Count > 0))

@@ -56,7 +56,8 @@ public static class St
         "Min_Range", "Max_Range", "Round_Off", "Is_Currency", "Currency", "Tooltip", "Unique", "Is_Encrypted", "Visible", "Table_No", "Formula", "Flag", "Value", "Operator",
         "Amount_Word", "Footer", "Alternate_Field", "Grid_Order", "Expression_Flag", "Expression_Child_Flag", "Expression_Formula", "Section_ID", "Section", "Section_Order",
         "Is_Multiline", "Count_Flag", "Column_Width", "External_DB", "Cumulative_Flag", "Cumulative_Field" };
-    static readonly Row FieldDefaults = new() { ["Mandatory"] = "no", ["Is_Enable"] = "yes", ["Max_Length"] = "100", ["Round_Off"] = "false", ["Is_Currency"] = "false",
+    // Is_Enable "yes" locks a field: every control builder of the form sets IsEnabled = !(Is_Enable == "yes").
+    static readonly Row FieldDefaults = new() { ["Mandatory"] = "no", ["Is_Enable"] = "no", ["Max_Length"] = "100", ["Round_Off"] = "false", ["Is_Currency"] = "false",
         ["Unique"] = "no", ["Is_Encrypted"] = "false", ["Visible"] = "1", ["Table_No"] = "1", ["Flag"] = "0", ["Footer"] = "0" };
 
     public static void Load(string path)
