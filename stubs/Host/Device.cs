@@ -86,7 +86,7 @@ namespace Host
         public string GetMD5Hash(string input) => Convert.ToHexString(MD5.HashData(Encoding.UTF8.GetBytes(input))).ToLowerInvariant();
         public Color GetNamedColor(string name) => Color.Default;
         public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
-        public IIsolatedStorageFile GetUserStoreForApplication() => null;
+        public IIsolatedStorageFile GetUserStoreForApplication() => new AppStore();
         // The browser is another app: the screen shows which address it was asked to open.
         public void OpenUriAction(Uri uri) => phone.ShowDialog("Browser", uri.ToString());
         public void QuitApplication() => Console.Error.WriteLine("host: the app asked to quit");
@@ -103,6 +103,22 @@ namespace Host
         {
             void Next() => Task.Delay(interval).ContinueWith(_ => loop.Post(__ => { if (callback()) Next(); }, null));
             Next();
+        }
+    }
+
+    // The app's own storage (the image cache of a URI image source): files under the app-data folder.
+    sealed class AppStore : IIsolatedStorageFile
+    {
+        static string P(string path) => Path.Combine(Hooks.AppData, "store", path);
+        public Task CreateDirectoryAsync(string path) { Directory.CreateDirectory(P(path)); return Task.CompletedTask; }
+        public Task<bool> GetDirectoryExistsAsync(string path) => Task.FromResult(Directory.Exists(P(path)));
+        public Task<bool> GetFileExistsAsync(string path) => Task.FromResult(File.Exists(P(path)));
+        public Task<DateTimeOffset> GetLastWriteTimeAsync(string path) => Task.FromResult<DateTimeOffset>(File.GetLastWriteTimeUtc(P(path)));
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access) => OpenFileAsync(path, mode, access, FileShare.Read);
+        public Task<Stream> OpenFileAsync(string path, FileMode mode, FileAccess access, FileShare share)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(P(path)));
+            return Task.FromResult<Stream>(new FileStream(P(path), mode, access, share));
         }
     }
 
