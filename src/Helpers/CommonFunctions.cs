@@ -675,7 +675,6 @@ namespace ZalriTix.Helpers
                     {
                         encryptor.Key = pdb.GetBytes(32);
                         encryptor.IV = pdb.GetBytes(16);
-                        encryptor.Padding = PaddingMode.None;
                         System.IO.MemoryStream processedStream = new System.IO.MemoryStream();
                         CryptoStream cs = new CryptoStream(processedStream, encryptor.CreateEncryptor(), CryptoStreamMode.Write);
                         int data;
@@ -705,7 +704,6 @@ namespace ZalriTix.Helpers
                     {
                         encryptor.Key = pdb.GetBytes(32);
                         encryptor.IV = pdb.GetBytes(16);
-                        encryptor.Padding = PaddingMode.None;
                         using (CryptoStream cs = new CryptoStream(new System.IO.FileStream(inputFilePath, FileMode.Open), encryptor.CreateDecryptor(), CryptoStreamMode.Read))
                         {
                             System.IO.FileStream swStreamWriter = new System.IO.FileStream(outputfilePath, FileMode.Create);

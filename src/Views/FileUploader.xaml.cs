@@ -189,36 +189,8 @@ namespace ZalriTix.Views
                         savedfilename = newfilename + "_" + commFunction.Randomgeneration() + "_Enc." + fileExt.ToString();
                         strAWSKey = "uploadedfiles/" + strClient.Trim() + "/" + savedfilename;
 
-                        using (System.Security.Cryptography.Aes aes = System.Security.Cryptography.Aes.Create())
-                        {
-                            using (System.Security.Cryptography.Rfc2898DeriveBytes pdb =
-                                new System.Security.Cryptography.Rfc2898DeriveBytes(EncKey,
-                                System.Text.Encoding.UTF8.GetBytes("<ENCRYPTION_SALT>")))
-                            {
-                                try
-                                {
-                                    aes.Key = pdb.GetBytes(32);
-                                    aes.IV = pdb.GetBytes(16);
-                                    aes.Padding = System.Security.Cryptography.PaddingMode.None;
-                                    MemoryStream Response = new MemoryStream();
-                                    using (System.Security.Cryptography.CryptoStream cs = new System.Security.Cryptography.CryptoStream(Response, aes.CreateEncryptor(), System.Security.Cryptography.CryptoStreamMode.Write))
-                                    {
-                                        int data;
-                                        while ((data = fileStream.ReadByte()) != -1)
-                                        {
-                                            cs.WriteByte((byte)data);
-                                        }
-
-                                        strUploadStatus = await UploadFile(strAWSKey, Response);
-                                    }
-                                }
-                                catch (Exception ex)
-                                {
-
-                                }
-                            }
-                        }
-
+                        // Encrypted with the key and salt that the download decrypts with, whole, from the start.
+                        strUploadStatus = await UploadFile(strAWSKey, commFunction.EncryptFileFromStream(EncKey, fileStream));
                     }
                     else
                         strUploadStatus = await UploadFile(strAWSKey, dataStreamToUpload);

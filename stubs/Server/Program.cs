@@ -32,4 +32,6 @@ app.MapGet("/stand-in/track", () => { lock (St.D) return Results.Json(St.D.Track
 app.MapGet("/stand-in/devices", () => { lock (St.D) return Results.Json(St.D.Devices.ToList(), St.Json); });
 
 External.Map(app);
+// Test-only: set one group setting of a workflow (e.g. File_Encryption), as the seed has no workflow that encrypts files.
+app.MapPost("/stand-in/setting/{wf}/{name}/{value}", (string wf, string name, string value) => { lock (St.D) { var w = St.W(wf); if (w == null) return Results.NotFound(); w.Settings[name] = value; return Results.Ok(); } });
 app.Run();
