@@ -158,13 +158,14 @@ namespace ZalriTix.Helpers
             {
                 
                 Boolean isDownloading = true;
+                IDownloadFile file = null;
                 await Task.Yield();
                
                 await Task.Run(() =>
                {
                    var downloadManager = CrossDownloadManager.Current;
 
-                   var file = downloadManager.CreateDownloadFile(FileURL);
+                   file = downloadManager.CreateDownloadFile(FileURL);
                    
                    downloadManager.PathNameForDownloadedFile = f => Path.Combine(Config.PathApp, FileName);
                    downloadManager.Start(file, true);
@@ -173,7 +174,7 @@ namespace ZalriTix.Helpers
                        isDownloading = IsDownloading(file);
 
                });
-                if (isDownloading == false) return "success";
+                if (file?.Status == DownloadFileStatus.COMPLETED) return "success";
                 else return "error";
                 
             }

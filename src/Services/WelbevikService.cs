@@ -720,11 +720,7 @@ namespace ZalriTix.Services
                 string url = amazonClient.GetPreSignedURL(request);
 
                 // The file is saved under strFileName. strFileID is not used by this method.
-                await commFunction.DownloadFileFromURI(url, strFileName);
-
-                // Reached only when DownloadFileFromURI completed without throwing. Any status
-                // checking it does happens inside that call.
-                return "success";
+                return await commFunction.DownloadFileFromURI(url, strFileName);
             }
             catch (Exception ex)
             {
