@@ -149,8 +149,8 @@ namespace ZalriTix.Views
 
 
                 string[] StrName = strFileName.Split('.');
-                string newfilename = StrName[0].ToString();
-                string fileExt = StrName[1].ToString();
+                string newfilename = strFileName.Substring(0, strFileName.LastIndexOf('.'));
+                string fileExt = StrName[StrName.Length - 1].ToString();
                 string savedfilename = newfilename + "_" + commFunction.Randomgeneration() + "." + fileExt.ToString();
                 string strAWSKey = "uploadedfiles/" + strClient.Trim() + "/" + savedfilename;
                 string strAWSKeyResize = "uploadedfiles/" + strClient.Trim() + "/resized/" + savedfilename;
