@@ -220,8 +220,8 @@ namespace ZalriTix.ViewModels
 
         /// <summary>
         /// The tree is walked from the tapped image up two parents. Children[0] is the preview
-        /// image, Children[1].Children[1].Children[1] is the delete icon, and Children[2] holds the
-        /// value label.
+        /// image, Children[1].Children[0] is the delete icon, and Children[2] holds the value
+        /// label.
         /// </summary>
         private async void DeleteImageInField_Tapped(object sender, EventArgs e)
         {
@@ -239,7 +239,7 @@ namespace ZalriTix.ViewModels
                 {
                     StackLayout ctrlParent = (StackLayout)(((StackLayout)((Image)sender).Parent).Parent);
                     (ctrlParent.Children[0] as Image).Source = "default_profile.png";
-                    Image imgSignatureDelete = (Image)((StackLayout)((StackLayout)ctrlParent.Children[1]).Children[1]).Children[1];
+                    Image imgSignatureDelete = (Image)((StackLayout)ctrlParent.Children[1]).Children[0];
                     ExtendedMaterialLabel _lblImageFile = (ExtendedMaterialLabel)ctrlParent.Children[2];
                     imgSignatureDelete.IsVisible = false;
                     _lblImageFile.Text = "";
