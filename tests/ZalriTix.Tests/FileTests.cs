@@ -101,9 +101,9 @@ public class FileTests : Job
         Assert.DoesNotContain("Archive", screen);
         Assert.Contains("\"File Quarterly Report.docx uploaded successfully\"", Do("tap Quarterly Report.docx"));
         // A picked file of a Microsoft user goes to their OneDrive and is attached as its link.
-        Assert.Contains("\"File notes.pdf uploaded successfully\"", Do("tap Pick file", "answer " + NewFile("notes.pdf", 100)));
-        Assert.Matches("alert \"Launcher\" \"http://[^\"]*/drive-files/o-\\d+/notes.pdf\"", Do("tap Go Back", "tap " + Down + " #4"));
-        Assert.Empty(Keys("uploadedfiles/demo/notes"));
+        Assert.Contains("\"File minutes.pdf uploaded successfully\"", Do("tap Pick file", "answer " + NewFile("minutes.pdf", 100)));
+        Assert.Matches("alert \"Launcher\" \"http://[^\"]*/drive-files/o-\\d+/minutes.pdf\"", Do("tap Go Back", "tap " + Down + " #4"));
+        Assert.Empty(Keys("uploadedfiles/demo/minutes"));
     }
 
     [Fact]
