@@ -158,13 +158,14 @@ namespace ZalriTix.Helpers
             {
                 
                 Boolean isDownloading = true;
+                IDownloadFile file = null;
                 await Task.Yield();
                
                 await Task.Run(() =>
                {
                    var downloadManager = CrossDownloadManager.Current;
 
-                   var file = downloadManager.CreateDownloadFile(FileURL);
+                   file = downloadManager.CreateDownloadFile(FileURL);
                    
                    downloadManager.PathNameForDownloadedFile = f => Path.Combine(Config.PathApp, FileName);
                    downloadManager.Start(file, true);
@@ -173,7 +174,7 @@ namespace ZalriTix.Helpers
                        isDownloading = IsDownloading(file);
 
                });
-                if (isDownloading == false) return "success";
+                if (file?.Status == DownloadFileStatus.COMPLETED) return "success";
                 else return "error";
                 
             }
@@ -675,7 +676,6 @@ namespace ZalriTix.Helpers
                     {
                         encryptor.Key = pdb.GetBytes(32);
                         encryptor.IV = pdb.GetBytes(16);
-                        encryptor.Padding = PaddingMode.None;
                         System.IO.MemoryStream processedStream = new System.IO.MemoryStream();
                         CryptoStream cs = new CryptoStream(processedStream, encryptor.CreateEncryptor(), CryptoStreamMode.Write);
                         int data;
@@ -705,7 +705,6 @@ namespace ZalriTix.Helpers
                     {
                         encryptor.Key = pdb.GetBytes(32);
                         encryptor.IV = pdb.GetBytes(16);
-                        encryptor.Padding = PaddingMode.None;
                         using (CryptoStream cs = new CryptoStream(new System.IO.FileStream(inputFilePath, FileMode.Open), encryptor.CreateDecryptor(), CryptoStreamMode.Read))
                         {
                             System.IO.FileStream swStreamWriter = new System.IO.FileStream(outputfilePath, FileMode.Create);

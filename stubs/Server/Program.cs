@@ -33,4 +33,6 @@ app.MapGet("/stand-in/devices", () => { lock (St.D) return Results.Json(St.D.Dev
 app.MapGet("/stand-in/record/{id}", (string id) => { lock (St.D) return St.Rec(id) is { } r ? Results.Json(new { r, comments = St.D.Comments.Where(c => c.Rec == r.Id).ToList() }, St.Json) : Results.NotFound(); });
 
 External.Map(app);
+// Test-only: set one group setting of a workflow (e.g. File_Encryption), as the seed has no workflow that encrypts files.
+app.MapPost("/stand-in/setting/{wf}/{name}/{value}", (string wf, string name, string value) => { lock (St.D) { var w = St.W(wf); if (w == null) return Results.NotFound(); w.Settings[name] = value; return Results.Ok(); } });
 app.Run();
