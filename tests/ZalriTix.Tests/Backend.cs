@@ -116,6 +116,14 @@ public abstract class Job : IDisposable
         return Phone.Screen;
     }
 
+    /// <summary>The test's own call marks demo paid; then a login from the start (or on the current start).</summary>
+    protected string LogIn(string user, string pwd, bool start = true)
+    {
+        Backend.MarkPaid("demo");
+        if (start) Start();
+        return Do("set txtClientID demo", $"set txtUsername {user}", $"set txtPwd {pwd}", "tap Login");
+    }
+
     /// <summary>Types each line in turn; returns the screen after the last one.</summary>
     protected string Do(params string[] lines)
     {

@@ -10,13 +10,6 @@ public class DashboardTests : Job
 {
     public DashboardTests(Backend backend) : base(backend) { }
 
-    string LogIn(string user, string pwd, bool start = true)
-    {
-        Backend.MarkPaid("demo");
-        if (start) Start();
-        return Do("set txtClientID demo", $"set txtUsername {user}", $"set txtPwd {pwd}", "tap Login");
-    }
-
     // The menu's item titles, in order.
     static string Items(string screen) => string.Join(",", Regex.Matches(screen[screen.IndexOf("-- menu --")..], "\n    label \"(.*)\"").Select(m => m.Groups[1].Value));
 

@@ -26,14 +26,7 @@ public class FileTests : Job
         return path;
     }
 
-    string SignIn(string user, string pwd)
-    {
-        Backend.MarkPaid("demo");
-        Start();
-        return Do("set txtClientID demo", "set txtUsername " + user, "set txtPwd " + pwd, "tap Login");
-    }
-
-    string NewLeaveRequest(string tab) { SignIn("admin", "Admin@123"); return Do("tap Workflows List", "tap Leave Request", "tap Add New", "tap " + tab); }
+    string NewLeaveRequest(string tab) { LogIn("admin", "Admin@123"); return Do("tap Workflows List", "tap Leave Request", "tap Add New", "tap " + tab); }
 
     byte[] S3(string key) => Backend.Http.GetByteArrayAsync(Backend.S3Url + "zalritix-us/" + key).Result;
     string[] Keys(string prefix) => Regex.Matches(Backend.Http.GetStringAsync(Backend.S3Url + "zalritix-us?prefix=" + prefix).Result, "<Key>(.*?)</Key>")
@@ -46,7 +39,7 @@ public class FileTests : Job
     {
         var v1 = Bytes(700);   // the seed's version 1 of itinerary.pdf, as stored in S3
         Backend.Http.PutAsync(Backend.S3Url + "zalritix-us/uploadedfiles/demo/itinerary_20261128101500000.pdf", new ByteArrayContent(v1)).Result.EnsureSuccessStatusCode();
-        SignIn("mary@demo.example", "Mary@123");
+        LogIn("mary@demo.example", "Mary@123");
         Do("tap 1001", "answer");
         var screen = Do("tap Files");
         Assert.Contains("\"itinerary.pdf\"", screen);

@@ -12,9 +12,7 @@ public class NotifyTests : Job
 
     void LogInMary()
     {
-        Backend.MarkPaid("demo");
-        Start();
-        Assert.Contains("== Dashboard ==", Do("set txtClientID demo", "set txtUsername mary@demo.example", "set txtPwd Mary@123", "tap Login"));
+        Assert.Contains("== Dashboard ==", LogIn("mary@demo.example", "Mary@123"));
     }
 
     [Fact]

@@ -8,13 +8,6 @@ public abstract class FormJob : Job
 {
     protected FormJob(Backend backend) : base(backend) { }
 
-    protected string LogIn(string user, string pwd)
-    {
-        Backend.MarkPaid("demo");
-        Start();
-        return Do("set txtClientID demo", $"set txtUsername {user}", $"set txtPwd {pwd}", "tap Login");
-    }
-
     protected JsonElement Record(int id) => JsonDocument.Parse(Backend.Get("stand-in/record/" + id)).RootElement;
     protected static string Value(JsonElement rec, string field) => rec.GetProperty("r").GetProperty("Values").GetProperty(field).GetString();
     protected static JsonElement Step(JsonElement rec, int i) => rec.GetProperty("r").GetProperty("Steps")[i];

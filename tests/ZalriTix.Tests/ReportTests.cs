@@ -12,13 +12,6 @@ public class ReportTests : Job
 
     const string NoData = "We found no data matching your query. Try adding less filters and search again.";
 
-    void Login(string user = "admin", string pwd = "Admin@123")
-    {
-        Backend.MarkPaid("demo");
-        Start();
-        Do("set txtClientID demo", "set txtUsername " + user, "set txtPwd " + pwd, "tap Login");
-    }
-
     // The text of the shared sheet: the file the Share dialog names, downloaded into the app's data folder.
     string Shared(string screen)
     {
@@ -31,7 +24,7 @@ public class ReportTests : Job
     [Fact]
     public void TableReportFiltersAndSharesAsExcel()
     {
-        Login();
+        LogIn("admin", "Admin@123");
         var list = Do("tap Reports");
         Assert.Contains("- label \"Leave Register\"\n    label \"Leave Request\"\n    label \"All leave requests\"", list);
         var popup = Do("tap Leave Register");
@@ -48,7 +41,7 @@ public class ReportTests : Job
     [Fact]
     public void SystemReportRunsThenSharesThenRunsAgain()
     {
-        Login();
+        LogIn("admin", "Admin@123");
         var popup = Do("tap Reports", "tap System Reports", "tap Pending Requests", "set ddlWorkflows Leave Request");
         Assert.Contains("picker ddlUsers \"\" title=\"User\" items=\"All|admin|john|mary@demo.example|sam\"", popup);
         var screen = Do("set ddlUsers mary@demo.example", "tap Search");
@@ -63,7 +56,7 @@ public class ReportTests : Job
     [Fact]
     public void EachSystemReportAnswersFromTheStoredRecords()
     {
-        Login();
+        LogIn("admin", "Admin@123");
         Do("tap Reports", "tap System Reports");
         foreach (var (report, lines, shows) in new[]
         {
@@ -84,7 +77,7 @@ public class ReportTests : Job
     [Fact]
     public void ReportWithoutFiltersRunsAndNoMatchSaysSo()
     {
-        Login();
+        LogIn("admin", "Admin@123");
         var screen = Do("tap Reports", "tap Employee Directory", "tap Search");
         Assert.Contains("web \"ID | Employee No | Employee Name | Department | Stage | Initiator | 1101 | E001 | Ada Admin | HR | Employees | admin | 1102 |", screen);
         screen = Do("back", "tap Leave Register", "set Employee_Name nobody", "tap Search");
@@ -95,7 +88,7 @@ public class ReportTests : Job
     [Fact]
     public void DateFiltersGoAsMonthFirstWhateverTheUsersFormat()
     {
-        Login("john", "John@123"); // dd/mm/yyyy
+        LogIn("john", "John@123"); // dd/mm/yyyy
         var screen = Do("tap Reports", "tap Leave Register", "set From_Date_Start 2026-11-15", "set From_Date_End 2026-12-02", "tap Search");
         Assert.Contains("label \" From Date - 11/15/2026, From Date - 12/02/2026\"", screen);
         Assert.Contains("| 1001 | John Doe | IT | Casual | 01/12/2026 |", screen);

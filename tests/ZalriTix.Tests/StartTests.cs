@@ -19,9 +19,7 @@ public class StartTests : Job
     [Fact]
     public void StoredSessionOpensTheMasterPage()
     {
-        Backend.MarkPaid("demo");
-        Start();
-        Assert.Contains("== Dashboard ==", Do("set txtClientID demo", "set txtUsername admin", "set txtPwd Admin@123", "tap Login"));
+        Assert.Contains("== Dashboard ==", LogIn("admin", "Admin@123"));
         var screen = Start();
         Assert.Contains("== Dashboard ==", screen);
         Assert.Contains("label lblLogedinUserName \"Ada Admin\"", screen);

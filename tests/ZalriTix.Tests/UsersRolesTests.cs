@@ -11,12 +11,7 @@ public class UsersRolesTests : Job
     const string Trash = "\uf2ed";
     public UsersRolesTests(Backend backend) : base(backend) { }
 
-    string Admin()
-    {
-        Backend.MarkPaid("demo");
-        Start();
-        return Do("set txtClientID demo", "set txtUsername admin", "set txtPwd Admin@123", "tap Login");
-    }
+    string Admin() => LogIn("admin", "Admin@123");
 
     /// <summary>The backend's own answer to one of the app's calls, as admin of demo.</summary>
     JsonNode Api(string name, object body = null)
@@ -185,9 +180,7 @@ public class UsersRolesTests : Job
     [Fact]
     public void OnlyAdminsAreOfferedUsersAndRoles()
     {
-        Backend.MarkPaid("demo");
-        Start();
-        var screen = Do("set txtClientID demo", "set txtUsername john", "set txtPwd John@123", "tap Login");
+        var screen = LogIn("john", "John@123");
         Assert.Contains("label \"Reports\"", screen);
         Assert.DoesNotContain("label \"Users\"", screen);
         Assert.DoesNotContain("label \"Roles\"", screen);

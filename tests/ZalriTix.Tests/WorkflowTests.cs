@@ -12,9 +12,7 @@ public class WorkflowTests : Job
     // Signs in to the paid demo client and opens the Workflows List.
     string Workflows(string user = "admin", string pwd = "Admin@123")
     {
-        Backend.MarkPaid("demo");
-        Start();
-        Do("set txtClientID demo", "set txtUsername " + user, "set txtPwd " + pwd, "tap Login");
+        LogIn(user, pwd);
         return Do("tap Workflows List");
     }
 
