@@ -474,6 +474,7 @@ namespace ZalriTix.ViewModels
                                                 {
                                                     ((ExtendedMaterialTextField)cflowfns.FindElementByFieldInOTM(fld.Field_Name, otmID - 1, 0, AllTblControls, AllSectionControls)).TextUpdated += delegate (object s, EventArgs e)
                                                     {
+                                                        FooterHandler(fld.Field_Name, fld.Field_Name + " Total", fld.Alternate_Field);
                                                     };
                                                 }
 
@@ -489,8 +490,13 @@ namespace ZalriTix.ViewModels
                                     }
                                     if (!this.IsAddNew)
                                     {
-                                        MainThread.BeginInvokeOnMainThread(() =>
+                                        // The stored rows after the first get the handlers that Add New gives a row.
+                                        int tblIndex = i;
+                                        MainThread.BeginInvokeOnMainThread(async () =>
                                         {
+                                            for (int rowIndex = 1; rowIndex < AllTblControls[otmID - 1].Count; rowIndex++)
+                                                await ValidationOTMByIndex(tblIndex, otmID, rowIndex);
+                                            FooterCalculationOnTable("", otmID, true);
                                         });
 
                                     }

@@ -91,6 +91,18 @@ public class FormRulesTests : FormJob
     }
 
     [Fact]
+    public void TableTotalFollowsEveryRowOfANewAndOfAnOpenedRequest()
+    {
+        NewForm("Leave Request", "Tables");
+        Assert.Contains("G1_Amount Total \"40.00\"", Do("tap Expenses", "set G1_Item Taxi", "set G1_Amount 40"));
+        var s = Do("tap Add New", "set G1_Item#2 Hotel", "set G1_Amount#2 110.5", "tap Save as Draft", "tap OK", "tap 5001", "tap Details", "tap Tables", "tap Expenses");
+        Assert.Contains("G1_Amount Total \"150.50\"", s);
+        Assert.Contains("G1_Amount Total \"100.00\"", Do("set G1_Amount#2 60"));
+        Do("tap Save as Draft");
+        Assert.Equal("100.00", Value(Record(5001), "Expenses_Total"));
+    }
+
+    [Fact]
     public void UniqueValuesAreCheckedAcrossRecordsAndTableRows()
     {
         NewForm("Leave Request", "Employee Details");
