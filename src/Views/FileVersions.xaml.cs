@@ -69,7 +69,7 @@ namespace ZalriTix.Views
                             // attachment list, so the attachments view also stops showing the
                             // deleted version.
                             AttFileVersions.Remove(att);
-                            vm.Attach.Remove(att);
+                            vm.Attach.Remove(vm.Attach.FirstOrDefault(a => a.File_ID == att.File_ID));
                         }
                     }
                 }

@@ -128,7 +128,8 @@ namespace Host
                 Label => "label", Button => "button", ImageButton => "imagebutton", Entry => "entry", Editor => "editor",
                 SearchBar => "searchbar", Picker => "picker", DatePicker => "date", TimePicker => "time", Switch => "switch",
                 CheckBox => "checkbox", ListView or ItemsView => "list", TextCell => "cell", SwitchCell => "switchcell",
-                EntryCell => "entrycell", ActivityIndicator { IsRunning: true } => "busy", WebView => "web", _ => null,
+                EntryCell => "entrycell", ActivityIndicator { IsRunning: true } => "busy", WebView => "web",
+                Image { Source: UriImageSource } => "image", _ => null,
             };
             text ??= e switch
             {

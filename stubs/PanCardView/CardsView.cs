@@ -1,5 +1,6 @@
 // Stands in for the CardsView package (PanCardView): a view that shows the card built from
-// ItemTemplate for the item at SelectedIndex, followed by its child views (the indicators).
+// ItemTemplate for the item at SelectedIndex (a cover flow: every card), followed by its child
+// views (the indicators).
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -34,12 +35,14 @@ namespace PanCardView
         {
             var stack = new StackLayout();
             var items = ItemsSource;
-            if (ItemTemplate != null && items != null && SelectedIndex >= 0 && SelectedIndex < items.Count)
-            {
-                var card = (View)ItemTemplate.CreateContent();
-                card.BindingContext = items[SelectedIndex];
-                stack.Children.Add(card);
-            }
+            // A cover flow shows the cards beside the current one as well.
+            for (int i = 0; ItemTemplate != null && items != null && i < items.Count; i++)
+                if (i == SelectedIndex || this is CoverFlowView)
+                {
+                    var card = (View)ItemTemplate.CreateContent();
+                    card.BindingContext = items[i];
+                    stack.Children.Add(card);
+                }
             foreach (var child in Children) stack.Children.Add(child);
             Content = stack;
         }

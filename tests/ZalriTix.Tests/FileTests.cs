@@ -192,5 +192,8 @@ public class FileTests : Job
         screen = Do("tap Go Back");
         Assert.Single(Regex.Matches(screen, "\"my_report.v2.pdf\""));
         Assert.Matches("\"my_report.v2.pdf\"\\s+label \"2\"[^=]*label \"1\"", Do("tap " + History + " #2"));
+        // Deleting the older version leaves the file's card; deleting the newest one takes it off the Files tab.
+        Assert.Contains("\"my_report.v2.pdf\"", Do("tap " + Trash + " #2", "answer Yes, Delete", "answer Got It", "tap Go Back"));
+        Assert.DoesNotContain("my_report.v2.pdf", Do("tap " + History + " #2", "tap " + Trash, "answer Yes, Delete", "answer Got It", "tap Go Back"));
     }
 }

@@ -150,7 +150,10 @@ public class WorkflowTests : Job
     public void ImportingATemplateTwiceFails()
     {
         Workflows();
-        Do("tap Add Workflow", "tap Leave Management", "tap Use this Workflow");
+        var preview = Do("tap Add Workflow", "tap Leave Management");
+        Assert.Contains("image \"https://s3.amazonaws.com/assets.templates.example/TemplateImages/LeaveManagement_FL1.jpg\"\n"
+            + "image \"https://s3.amazonaws.com/assets.templates.example/TemplateImages/LeaveManagement_FI1.jpg\"", preview);
+        Do("tap Use this Workflow");
         Assert.Contains("== (ViewTemplate) ==", Do("answer Cancel"));
         Assert.Contains("alert \"Welbevik\" \"Unable to install the app. Please try again later.\"", Do("tap Use this Workflow"));
         Assert.Single(Post("getallworkflowlookuplist").Split("Disp_Name\\\":\\\"Leave Management").Skip(1));
