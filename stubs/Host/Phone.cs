@@ -240,6 +240,14 @@ namespace Host
                         && !DateTime.TryParse(value, out date)) return $"error: not a date \"{value}\"";
                     set = () => d.Date = date;
                     break;
+                case SignaturePad.Forms.SignaturePadView pad:
+                    // Strokes of x,y points, separated by ";": "20,20 120,60 ; 30,80 90,80".
+                    var strokes = value.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
+                        .Select(st => st.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(pt => pt.Split(',')).ToList()).ToList();
+                    if (strokes.SelectMany(st => st).Any(xy => xy.Length != 2 || !xy.All(c => double.TryParse(c, NumberStyles.Float, CultureInfo.InvariantCulture, out _))))
+                        return $"error: not strokes of x,y points \"{value}\"";
+                    set = () => pad.Strokes = strokes.Select(st => st.Select(xy => new Point(double.Parse(xy[0], CultureInfo.InvariantCulture), double.Parse(xy[1], CultureInfo.InvariantCulture))).ToList()).ToList();
+                    break;
                 case TimePicker t:
                     if (!TimeSpan.TryParse(value, CultureInfo.InvariantCulture, out var time)) return $"error: not a time \"{value}\"";
                     set = () => t.Time = time;
@@ -257,7 +265,7 @@ namespace Host
         }
 
         // What a user can change: pickers, switches and check boxes, and views taking typed text.
-        static bool Settable(Node n) => n.El is Picker or DatePicker or TimePicker
+        static bool Settable(Node n) => n.El is Picker or DatePicker or TimePicker or SignaturePad.Forms.SignaturePadView
             || n.El is View and not (Label or Button or ImageButton) && (StateProp(n.El) != null || TextProp(n.El) != null);
         static PropertyInfo StateProp(Element e) =>
             States.Select(s => e.GetType().GetProperties().FirstOrDefault(p => p.Name == s)).FirstOrDefault(p => p?.PropertyType == typeof(bool) && p.CanWrite);

@@ -44,15 +44,16 @@ namespace Host
         public Task<List<Address>> GetAddressesForPositionAsync(Position position) => Task.FromResult(new List<Address>());
     }
 
-    // The store stand-in: the installed version is the newest one.
+    // The store stand-in: the newest version is the setting ZALRITIX_STORE_VERSION, else the installed one.
     class LatestVersion : ILatestVersion
     {
         readonly Phone phone;
         public LatestVersion(Phone phone) => this.phone = phone;
         public string InstalledVersionNumber => AppInfo.VersionString;
-        public Task<bool> IsUsingLatestVersion() => Task.FromResult(true);
-        public Task<string> GetLatestVersionNumber() => Task.FromResult(InstalledVersionNumber);
-        public Task<string> GetLatestVersionNumber(string appName) => Task.FromResult(InstalledVersionNumber);
+        string Newest => Environment.GetEnvironmentVariable("ZALRITIX_STORE_VERSION") is { Length: > 0 } v ? v : InstalledVersionNumber;
+        public Task<bool> IsUsingLatestVersion() => Task.FromResult(Newest == InstalledVersionNumber);
+        public Task<string> GetLatestVersionNumber() => Task.FromResult(Newest);
+        public Task<string> GetLatestVersionNumber(string appName) => Task.FromResult(Newest);
         public Task OpenAppInStore() => OpenAppInStore("ZalriTix");
         public Task OpenAppInStore(string appName) { phone.ShowDialog("Store", appName); return Task.CompletedTask; }
     }

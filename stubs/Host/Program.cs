@@ -1,6 +1,7 @@
 // Stands in for the phone: the program's start. Typed commands come from standard input, one a line,
 // and each answer (the screen, or a one-line error) goes to standard output.
-//   set <element> <value>   text, picker item, date yyyy-MM-dd, time HH:mm, switch/check box on|off
+//   set <element> <value>   text, picker item, date yyyy-MM-dd, time HH:mm, switch/check box on|off,
+//                           signature pad strokes of x,y points separated by ";" (20,20 120,60 ; 30,80 90,80)
 //   tap <element>           button, tap gesture, toolbar/menu item, list item, tab, a list (pull to refresh),
 //                           a search bar (its search key)
 //   answer [<text>]         the latest dialog: a button's text, an option, a prompt's text; none = cancel

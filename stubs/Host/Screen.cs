@@ -129,7 +129,7 @@ namespace Host
                 SearchBar => "searchbar", Picker => "picker", DatePicker => "date", TimePicker => "time", Switch => "switch",
                 CheckBox => "checkbox", ListView or ItemsView => "list", TextCell => "cell", SwitchCell => "switchcell",
                 EntryCell => "entrycell", ActivityIndicator { IsRunning: true } => "busy", WebView => "web",
-                Image { Source: UriImageSource } => "image", _ => null,
+                Image { Source: UriImageSource } => "image", SignaturePad.Forms.SignaturePadView => "signaturepad", _ => null,
             };
             text ??= e switch
             {
@@ -168,6 +168,7 @@ namespace Host
                     break;
                 case Entry { IsPassword: true }: line.Append(" password"); break;
                 case View when Prop(e, "InputType")?.ToString() == "Password": line.Append(" password"); break;
+                case SignaturePad.Forms.SignaturePadView pad: line.Append(" strokes=").Append(pad.Strokes.Count()); break;
                 case ListView lv:
                     if (lv.IsPullToRefreshEnabled) line.Append(" refresh");
                     if (lv.IsRefreshing) line.Append(" refreshing");

@@ -1,7 +1,5 @@
 using System.Text.RegularExpressions;
-using Xamarin.Forms;
 using Xunit;
-using ZalriTix.Interfaces;
 
 namespace ZalriTix.Tests;
 
@@ -72,23 +70,16 @@ public class DashboardTests : Job
     public void NewVersionIsOfferedThroughTheStore()
     {
         Assert.DoesNotContain("New Version", LogIn("admin", "Admin@123"));
-        Phone.Stop();
-        Phone = new Host.Phone();
-        Phone.Register = p => { Host.Hooks.RegisterServices(p); DependencyService.RegisterSingleton<ILatestVersion>(new NewerStore()); };
-        Phone.Start(Host.Hooks.CreateApp);
-        Assert.Contains("alert \"New Version\" \"There is a new version of Zalritix available. Would you like to update now?\" [Yes] [Remind me later]", Phone.Screen);
-        Assert.Contains("alert \"Launcher\" \"https://play.google.com/store/apps/details?id=YOUR_PACKAGE_NAME\"", Do("answer Yes"));
-    }
-
-    // A store whose newest version is not the installed one.
-    class NewerStore : ILatestVersion
-    {
-        public string InstalledVersionNumber => "1.0.0";
-        public Task<bool> IsUsingLatestVersion() => Task.FromResult(false);
-        public Task<string> GetLatestVersionNumber() => Task.FromResult("2.0.0");
-        public Task<string> GetLatestVersionNumber(string appName) => GetLatestVersionNumber();
-        public Task OpenAppInStore() => Task.CompletedTask;
-        public Task OpenAppInStore(string appName) => Task.CompletedTask;
+        // The store stand-in's newest version, above the installed 1.0.0.
+        Environment.SetEnvironmentVariable("ZALRITIX_STORE_VERSION", "2.0.0");
+        try
+        {
+            Assert.Contains("alert \"New Version\" \"There is a new version of Zalritix available. Would you like to update now?\" [Yes] [Remind me later]", Start());
+            Assert.DoesNotContain("-- dialog --", Do("answer Remind me later"));
+            Start();
+            Assert.Contains("alert \"Launcher\" \"https://play.google.com/store/apps/details?id=YOUR_PACKAGE_NAME\"", Do("answer Yes"));
+        }
+        finally { Environment.SetEnvironmentVariable("ZALRITIX_STORE_VERSION", null); }
     }
 
     [Fact]

@@ -120,9 +120,8 @@ public class FileTests : Job
         Assert.Contains("\"You are attempting to delete an image. Do you really want to delete this image file?\"", Do("tap ic_delete_red.png"));
         Assert.DoesNotContain("ic_delete_red.png", Do("answer Yes, Delete"));
 
-        Assert.Contains("== (SignaturePage) ==", Do("tap " + Sign));
-        var pad = (SignaturePad.Forms.SignaturePadView)Phone.App.NavigationProxy.ModalStack.Last().FindByName("SignPad");
-        pad.Strokes = [[new(20, 20), new(120, 60)]];
+        Assert.Contains("signaturepad SignPad strokes=0", Do("tap " + Sign));
+        Assert.Contains("signaturepad SignPad strokes=1", Do("set SignPad 20,20 120,60"));
         Assert.DoesNotContain("SignaturePage", Do("tap Save"));
         var png = S3(Assert.Single(Keys("uploadedfiles/demo/Signature_admin_")));
         var pixels = new MemoryStream();
