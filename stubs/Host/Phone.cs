@@ -243,10 +243,11 @@ namespace Host
                 case SignaturePad.Forms.SignaturePadView pad:
                     // Strokes of x,y points, separated by ";": "20,20 120,60 ; 30,80 90,80".
                     var strokes = value.Split(';', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
-                        .Select(st => st.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(pt => pt.Split(',')).ToList()).ToList();
-                    if (strokes.SelectMany(st => st).Any(xy => xy.Length != 2 || !xy.All(c => double.TryParse(c, NumberStyles.Float, CultureInfo.InvariantCulture, out _))))
+                        .Select(st => st.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(pt => pt.Split(',')
+                            .Select(c => double.TryParse(c, NumberStyles.Float, CultureInfo.InvariantCulture, out var d) ? d : (double?)null).ToList()).ToList()).ToList();
+                    if (strokes.SelectMany(st => st).Any(xy => xy.Count != 2 || xy.Contains(null)))
                         return $"error: not strokes of x,y points \"{value}\"";
-                    set = () => pad.Strokes = strokes.Select(st => st.Select(xy => new Point(double.Parse(xy[0], CultureInfo.InvariantCulture), double.Parse(xy[1], CultureInfo.InvariantCulture))).ToList()).ToList();
+                    set = () => pad.Strokes = strokes.Select(st => st.Select(xy => new Point(xy[0].Value, xy[1].Value)).ToList()).ToList();
                     break;
                 case TimePicker t:
                     if (!TimeSpan.TryParse(value, CultureInfo.InvariantCulture, out var time)) return $"error: not a time \"{value}\"";

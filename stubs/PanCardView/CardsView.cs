@@ -36,13 +36,13 @@ namespace PanCardView
             var stack = new StackLayout();
             var items = ItemsSource;
             // A cover flow shows the cards beside the current one as well.
-            for (int i = 0; ItemTemplate != null && items != null && i < items.Count; i++)
-                if (i == SelectedIndex || this is CoverFlowView)
-                {
-                    var card = (View)ItemTemplate.CreateContent();
-                    card.BindingContext = items[i];
-                    stack.Children.Add(card);
-                }
+            for (int i = 0; ItemTemplate != null && i < (items?.Count ?? 0); i++)
+            {
+                if (i != SelectedIndex && this is not CoverFlowView) continue;
+                var card = (View)ItemTemplate.CreateContent();
+                card.BindingContext = items[i];
+                stack.Children.Add(card);
+            }
             foreach (var child in Children) stack.Children.Add(child);
             Content = stack;
         }
