@@ -1,5 +1,6 @@
 using ZalriTix.CustomControls;
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using XF.Material.Forms;
 using ZalriTix.Helpers;
@@ -25,10 +26,10 @@ namespace ZalriTix.Behaviors
         const string alphabetSpecialCharRegex = @"^[A-Za-z!@#$*~ ]*$";
         const string numberSpecialCharRegex = @"^[0-9!@#$*~ ]*$";
         /// <summary>
-        /// Matches dotted IPv4 with each octet from 0 to 255. During typing a partial address like
-        /// "192." does not match, so its last character is removed.
+        /// Matches dotted IPv4 with each octet from 0 to 255, and any partial address on the way to
+        /// one, so input like "192." passes while typing.
         /// </summary>
-        const string ipAddressRegex = @"^((25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.){3}(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)$";
+        const string ipAddressRegex = @"^((25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)\.){0,3}(25[0-5]|2[0-4][0-9]|[01]?[0-9][0-9]?)?$";
 
         readonly CommonFunctions commFunction = new CommonFunctions();
         protected override void OnAttachedTo(ExtendedMaterialTextField bindable)
@@ -70,19 +71,24 @@ namespace ZalriTix.Behaviors
                         decimalPlaces = 0;
 
                     if (decimalPlaces != 0)
-                        value = commFunction.ConvertStringToDecimal(txt.Text, decimalPlaces, txt.IsRoundoff);
+                        value = decimal.TryParse(txt.Text, NumberStyles.Any, new NumberFormatInfo { NumberDecimalSeparator = "." }, out _)
+                            ? commFunction.ConvertStringToDecimal(txt.Text, decimalPlaces, txt.IsRoundoff) : "Invalid";
                     else
                         value = txt.Text;
 
-                    // "Invalid" is the sentinel that ConvertStringToDecimal returns when the text
-                    // cannot be formatted.
+                    // "Invalid" marks decimal text that cannot be read as a number.
                     if (value == "Invalid")
                     {
                         txt.TextColor = Color.Red;
+                        txt.IsValid = false;
                         txt.HasError = true;
                         txt.ErrorText = "Invalid Input";
                     }
-                    else txt.Text = value;
+                    else
+                    {
+                        txt.TextColor = Color.Default;
+                        txt.Text = value;
+                    }
                 }
 
             }

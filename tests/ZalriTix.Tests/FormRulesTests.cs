@@ -23,6 +23,9 @@ public class FormRulesTests : FormJob
         Assert.Contains("Allowance \"12.50\" placeholder=\"0.00\"\n", Do("set Allowance 12.5"));
         Assert.Contains("Allowance \"20,000.00\" placeholder=\"0.00\" error=\"Invalid Input\"", Do("set Allowance 20000"));
         Assert.Contains("Email \"ada@\" placeholder=\"Enter Value\" error=\"Invalid Email\"", Do("set Email ada@"));
+        Assert.Contains("G1_Amount \"1.2.3\" placeholder=\"0.00\" error=\"Invalid Input\"", Do("tap Tables", "tap Expenses", "set G1_Amount 1.2.3"));
+        Assert.Contains("G1_Amount \"12.00\" placeholder=\"0.00\"\n", Do("set G1_Amount 12"));
+        Do("tap Expenses", "tap Sections");
         // A value out of its range blocks the submit like a missing one.
         Assert.Contains("Please fill all mandatory fields.", Do("set Email ada@demo.example", "tap Casual", "set From_Date 2026-12-01",
             "set To_Date 2026-12-02", "set Reason Trip", "tap Tables", "tap Expenses", "set G1_Item Taxi", "tap Submit"));
