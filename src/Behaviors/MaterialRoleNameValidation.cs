@@ -25,9 +25,9 @@ namespace ZalriTix.Behaviors
             {
                 isValid = Regex.IsMatch(e.NewTextValue, alphanNumRegex, RegexOptions.IgnoreCase, TimeSpan.FromMilliseconds(250));
 
-                // Spaces are stripped before cutting, but the cut length comes from the unstripped
-                // text. This can throw, and the catch then treats the text as valid.
-                if (!isValid) ((MaterialTextField)sender).Text = e.NewTextValue.Replace(" ", "").Substring(0, e.NewTextValue.Length > 0 ? e.NewTextValue.Length - 1 : 0);
+                // Spaces are stripped before cutting, and the cut length is capped at the length
+                // of the stripped text.
+                if (!isValid) ((MaterialTextField)sender).Text = e.NewTextValue.Replace(" ", "").Substring(0, Math.Min(e.NewTextValue.Replace(" ", "").Length, e.NewTextValue.Length > 0 ? e.NewTextValue.Length - 1 : 0));
             }
             catch (Exception ex)
             {

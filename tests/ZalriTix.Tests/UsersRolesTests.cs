@@ -169,7 +169,8 @@ public class UsersRolesTests : Job
     public void RoleNameKeepsLettersDigitsUnderscoreAndACancelledDeleteKeepsTheRole()
     {
         Admin();
-        Assert.Contains("materialtextfield \"QualityTeam\"", Do("tap Roles", "tap Add Role", "set Enter Role Name Quality Team!"));
+        Assert.Contains("materialtextfield \"FieldOpsTeam\"", Do("tap Roles", "tap Add Role", "set Enter Role Name Field Ops Team"));
+        Assert.Contains("materialtextfield \"QualityTeam\"", Do("set Enter Role Name Quality Team!"));
         Do("tap Add Role", "answer OK");
         Assert.Contains(Api("getallroleslist").AsArray(), r => (string)r["Roles"] == "QualityTeam");
         Do($"tap {Trash}#3", "answer Cancel");
