@@ -65,6 +65,8 @@ namespace ZalriTix.CustomControls
         /// </summary>
         private void PopulateList()
         {
+            _layout.Children.Clear();
+
             if (ItemsSource == null)
                 return;
 
