@@ -92,7 +92,7 @@ namespace ZalriTix.CustomControls
 				// A null or the 1900 sentinel is never stored here, so the empty state comes only
 				// from the default value. An equal value is skipped, which stops the NullableDate
 				// and Date handlers from calling each other without end.
-				if (value != NullableDate && value != DateTime.ParseExact("01/01/1900", Format, null))
+				if (value != NullableDate && value != DateTime.ParseExact("01/01/1900", Format, CultureInfo.InvariantCulture))
 				{
 					SetValue(NullableDateProperty, value);
 					UpdateDate();
@@ -175,7 +175,7 @@ namespace ZalriTix.CustomControls
 					// placeholder. The round trip through Format cuts off any part of the date
 					// that Format does not show.
 					if (!NullableDate.HasValue)
-						Date = DateTime.ParseExact(DateTime.Now.Date.ToString(Format), Format, CultureInfo.InvariantCulture);
+						Date = DateTime.ParseExact(DateTime.Now.Date.ToString(Format, CultureInfo.InvariantCulture), Format, CultureInfo.InvariantCulture);
 				}
 				else
 				{
@@ -199,7 +199,7 @@ namespace ZalriTix.CustomControls
 					// Date and NullableDate echo each other: this write raises the Date branch
 					// above, which writes NullableDate back and stops at the equality check in the
 					// setter.
-					Date = DateTime.ParseExact(NullableDate.Value.ToString(Format), Format, CultureInfo.InvariantCulture);
+					Date = DateTime.ParseExact(NullableDate.Value.ToString(Format, CultureInfo.InvariantCulture), Format, CultureInfo.InvariantCulture);
 				}
 			}
 		}
@@ -215,7 +215,7 @@ namespace ZalriTix.CustomControls
 			{
 				// Formatting and parsing again keeps only what Format shows, so the stored Date
 				// equals what the user sees.
-				Date = DateTime.ParseExact(NullableDate.Value.ToString(Format), Format, CultureInfo.InvariantCulture);
+				Date = DateTime.ParseExact(NullableDate.Value.ToString(Format, CultureInfo.InvariantCulture), Format, CultureInfo.InvariantCulture);
 			}
 			else
 			{

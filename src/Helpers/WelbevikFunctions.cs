@@ -5,6 +5,7 @@ using ZalriTix.Models;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
@@ -545,9 +546,9 @@ namespace ZalriTix.Helpers
                 switch (strFormula.ToLower())
                 {
                     case "#today#" :
-                        // "#today#" uses the caller's format. With the default empty format the
-                        // result is the culture's general date and time.
-                        strDefVal = current.ToString(strFormat);
+                        // "#today#" uses the caller's format in the invariant culture. With the
+                        // default empty format the result is the general date and time.
+                        strDefVal = current.ToString(strFormat, CultureInfo.InvariantCulture);
                         break ;
 
                     case "#current time#":
@@ -1143,7 +1144,7 @@ namespace ZalriTix.Helpers
                     // A stored value is parsed with the form's date format, and a formula default
                     // is produced in that same format so it parses back. Parse failures are
                     // swallowed, leaving the date unset.
-                    returnobj.NullableDate = DateTime.ParseExact((strFieldValue.Length > 0 ? strFieldValue : (fDetails.Formula?.ToString().Length > 0 ? GetDefaultValueFromFormula(fDetails.Formula,DateFormat) : strFieldValue)), DateFormat, null);
+                    returnobj.NullableDate = DateTime.ParseExact((strFieldValue.Length > 0 ? strFieldValue : (fDetails.Formula?.ToString().Length > 0 ? GetDefaultValueFromFormula(fDetails.Formula,DateFormat) : strFieldValue)), DateFormat, CultureInfo.InvariantCulture);
                 }
                 catch { }
 

@@ -5,6 +5,7 @@ using ZalriTix.Helpers;
 using ZalriTix.Models;
 using Newtonsoft.Json;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.ComponentModel;
@@ -671,7 +672,7 @@ namespace ZalriTix.ViewModels
                                         // non-empty value must match DateFormat exactly.
                                         if (txt.Length > 0)
                                         {
-                                            ((ExtendedDatePicker)cntlObj).NullableDate = DateTime.ParseExact(txt, DateFormat, null);
+                                            ((ExtendedDatePicker)cntlObj).NullableDate = DateTime.ParseExact(txt, DateFormat, CultureInfo.InvariantCulture);
                                         }
                                         break;
                                     }

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using Xunit;
 
@@ -83,6 +84,30 @@ public class RecordFormTests : FormJob
         var rec = Record(1004);
         Assert.Equal(0, rec.GetProperty("r").GetProperty("Stage").GetInt32());
         Assert.Equal("Rejected", Step(rec, 1).GetProperty("Status").GetString());
+    }
+
+    [Fact]
+    public void APhoneInAnotherLanguageStoresDatesAndLocationsAsTheBackendReadsThem()
+    {
+        var culture = CultureInfo.DefaultThreadCurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            LogIn("admin", "Admin@123");
+            var s = Do("tap Workflows List", "tap Leave Request", "tap Add New", "tap Employee Details", "tap Casual", "set From_Date 2026-12-01",
+                "set To_Date 2026-12-04", "set Reason Trip home", "tap Tables", "tap Expenses", "set G1_Item Taxi", "set G1_Amount 40", "tap Submit");
+            Assert.Contains("label \"Request #5001 has been sent to Manager Approval.\"", s);
+            Assert.Equal("2026-12-04", Value(Record(5001), "To_Date"));
+
+            Do("tap OK", "tap Logout");
+            LogIn("mary@demo.example", "Mary@123", start: false);
+            Do("tap 1001", "answer 13.0827,80.2707", "tap Approvals", "tap Approved", "tap Submit");
+            Assert.Equal("13.0827,80.2707", Step(Record(1001), 1).GetProperty("Location").GetString());
+        }
+        finally
+        {
+            CultureInfo.DefaultThreadCurrentCulture = culture;
+        }
     }
 
     [Fact]
