@@ -228,9 +228,12 @@ namespace ZalriTix.CustomControls
 
             if (propertyName == TimePicker.TimeProperty.PropertyName)
             {
-                // Any change to Time fills NullableTime, so it returns to null only through an
-                // explicit assignment.
-                NullableTime = Time;
+                // Any change to Time, other than the midnight fallback shown for a null value, fills
+                // NullableTime, so it returns to null only through an explicit assignment.
+                if (!applyingNullFallback)
+                {
+                    NullableTime = Time;
+                }
             }
 
             if (propertyName == NullableTimeProperty.PropertyName)
@@ -242,6 +245,8 @@ namespace ZalriTix.CustomControls
                 }
             }
         }
+
+        private bool applyingNullFallback;
 
         void UpdateTime()
         {
@@ -262,7 +267,15 @@ namespace ZalriTix.CustomControls
                 timeSpan = max.TimeOfDay;
 
 
-                Time = timeSpan;
+                applyingNullFallback = true;
+                try
+                {
+                    Time = timeSpan;
+                }
+                finally
+                {
+                    applyingNullFallback = false;
+                }
             }
         }
     }
