@@ -67,7 +67,7 @@ namespace ZalriTix.Custom_Renderer
         public string Html { get; set; }
         #endregion
 
-        public TEditorHtmlView(string strHTMLText)
+        public TEditorHtmlView(string strHTMLText) : this()
         {
             this.Orientation = StackOrientation.Vertical;
 
@@ -81,7 +81,7 @@ namespace ZalriTix.Custom_Renderer
                 IsRequired = this.IsRequired,
                 Command = new Command(async (obj) =>
                 {
-                    await ShowTEditor(strHTMLText);
+                    await ShowTEditor(_hiddenHTML.Text);
                 })
             });
 

@@ -26,6 +26,9 @@ public class RecordFormTests : FormJob
         var s = Do("tap Workflows List", "tap Leave Request", "tap Add New", "tap Employee Details");
         Assert.Contains("Employee_No \"E001\"", s);
         Assert.Contains("picker Department \"HR\"", s);
+        // The editor opens again on the text written last, not on the text the form was built with.
+        Assert.Contains("prompt \"HTML editor\" \"HTML text\" value=\"<p>One</p>\"", Do("tap Notes", "tap Open HTML Editor", "answer <p>One</p>", "tap Open HTML Editor"));
+        Do("answer");
         s = Do("set Employee_Name", "tap Submit");
         Assert.Contains("Employee_Name \"\" placeholder=\"Enter Value\" error=\"* Required\"", s);
         Assert.Contains("alert \"Welbevik Alert\" \"Please fill all mandatory fields.\"", s);
