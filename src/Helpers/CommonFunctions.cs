@@ -144,8 +144,7 @@ namespace ZalriTix.Helpers
                 {
                     var _sharedFileService = DependencyService.Get<ISharedFileService>();
                     var strFilePath = Path.Combine(Config.PathApp, strFileName);
-                    var strtype = strFileName.Split('.');
-                    _sharedFileService.ViewFile(strFileName, strFilePath, strtype[1].ToString());
+                    _sharedFileService.ViewFile(strFileName, strFilePath, Path.GetExtension(strFileName).TrimStart('.'));
                 });
             }
             catch (Exception ex)
@@ -448,7 +447,7 @@ namespace ZalriTix.Helpers
         {
             try
             {
-                return String.Format("{0:#,##0.##}", value);
+                return String.Format("{0:#,##0.##}", decimal.Parse(value, CultureInfo.InvariantCulture));
             }
             catch
             {
@@ -488,7 +487,7 @@ namespace ZalriTix.Helpers
 
                 if (strDecimal.Length > 0)
                 {
-                    var strout = remaining + "." + strDecimal.Substring(0, decimalPlace);
+                    var strout = remaining + "." + strDecimal.Substring(0, Math.Min(decimalPlace, strDecimal.Length));
                 }
 
                 return ConvertToDecimalPoint(strDataType, strValue);
