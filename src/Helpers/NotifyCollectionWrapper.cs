@@ -56,7 +56,7 @@ namespace ZalriTix.Helpers
                     break;
             }
 
-            Finished?.Invoke();
+            Device.BeginInvokeOnMainThread (() => Finished?.Invoke ());
         }
     }
 }
