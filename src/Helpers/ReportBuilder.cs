@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using Xamarin.Forms;
@@ -80,7 +81,7 @@ namespace ZalriTix.Helpers
                     strBuilder.Append("<tr>");
                     foreach (JProperty key in strItem.Properties())
                     {
-                        strBuilder.Append("<th>" + key.Name + "</th>");
+                        strBuilder.Append("<th>" + WebUtility.HtmlEncode(key.Name) + "</th>");
                         lstKeys.Add(key.Name);
                     }
                     strBuilder.Append("</tr>");
@@ -95,11 +96,11 @@ namespace ZalriTix.Helpers
                         {
                             if (commFunction.IsNumerOrDecimal(objRecDetails[i][strKey].ToString()))
                             {
-                                strBuilder.Append("<td class='int'>" + objRecDetails[i][strKey].ToString() + "</td>");
+                                strBuilder.Append("<td class='int'>" + WebUtility.HtmlEncode(objRecDetails[i][strKey].ToString()) + "</td>");
                             }
                             else
                             {
-                                strBuilder.Append("<td>" + objRecDetails[i][strKey].ToString() + "</td>");
+                                strBuilder.Append("<td>" + WebUtility.HtmlEncode(objRecDetails[i][strKey].ToString()) + "</td>");
                             }
                         }
                         strBuilder.Append("</tr>");

@@ -103,5 +103,7 @@ public class ReportTests : Job
             + "<tr><td class='int'>7</td><td>Laptop</td><td class='int'>2400.50</td><td>12/20/2026</td></tr>"
             + "<tr><td class='int'>8</td><td>Desk</td><td class='int'>-3</td><td></td></tr></tbody></table>", new ReportBuilder().BindTable(rows));
         Assert.Equal("", new ReportBuilder().BindTable(new JArray()));
+        Assert.Contains("<th>Item &amp; Size</th></tr></thead><tbody><tr><td>Nuts &amp; Bolts &lt;M6&gt;</td></tr>",
+            new ReportBuilder().BindTable(JArray.Parse("[{\"Item & Size\":\"Nuts & Bolts <M6>\"}]")));
     }
 }
