@@ -787,7 +787,7 @@ namespace ZalriTix.Helpers
                     IsRequired = fDetails.Mandatory.ToLower().Equals("yes"),
                     MinValue = fDetails.Min_Range,
                     MaxValue = fDetails.Max_Range,
-                    MaxLength = Convert.ToInt32(fDetails.Max_Length),
+                    MaxLength = string.IsNullOrEmpty(Convert.ToString(fDetails.Max_Length)) ? (int)MaterialTextField.MaxLengthProperty.DefaultValue : Convert.ToInt32(fDetails.Max_Length),
                     IsRoundoff = fDetails.Round_Off.ToString().ToLower() == "true" ? true: false,
                     TableNo = fDetails.Table_No,
                     IsVisible = fDetails.Visible?.ToLower() == "2" ? false: true
@@ -819,6 +819,7 @@ namespace ZalriTix.Helpers
                     newTextbox.InputType = MaterialTextFieldInputType.Password;
                     var eyeClick = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
                     eyeClick.Tapped += EncryptTextTailTapGesture_Tapped;
+                    txtEncImg.GestureRecognizers.Add(eyeClick);
                 }
 
                 returnobj.Children.Add(newTextbox);
@@ -883,7 +884,8 @@ namespace ZalriTix.Helpers
         }
 
         /// <summary>
-        /// The tapped label must sit three parents below the text field. Decrypting replaces the
+        /// The tapped label must share its parent layout with the text field, which is that
+        /// layout's first child. Decrypting replaces the
         /// masked text with plain text and clears EncryptedText, so a second tap decrypts an empty
         /// string.
         /// </summary>
@@ -891,7 +893,7 @@ namespace ZalriTix.Helpers
         {
             try
             {
-                var currFrame = ((((((MaterialLabel)sender).Parent as StackLayout).Parent as StackLayout).Parent) as ExtendedMaterialTextField);
+                var currFrame = (((MaterialLabel)sender).Parent as StackLayout).Children[0] as ExtendedMaterialTextField;
                 currFrame.Text = cryptographer.Decrypt(currFrame.EncryptedText);
                 currFrame.EncryptedText = "";
                 currFrame.InputType = MaterialTextFieldInputType.Default;
