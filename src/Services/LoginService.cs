@@ -319,7 +319,7 @@ namespace ZalriTix.Services
                         var responseBody = await response.Content.ReadAsStringAsync();
                         dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
-                        return json1;
+                        return json1?.ToString();
                     }
                     return "error";
                 }
@@ -360,7 +360,7 @@ namespace ZalriTix.Services
                         var responseBody = await response.Content.ReadAsStringAsync();
                         dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
-                        return json1;
+                        return json1?.ToString();
                     }
                     return "error";
                 }
@@ -510,7 +510,7 @@ namespace ZalriTix.Services
                         var responseBody = await response.Content.ReadAsStringAsync();
                         dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
-                        return json1;
+                        return json1?.ToString();
                     }
 
                     return "error";
@@ -552,7 +552,7 @@ namespace ZalriTix.Services
                         var responseBody = await response.Content.ReadAsStringAsync();
                         dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
-                        return json1;
+                        return json1?.ToString();
                     }
                     return "error";
                 }
@@ -599,7 +599,7 @@ namespace ZalriTix.Services
                         var responseBody = await response.Content.ReadAsStringAsync();
                         dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
-                        return json1;
+                        return json1?.ToString();
                     }
                     return "error";
                 }
