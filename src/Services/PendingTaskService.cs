@@ -46,11 +46,10 @@ namespace ZalriTix.Services
                     JObject jobj = new JObject
                     {
                         { "client", strClientID },
-                        { "username", strUsername }
+                        { "username", strUsername.ToLower() }
                     };
-                    // The key is derived only from the lower-cased user name, so "Alice" and
-                    // "alice" sign identically; the username field itself is sent in its original
-                    // case here.
+                    // The key is derived from the lower-cased user name, the same form the
+                    // username field is sent in.
                     jobj.Add("key", cryptographer.Encrypt(strUsername.ToLower(), Config.API));
 
                     var content = new StringContent(jobj.ToString(), System.Text.Encoding.UTF8, "application/json");
@@ -95,7 +94,7 @@ namespace ZalriTix.Services
                     JObject jobj = new JObject
                     {
                         { "client", strClientID },
-                        { "username", strUsername },
+                        { "username", strUsername.ToLower() },
                         { "device_id", strDeviceID }
                     };
                     jobj.Add("key", cryptographer.Encrypt(strUsername.ToLower(), Config.API));

@@ -48,7 +48,7 @@ namespace ZalriTix.Services
 
                     JObject oJsonObject = new JObject
                     {
-                        { "username", Text(strUsername) },
+                        { "username", Text(strUsername?.ToLower()) },
                         { "client", Text(strClient) }
                     };
                     // The key is built from the lowercased user name, so "Alice" and "alice"
@@ -96,7 +96,7 @@ namespace ZalriTix.Services
 
                     JObject oJsonObject = new JObject
                     {
-                        { "username", Text(strUsername) },
+                        { "username", Text(strUsername?.ToLower()) },
                         { "client", Text(strClient) },
                         { "report_id", Text(strReportID) }
                     };
@@ -138,7 +138,7 @@ namespace ZalriTix.Services
 
                     JObject oJsonObject = new JObject
                     {
-                        { "username", Text(strUsername) },
+                        { "username", Text(strUsername?.ToLower()) },
                         { "client", Text(strClient) },
                         { "report_id", Text(strReportID) },
                         { "f_field", Text(strField) },
@@ -182,7 +182,7 @@ namespace ZalriTix.Services
 
                     JObject oJsonObject = new JObject
                     {
-                        { "username", Text(strUsername) },
+                        { "username", Text(strUsername?.ToLower()) },
                         { "client", Text(strClient) },
                         { "report_id", Text(strReportID) },
                         { "f_field", Text(strField) },
@@ -227,7 +227,7 @@ namespace ZalriTix.Services
 
                     JObject oJsonObject = new JObject
                     {
-                        { "username", Text(strUsername) },
+                        { "username", Text(strUsername?.ToLower()) },
                         { "client", Text(strClient) }
                     };
                     oJsonObject.Add("key", cryptographer.Encrypt(strUsername.ToLower(), Config.API));
@@ -280,7 +280,7 @@ namespace ZalriTix.Services
 
                     JObject oJsonObject = new JObject
                     {
-                        { "username", Text(strUsername) },
+                        { "username", Text(strUsername?.ToLower()) },
                         { "client", Text(strClient) },
                         { "workflow", Text(strWorkflow) }
                     };
@@ -327,7 +327,7 @@ namespace ZalriTix.Services
 
                     JObject oJsonObject = new JObject
                     {
-                        { "username", Text(strUsername) },
+                        { "username", Text(strUsername?.ToLower()) },
                         { "client", Text(strClient) },
                         { "workflow", Text(strWorkflow) }
                     };
@@ -373,7 +373,7 @@ namespace ZalriTix.Services
 
                     JObject oJsonObject = new JObject
                     {
-                        { "username", Text(strUsername) },
+                        { "username", Text(strUsername?.ToLower()) },
                         { "client", Text(strClient) },
                         { "workflow", Text(strWorkflow) },
                         { "startdate", Text(strStartDate) },
@@ -414,7 +414,7 @@ namespace ZalriTix.Services
 
                     JObject oJsonObject = new JObject
                     {
-                        { "username", Text(strUsername) },
+                        { "username", Text(strUsername?.ToLower()) },
                         { "client", Text(strClient) },
                         { "workflow", Text(strWorkflow) },
                         { "startdate", Text(strStartDate) },
@@ -455,7 +455,7 @@ namespace ZalriTix.Services
 
                     JObject oJsonObject = new JObject
                     {
-                        { "username", Text(strUsername) },
+                        { "username", Text(strUsername?.ToLower()) },
                         { "client", Text(strClient) },
                         { "workflow", Text(strWorkflow) },
                         { "startdate", Text(strStartDate) },
@@ -494,7 +494,7 @@ namespace ZalriTix.Services
 
                     JObject oJsonObject = new JObject
                     {
-                        { "username", Text(strUsername) },
+                        { "username", Text(strUsername?.ToLower()) },
                         { "client", Text(strClient) },
                         { "workflow", Text(strWorkflow) },
                         { "startdate", Text(strStartDate) },
@@ -534,7 +534,7 @@ namespace ZalriTix.Services
 
                     JObject oJsonObject = new JObject
                     {
-                        { "username", Text(strUsername) },
+                        { "username", Text(strUsername?.ToLower()) },
                         { "client", Text(strClient) },
                         { "workflow", Text(strWorkflow) },
                         { "recordid", Text(strRecID) },
@@ -574,7 +574,7 @@ namespace ZalriTix.Services
 
                     JObject oJsonObject = new JObject
                     {
-                        { "username", Text(strUsername) },
+                        { "username", Text(strUsername?.ToLower()) },
                         { "client", Text(strClient) },
                         { "workflow", Text(strWorkflow) },
                         { "startdate", Text(strStartDate) },

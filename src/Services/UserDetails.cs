@@ -104,8 +104,8 @@ namespace ZalriTix.Services
         /// </summary>
         public async Task<List<UserRolesListModel>> GetAllRolesList(string strUsername, string strClientID)
         {
-            // Unlike GetAllUsersList, this posts the username without lower-casing it, while the
-            // key is still built from the lower-cased form.
+            // Like GetAllUsersList, this posts the lower-cased username, the same form the key is
+            // built from.
             try
             {
                 using (HttpClient client = new HttpClient())
@@ -115,7 +115,7 @@ namespace ZalriTix.Services
                     JObject formContent = new JObject
                     {
                         { "client", strClientID },
-                        { "username", strUsername }
+                        { "username", strUsername.ToLower() }
                     };
                     formContent.Add("key", cryptographer.Encrypt(strUsername.ToLower(), Config.API));
                     var strParam = new StringContent(formContent.ToString(), Encoding.UTF8, "application/json");
@@ -308,7 +308,7 @@ namespace ZalriTix.Services
                     JObject formContent = new JObject
                     {
                         { "client", strClientID },
-                        { "username", strUsername }
+                        { "username", strUsername.ToLower() }
                     };
                     formContent.Add("key", cryptographer.Encrypt(strUsername.ToLower(), Config.API));
                     var strParam = new StringContent(formContent.ToString(), Encoding.UTF8, "application/json");
