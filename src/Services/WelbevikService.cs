@@ -27,6 +27,7 @@ namespace ZalriTix.Services
         public WelbevikService()
         {
             client = new HttpClient();
+            client.DefaultRequestHeaders.Add("accept", "application/json");
             cryptographer = new Cryptography();
             commFunction = new CommonFunctions();
         }
@@ -127,7 +128,6 @@ namespace ZalriTix.Services
             {
                 // The header is added to the shared client, but the request is sent through
                 // GetData's own client, so this header does not reach that request.
-                client.DefaultRequestHeaders.Add("accept", "application/json");
                 string actionurl = App.Appconfig?.LiveAPIURL + "processstages/";
 
                 JObject jss = new JObject
@@ -164,7 +164,6 @@ namespace ZalriTix.Services
         {
             try
             {
-                client.DefaultRequestHeaders.Add("accept", "application/json");
                 string actionurl = App.Appconfig?.LiveAPIURL + "getgrouprecordslist/";
 
                 JObject jss = new JObject
@@ -202,7 +201,6 @@ namespace ZalriTix.Services
         {
             try
             {
-                client.DefaultRequestHeaders.Add("accept", "application/json");
                 string actionurl = App.Appconfig?.LiveAPIURL + "fielddetailv5/";
 
                 JObject jss = new JObject
@@ -242,7 +240,6 @@ namespace ZalriTix.Services
         {
             try
             {
-                client.DefaultRequestHeaders.Add("accept", "application/json");
                 string actionurl = App.Appconfig?.LiveAPIURL + "requestdetailsnew2/";
 
                 JObject jss = new JObject
@@ -387,7 +384,7 @@ namespace ZalriTix.Services
 
                 using (var httpClient = new System.Net.Http.HttpClient())
                 {
-                    client.DefaultRequestHeaders.Add("accept", "application/json");
+                    httpClient.DefaultRequestHeaders.Add("accept", "application/json");
                     string actionurl = App.Appconfig?.LiveAPIURL + "checkuniquejson/";
                     JObject jss = new JObject
                     {
@@ -403,10 +400,9 @@ namespace ZalriTix.Services
 
                     var content = new StringContent(jss.ToString(), Encoding.UTF8, "application/json");
 
-                    // This request goes through the shared client field, not the httpClient
-                    // created in the using block, so it reuses the shared client's accumulated
-                    // default headers.
-                    using (var response = await client.PostAsync(new Uri(actionurl), content))
+                    // This request goes through the httpClient created in the using block, so it
+                    // carries only the headers set on that client.
+                    using (var response = await httpClient.PostAsync(new Uri(actionurl), content))
                     {
                         if (response.IsSuccessStatusCode)
                         {
@@ -473,7 +469,6 @@ namespace ZalriTix.Services
 
                 var content = new StringContent(jss.ToString(), Encoding.UTF8, "application/json");
 
-                client.DefaultRequestHeaders.Add("accept", "application/json");
                 string actionurl = App.Appconfig?.LiveAPIURL + "saverecordnew2/";
 
                 // The null-versus-"error" split holds only for exceptions thrown before this call,
@@ -521,7 +516,6 @@ namespace ZalriTix.Services
                     { "groupname", strGroupName }
                 };
 
-                client.DefaultRequestHeaders.Add("accept", "application/json");
 
                 jss.Add("key", cryptographer.Encrypt(strUserName.ToLower(), Config.API));
 
@@ -554,7 +548,6 @@ namespace ZalriTix.Services
         {
             try
             {
-                client.DefaultRequestHeaders.Add("accept", "application/json");
 
                 JObject jss = new JObject
                 {
@@ -592,7 +585,6 @@ namespace ZalriTix.Services
         {
             try
             {
-                client.DefaultRequestHeaders.Add("accept", "application/json");
 
                 JObject jss = new JObject
                 {
@@ -630,7 +622,6 @@ namespace ZalriTix.Services
         {
             try
             {
-                client.DefaultRequestHeaders.Add("accept", "application/json");
 
                 JObject jss = new JObject
                 {
@@ -681,7 +672,6 @@ namespace ZalriTix.Services
 
                 var content = new StringContent(jss.ToString(), Encoding.UTF8, "application/json");
 
-                client.DefaultRequestHeaders.Add("accept", "application/json");
                 string actionurl = App.Appconfig?.LiveAPIURL + "deletefile/";
 
                 return await GetData(actionurl, content);
@@ -756,7 +746,6 @@ namespace ZalriTix.Services
 
                 var content = new StringContent(jss.ToString(), Encoding.UTF8, "application/json");
 
-                client.DefaultRequestHeaders.Add("accept", "application/json");
                 string actionurl = App.Appconfig?.LiveAPIURL + "getemployeeno/";
 
                 return await GetData(actionurl, content);
@@ -793,7 +782,7 @@ namespace ZalriTix.Services
                     { "filepath", strFilePath },
                     { "isgoogle", strIsGoogle },
                     { "driveid", "" },
-                    { "username", strUsername },
+                    { "username", strUsername.ToLower() },
                     { "isoffice", strIsOffice },
                     { "description", "" },
                     { "enckey", strEncKey },
@@ -804,7 +793,6 @@ namespace ZalriTix.Services
 
                 var content = new StringContent(jss.ToString(), Encoding.UTF8, "application/json");
 
-                client.DefaultRequestHeaders.Add("accept", "application/json");
                 string actionurl = App.Appconfig?.LiveAPIURL + "insfile/";
 
                 return await GetData(actionurl, content);
@@ -843,14 +831,13 @@ namespace ZalriTix.Services
                     { "quantity", strQuantity },
                     { "location", strLocation },
                     { "client", strClient },
-                    { "username", strUsername }
+                    { "username", strUsername.ToLower() }
                 };
 
                 jss.Add("key", cryptographer.Encrypt(strUsername.ToLower(), Config.API));
 
                 var content = new StringContent(jss.ToString(), Encoding.UTF8, "application/json");
 
-                client.DefaultRequestHeaders.Add("accept", "application/json");
                 string actionurl = App.Appconfig?.LiveAPIURL + "verifyproductinventory/";
 
                 return await GetData(actionurl, content);
@@ -880,7 +867,7 @@ namespace ZalriTix.Services
                         { "recordid", strRecID },
                         { "location", strLocation },
                         { "client", strClient },
-                        { "username", strUsername }
+                        { "username", strUsername.ToLower() }
                     };
 
                     jss.Add("key", cryptographer.Encrypt(strUsername.ToLower(), Config.API));
@@ -937,7 +924,6 @@ namespace ZalriTix.Services
 
                 var content = new StringContent(jss.ToString(), Encoding.UTF8, "application/json");
 
-                client.DefaultRequestHeaders.Add("accept", "application/json");
                 string actionurl = App.Appconfig?.LiveAPIURL + "deleterecord/";
 
                 return await GetData(actionurl, content);
@@ -977,7 +963,6 @@ namespace ZalriTix.Services
 
                 var content = new StringContent(jss.ToString(), Encoding.UTF8, "application/json");
 
-                client.DefaultRequestHeaders.Add("accept", "application/json");
                 string actionurl = App.Appconfig?.LiveAPIURL + "clonerecord/";
 
                 return await GetData(actionurl, content);
@@ -1060,7 +1045,6 @@ namespace ZalriTix.Services
         {
             try
             {
-                client.DefaultRequestHeaders.Add("accept", "application/json");
                 string actionurl = App.Appconfig?.LiveAPIURL + "getfieldversion/";
 
                 JObject jss = new JObject
