@@ -39,6 +39,7 @@ namespace ZalriTix.ViewModels
         bool isMicrosoftAcc;
         bool isGoogleAcc;
         string selectedMSUser;
+        bool gUsersRetried;
         List<UserRolesListModel> rolesList;
         ObservableCollection<MSUsers> msUsers;
         ObservableCollection<GUsers> gUsernames;
@@ -355,9 +356,9 @@ namespace ZalriTix.ViewModels
 
         async Task GetAllRolesList()
         {
+            IMaterialModalPage dialog = null;
             try
             {
-                IMaterialModalPage dialog = null;
                 // Failing to show the loading dialog must not stop the roles from loading, so that
                 // error is swallowed on its own here.
                 try
@@ -368,8 +369,8 @@ namespace ZalriTix.ViewModels
                 IsBusy = true;
                 RolesList = await servUsers.GetAllRolesList(LoggedInUsername, Client);
                 IsBusy = false;
-                // The dialog is dismissed only on success. If GetAllRolesList throws, the outer
-                // catch clears IsBusy but leaves the dialog open.
+                // If GetAllRolesList throws, the outer catch clears IsBusy and dismisses the
+                // dialog.
                 if(dialog!=null)
                 {
                     await dialog.DismissAsync();
@@ -378,6 +379,10 @@ namespace ZalriTix.ViewModels
             catch (Exception ex)
             {
                 IsBusy = false;
+                if (dialog != null)
+                {
+                    try { await dialog.DismissAsync(); } catch (Exception) { }
+                }
             }
         }
 
@@ -480,7 +485,7 @@ namespace ZalriTix.ViewModels
                 // stored and the fetch retried only when the Google account's domain equals the
                 // stored client and its email equals the logged-in user, ignoring case. Otherwise
                 // the list stays empty.
-                if (uri == "unauthorized")
+                if (uri == "unauthorized" && !gUsersRetried)
                 {
                     var AuthToken = await welbevikServ.GetTokenSilent("Google");
                     if(!string.IsNullOrEmpty(AuthToken))
@@ -499,9 +504,9 @@ namespace ZalriTix.ViewModels
                                 if(localLoggedUser.ToLower()== userWithPRofile?.Email.ToLower())
                                 {
                                     commfns.SaveLocalSecureData("Google", JsonConvert.SerializeObject(AuthToken));
-                                    // The retry reads the token just stored. If the reply is still
-                                    // "unauthorized" this recursion repeats, and it is bounded
-                                    // only by each refresh attempt failing one of the checks.
+                                    // The retry reads the token just stored. It is made only once,
+                                    // so a second "unauthorized" reply leaves the list empty.
+                                    gUsersRetried = true;
                                     await GetGoogleUsers();
                                     return;
                                 }
