@@ -48,7 +48,12 @@ namespace ZalriTix.ViewModels
 
                 Cmt.Add(newComment);
                 var userName = strUserName;
-                await welbevikServ.InsertComment(strRecID, strGrpID, CommentText, userName);
+                // InsertComment returns null when the request or its reply fails; it does not throw.
+                if (await welbevikServ.InsertComment(strRecID, strGrpID, newComment.Comments, userName) == null)
+                {
+                    Cmt.Remove(newComment);
+                    return;
+                }
                 CommentText = string.Empty;
             });
         }
