@@ -297,6 +297,8 @@ namespace ZalriTix.ViewModels
             {
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
+                    try
+                    {
                     using (await MaterialDialog.Instance.LoadingDialogAsync(message: "Verifying your account... Please wait..."))
                     {
                         var TokenSilent = await welbevikService.GetTokenSilent(scheme);
@@ -323,13 +325,20 @@ namespace ZalriTix.ViewModels
                             TokenSilent = null;
                         }
                     };
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    finally
+                    {
+                        IsBusy = false;
+                    }
                 });
             }
             catch (Exception ex)
             {
+                IsBusy = false;
             }
-
-            IsBusy = false;
         }
 
         public async Task RefreshUserDataAsync(string token)
@@ -410,7 +419,7 @@ namespace ZalriTix.ViewModels
                     await SecureStorage.SetAsync("Password", saved ?? string.Empty);
                     Preferences.Remove("Password");
                 }
-                if (!string.IsNullOrEmpty(saved) && string.IsNullOrEmpty(Pwd))
+                if (RememberMe && !string.IsNullOrEmpty(saved) && string.IsNullOrEmpty(Pwd))
                     Pwd = saved;
             }
             catch (Exception)

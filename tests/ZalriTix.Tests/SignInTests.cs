@@ -173,7 +173,9 @@ public class SignInTests : Job
         Assert.DoesNotContain("-- dialog --", Do("tap Workflows List", "tap Dashboard"));
         Post("updatepassword", "{\"client\":\"demo\",\"username\":\"john\",\"password\":\"Other@1\"}");
         Assert.Contains(Changed, Do("tap Workflows List", "tap Dashboard"));
-        Assert.Contains("== (NewLogin) ==", Do("answer Login"));
+        var screen = Do("answer Login");
+        Assert.Contains("== (NewLogin) ==", screen);
+        Assert.Contains("txtPwd \"\"", screen);
         Assert.DoesNotContain("\"User\":\"john\"", Backend.Get("stand-in/devices"));
     }
 
