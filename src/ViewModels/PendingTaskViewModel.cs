@@ -82,7 +82,7 @@ namespace ZalriTix.ViewModels
             {
                 if (commFunction.DoIHaveInternet())
                 {
-                    await LoadPendingTasks();
+                    await MainThread.InvokeOnMainThreadAsync(LoadPendingTasks);
                 }
             });
 
@@ -135,10 +135,11 @@ namespace ZalriTix.ViewModels
         {
             try
             {
-                // Refresh is skipped while the initial load is running; IsRefreshing is not
-                // touched on this path.
+                // Refresh is skipped while the initial load is running; IsRefreshing is
+                // cleared so the spinner stops.
                 if (IsBusy)
                 {
+                    IsRefreshing = false;
                     return;
                 }
 

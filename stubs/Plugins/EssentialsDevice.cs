@@ -10,6 +10,7 @@ namespace Xamarin.Essentials
     public static class MainThread
     {
         public static void BeginInvokeOnMainThread(Action action) => XF.Device.BeginInvokeOnMainThread(action);
+        public static Task InvokeOnMainThreadAsync(Func<Task> funcTask) => XF.Device.InvokeOnMainThreadAsync(funcTask);
     }
 
     public enum NetworkAccess { None, Internet }
