@@ -276,9 +276,10 @@ namespace ZalriTix.ViewModels
             }
             catch (Exception)
             {
-                // If uniqueStatus is null, ToLower throws and the save ends here silently with no
+                // If uniqueStatus is null, ToLower throws and the save ends here with a general
                 // alert.
                 IsBusy = false;
+                await MaterialDialog.Instance.AlertAsync("Unable to save record data. Please try again later.", "Welbevik Alert", "OK");
             }
             // Dismissal sits outside the try so the dialog closes whether or not the save failed.
             await dialog.DismissAsync();
