@@ -20,8 +20,8 @@ namespace ZalriTix.ViewModels
         /// <summary>
         /// Checks each unique-marked field of every repeating (OTM) section with the server, one
         /// field at a time. Returns "allow" when every checked field passes, the server's reply for
-        /// the first field that does not, and an empty string when nothing was checked or any step
-        /// threw.
+        /// the first field that does not, an empty string when nothing was checked and "error" when
+        /// any step threw.
         /// </summary>
         public async Task<string> GetAndCheckUniqueinOTM()
         {
@@ -107,7 +107,7 @@ namespace ZalriTix.ViewModels
                                             sFldName1 = fld1.Field_Name.ToString();
                                         // Only fields whose Unique text reads "yes", in any case,
                                         // are sent for checking. A null Unique throws and returns
-                                        // whatever result held at that point.
+                                        // "error".
                                         if (fld1.Unique.ToString().ToLower() == "yes")
                                         {
                                             // Gathers the control for this field from every row of
@@ -265,10 +265,10 @@ namespace ZalriTix.ViewModels
             }
             catch (Exception)
             {
-                // Any exception clears the busy flag and returns the partial result, which can be
-                // "allow" from fields already checked or "" if none were.
+                // Any exception clears the busy flag and returns "error", as a failed request
+                // does, so SaveRecord shows it and does not save.
                 this.IsBusy = false;
-                return result;
+                return "error";
             }
 
             return result;
