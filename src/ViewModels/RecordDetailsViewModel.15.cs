@@ -138,7 +138,7 @@ namespace ZalriTix.ViewModels
                                 break;
                             case "RadioButtonList":
                                 var radioGroup = (BindableRadioGroup)fCntl;
-                                strCntlValue = strCntlValue + radioGroup.Items[radioGroup.SelectedIndex].Text + "|!";
+                                strCntlValue = strCntlValue + (radioGroup.SelectedIndex > -1 ? radioGroup.Items[radioGroup.SelectedIndex].Text : "") + "|!";
                                 break;
                         }
                     }
@@ -191,7 +191,7 @@ namespace ZalriTix.ViewModels
                                 break;
                             case "RadioButtonList":
                                 var radioGroup = (BindableRadioGroup)fCntl;
-                                strCntlValue = strCntlValue + radioGroup.Items[radioGroup.SelectedIndex].Text + "|!";
+                                strCntlValue = strCntlValue + (radioGroup.SelectedIndex > -1 ? radioGroup.Items[radioGroup.SelectedIndex].Text : "") + "|!";
                                 break;
                         }
                     }
@@ -259,7 +259,7 @@ namespace ZalriTix.ViewModels
                                 break;
                             case "RadioButtonList":
                                 var radioGroup = (BindableRadioGroup)fCntl;
-                                strCntlValue = strCntlValue + radioGroup.Items[radioGroup.SelectedIndex].Text + "|!";
+                                strCntlValue = strCntlValue + (radioGroup.SelectedIndex > -1 ? radioGroup.Items[radioGroup.SelectedIndex].Text : "") + "|!";
                                 break;
                         }
                     }
@@ -309,7 +309,7 @@ namespace ZalriTix.ViewModels
                                 break;
                             case "RadioButtonList":
                                 var radioGroup = (BindableRadioGroup)fCntl;
-                                strCntlValue = strCntlValue + radioGroup.Items[radioGroup.SelectedIndex].Text + "|!";
+                                strCntlValue = strCntlValue + (radioGroup.SelectedIndex > -1 ? radioGroup.Items[radioGroup.SelectedIndex].Text : "") + "|!";
                                 break;
                         }
                     }
