@@ -120,6 +120,7 @@ namespace ZalriTix.ViewModels
                                             for (var j = 0; j < allcontrol.Count; j++)
                                             {
                                                 var ccntl = (CustomControls.ExtendedPicker)allcontrol[j];
+                                                oldValue = "";
                                                 if (ccntl.SelectedIndex >= 0)
                                                 {
                                                     oldValue = ccntl.Items[ccntl.SelectedIndex];
@@ -360,6 +361,10 @@ namespace ZalriTix.ViewModels
                                 for (int t = 0; t < arrCntl.Count; t++)
                                 {
                                     var control = arrCntl[t];
+                                    if (control == null)
+                                    {
+                                        continue;
+                                    }
                                     // The same WebAPIFields instance is shared by every control in
                                     // this loop and by every handler below, so FromCntl holds
                                     // whichever control was assigned last.
