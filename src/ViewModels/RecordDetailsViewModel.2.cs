@@ -360,6 +360,7 @@ namespace ZalriTix.ViewModels
             }
             catch (Exception ex)
             {
+                IsBusy = false;
             }
         }
 
