@@ -257,7 +257,7 @@ namespace ZalriTix.ViewModels
                         // An empty piece adds nothing. It still turns a null result into "", so
                         // once the condition passed the output is always written, possibly as an
                         // empty string.
-                        if (FArr[i].Length > 0)
+                        if (!string.IsNullOrEmpty(FArr[i]))
                         {
                             if (arrT[i].ToString() == "1")
                             {
@@ -497,7 +497,7 @@ namespace ZalriTix.ViewModels
                                 case "extendedpicker":
                                     {
                                         var edp = (ExtendedPicker)cntl;
-                                        txt = edp.Items[edp.SelectedIndex];
+                                        txt = edp.SelectedIndex >= 0 ? edp.Items[edp.SelectedIndex] : "";
                                         break;
                                     }
                                 case "extendedmaterialswitch":
@@ -688,7 +688,7 @@ namespace ZalriTix.ViewModels
                                 case "extendedpicker":
                                     {
                                         var cntl = ((ExtendedPicker)cntlObj);
-                                        var strText = cntl.Items[cntl.SelectedIndex];
+                                        var strText = cntl.SelectedIndex >= 0 ? cntl.Items[cntl.SelectedIndex] : null;
                                         var strItem = result.value;
                                         // A non-empty value replaces the dropdown items with its
                                         // '~'-separated parts. With several parts the previous
