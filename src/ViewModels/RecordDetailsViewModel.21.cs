@@ -77,6 +77,7 @@ namespace ZalriTix.ViewModels
                                         param.FromCntl = controls[FromCntlIndex];
                                         await MathOperations(param);
                                     }
+                                    IsBusy = false;
                                     return;
                                 }
                             }
