@@ -483,19 +483,8 @@ namespace ZalriTix.ViewModels
 
                             if (IsReadonly)
                             {
-                                label1.IsVisible = !isvisible;
-
-                                if (isvisible)
-                                {
-                                    label3.IsVisible = false;
-                                }
-                                else
-                                {
-                                    // The two checks on the file name differ in case sensitivity:
-                                    // this one matches "No File" exactly, while the other
-                                    // lowercases the text before comparing.
-                                    label3.IsVisible = (label4.Text != "No File");
-                                }
+                                label1.IsVisible = false;
+                                label3.IsVisible = false;
                             }
                             else
                             {
@@ -557,22 +546,14 @@ namespace ZalriTix.ViewModels
 
                             if (IsReadonlyForm == false)
                             {
-                                isVisible = buttonDelete.IsVisible;
+                                isVisible = buttonDelete.IsEnabled;
                             }
 
                             if (IsReadonly)
                             {
-                                buttonDelete.IsVisible = !isVisible;
-                                ButtonLabel.IsVisible = !isVisible;
-
-                                if (isVisible)
-                                {
-                                    HighlightedLabel.IsVisible = false;
-                                }
-                                else
-                                {
-                                    HighlightedLabel.IsVisible = (paths.Length > 1);
-                                }
+                                buttonDelete.IsVisible = false;
+                                ButtonLabel.IsVisible = false;
+                                HighlightedLabel.IsVisible = false;
                             }
                             else
                             {
