@@ -196,7 +196,7 @@ namespace ZalriTix.ViewModels
 
                         ExtendedMaterialTextField editQuantity = otmCntls[te].TxtOTMCntl.Find(x => x.FieldName == Quantity);
                         if (editQuantity != null)
-                            strQuantityVal += editQuantity.Text.Length > 0 ? editQuantity.Text + "|!" : "0|!";
+                            strQuantityVal += !string.IsNullOrEmpty(editQuantity.Text) ? editQuantity.Text + "|!" : "0|!";
                         else
                             strQuantityVal += "0|!";
 
@@ -237,6 +237,7 @@ namespace ZalriTix.ViewModels
             catch (Exception ex)
             {
                 IsBusy = false;
+                throw;
             }
         }
 
