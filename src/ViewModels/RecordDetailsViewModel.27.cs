@@ -602,7 +602,7 @@ namespace ZalriTix.ViewModels
                                     param.FromCntl = FromCntl;
                                     ConditionMandatory(param);
 
-                                    string CntlType = FromCntl.GetType().Name.ToString().ToLower();     //Get the control type
+                                    string CntlType = FromCntl?.GetType().Name.ToString().ToLower();     //Get the control type
                                     switch (CntlType)
                                     {
                                         case "extendedmateriallabel":

@@ -426,10 +426,13 @@ namespace ZalriTix.ViewModels
                             for (int k = 0; k < ctrlList.Count; k++)
                             {
                                 Object setCntl = ctrlList[k];
+                                if (setCntl == null)
+                                {
+                                    continue;
+                                }
                                 param.FromCntl = setCntl;
-                                // No null check precedes this call. A field that is not found
-                                // throws, and the catch then stops the setup of all remaining
-                                // mandatory rules.
+                                // A field that is not found on this screen is skipped above, so
+                                // the remaining controls and rules are still wired.
                                 string ctrlType = setCntl.GetType().Name.ToString().ToLower();
                                 //********************Conditional Mandatory********************
                                 switch (ctrlType)
