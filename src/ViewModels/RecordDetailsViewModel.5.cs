@@ -14,7 +14,6 @@ namespace ZalriTix.ViewModels
     {
         public StackLayout NewCommentsList()
         {
-            int intCnt;
             StackLayout MainLayout = new StackLayout
             {
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -52,10 +51,6 @@ namespace ZalriTix.ViewModels
                 // instance after the build to show up.
                 Cmt = new ObservableCollection<CommentFields>();
 
-                // Resets the counter each time the thread is built so the first created cell reads
-                // the first comment.
-                intCnt = 0;
-
                 var lstcmtfields = new ListView()
                 {
                     ItemsSource = Cmt,
@@ -63,10 +58,13 @@ namespace ZalriTix.ViewModels
                     HasUnevenRows = true,
                     ItemTemplate = new DataTemplate(() =>
                     {
-                        // The template ignores its binding context and reads the item at the
-                        // running counter, so it relies on being called exactly once per item, in
-                        // list order, starting at zero.
-                        CommentFields cf = cmt[intCnt];
+                        // The cell content is built from the comment the list assigns as the
+                        // cell's binding context, so creation order and reuse do not matter.
+                        ViewCell viewcell = new ViewCell();
+                        viewcell.BindingContextChanged += (s, e) =>
+                        {
+                        CommentFields cf = viewcell.BindingContext as CommentFields;
+                        if (cf == null) return;
                             
                         StackLayout viewStack = new StackLayout() { Orientation = StackOrientation.Horizontal };
 
@@ -124,11 +122,8 @@ namespace ZalriTix.ViewModels
                             viewStack.Children.Add(layoutRowSpacer);
                             viewStack.Children.Add(gridview);
                         }
-                        // Moves the counter on to the next item; this must happen once per created
-                        // cell or every following cell shows the wrong comment.
-                        intCnt++;
-
-                        ViewCell viewcell = new ViewCell { View = viewStack };
+                        viewcell.View = viewStack;
+                        };
 
                         return viewcell;
                     })
