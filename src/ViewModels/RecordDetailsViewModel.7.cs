@@ -387,7 +387,7 @@ namespace ZalriTix.ViewModels
                                         // value has at least two '~' segments and a non-empty
                                         // first segment. For "p.png~Photo.png" it loads the
                                         // resized copy of p.png.
-                                        var imgfilename = fieldValue.Split('~');
+                                        var imgfilename = (fieldValue ?? "").Split('~');
                                         if (imgfilename.Length > 1 && imgfilename[0] != null && imgfilename[0] != "")
                                         {
                                             var strImageURL1 = App.Appconfig?.S3Path + "/uploadedfiles/" + Client.Trim() + "/resized/" + imgfilename[0];
