@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using ZalriTix.CustomControls;
@@ -391,10 +392,9 @@ namespace ZalriTix.ViewModels
                                                 lblLocationWaitingText.IsVisible = false;
 
                                                 // The coordinates are saved as "lat,lon" text using
-                                                // the current culture's number format. For example,
-                                                // this could be "12.5,77.25", or "12,5,77,25" under
-                                                // a comma-decimal culture.
-                                                LatLon = position.Latitude.ToString() + "," + position.Longitude.ToString();
+                                                // the invariant number format. For example,
+                                                // this could be "12.5,77.25" in any culture.
+                                                LatLon = position.Latitude.ToString(CultureInfo.InvariantCulture) + "," + position.Longitude.ToString(CultureInfo.InvariantCulture);
                                                 LocationDetails = strAddress;
 
                                                 object addressControl = new object();
