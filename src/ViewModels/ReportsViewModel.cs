@@ -64,6 +64,7 @@ namespace ZalriTix.ViewModels
                 // RptList, which the UI is bound to, even when called from the background task.
                 MainThread.BeginInvokeOnMainThread(async () => {
                     IsBusy = true;
+                    try {
                     using (var dialog = await MaterialDialog.Instance.LoadingDialogAsync(message: "Getting reports list... Please wait.."))
                     {
                         // Clearing first keeps repeated runs of the command from stacking
@@ -128,6 +129,9 @@ namespace ZalriTix.ViewModels
                         // The visit is recorded only after the groups are built, while the loading
                         // dialog is still open.
                         await tracker.Track(strUsername, strClient, "Reports page", "");
+                    }
+                    }
+                    catch (Exception) {
                     }
                     // IsBusy is cleared only after the dialog has been disposed.
                     IsBusy = false;

@@ -232,7 +232,7 @@ namespace ZalriTix.ViewModels
                         {
                             List<ReportRecordsIDList> lstRecIDs = await rptServ.GetRecordsByWorkflow(strClient, strUsername, SelectedWorkflow.Dept_ID);
                             RecsList.Clear();
-                            foreach (ReportRecordsIDList rec in lstRecIDs)
+                            foreach (ReportRecordsIDList rec in lstRecIDs ?? new List<ReportRecordsIDList>())
                             {
                                 RecsList.Add(rec);
                             }
@@ -244,7 +244,7 @@ namespace ZalriTix.ViewModels
                             // An "All" entry with only User_Name set always heads the user list.
                             ReportUsersList all = new ReportUsersList { User_Name = "All" };
                             UsersList.Add(all);
-                            foreach (ReportUsersList user in lstUsers)
+                            foreach (ReportUsersList user in lstUsers ?? new List<ReportUsersList>())
                             {
                                 UsersList.Add(user); 
                             }
