@@ -295,7 +295,8 @@ namespace ZalriTix.ViewModels
         {
             try
             {
-                if (strEmail.ToLower().Contains("zoho") || strEmail.ToLower().Contains("yandex") || strEmail.ToLower().Contains("yahoo") || strEmail.ToLower().Contains("runbox") || strEmail.ToLower().Contains("rediff") || strEmail.ToLower().Contains("rackspace") || strEmail.ToLower().Contains("protonmail") || strEmail.ToLower().Contains("outlook.com") || strEmail.ToLower().Contains("mail.ru") || strEmail.ToLower().Contains("mail.com") || strEmail.ToLower().Contains("lycos") || strEmail.ToLower().Contains("icloud") || strEmail.ToLower().Contains("gmx") || strEmail.ToLower().Contains("gmail") || strEmail.ToLower().Contains("fastmail") || strEmail.ToLower().Contains("aol"))
+                string strDomain = strEmail.Substring(strEmail.LastIndexOf('@') + 1).ToLower();
+                if (strDomain.Contains("zoho") || strDomain.Contains("yandex") || strDomain.Contains("yahoo") || strDomain.Contains("runbox") || strDomain.Contains("rediff") || strDomain.Contains("rackspace") || strDomain.Contains("protonmail") || strDomain.Contains("outlook.com") || strDomain.Contains("mail.ru") || strDomain.Contains("mail.com") || strDomain.Contains("lycos") || strDomain.Contains("icloud") || strDomain.Contains("gmx") || strDomain.Contains("gmail") || strDomain.Contains("fastmail") || strDomain.Contains("aol"))
                 {
                     return false;
                 }

@@ -93,6 +93,15 @@ public class SignInTests : Job
     }
 
     [Fact]
+    public void J2_AnOfficialAddressHoldingAFreeMailWordIsTaken()
+    {
+        Start();
+        var screen = Do("tap Sign Up", "set txtSignUpEmail paola@orbit.example", "tap Start Free Trail", "answer Proceed");
+        Assert.DoesNotContain("Not an official email", screen);
+        Assert.Contains("actionsheet \"Select your region to continue\"", screen);
+    }
+
+    [Fact]
     public void J2_GoogleSignUpToTheTemplateLibrary()
     {
         Start();
