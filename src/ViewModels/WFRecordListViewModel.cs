@@ -312,8 +312,10 @@ namespace ZalriTix.ViewModels
                 // IsBusy is reset here so that a failed load does not block every later command,
                 // since their CanExecute checks !IsBusy.
                 IsBusy = false;
-                await MaterialDialog.Instance.AlertAsync("Oops! Unable to get record data. Please check your internet connection and try again.", "Welbevik Alert",
-                "OK");
+                // The constructor waits for this load while the main thread may be blocked, so the
+                // alert is queued there instead of awaited.
+                MainThread.BeginInvokeOnMainThread(async () => await MaterialDialog.Instance.AlertAsync("Oops! Unable to get record data. Please check your internet connection and try again.", "Welbevik Alert",
+                "OK"));
             }
         }
         #endregion

@@ -38,6 +38,18 @@ public class WorkflowTests : Job
     }
 
     [Fact]
+    public void AWorkflowWhoseStagesCannotBeLoadedSaysSo()
+    {
+        Workflows("john", "John@123");
+        // The admin takes john's roles away meanwhile, so the workflow's stages come back empty.
+        Post("updateuserdata", ",\"userlogin\":\"john\",\"roleid\":\"\",\"email\":\"john@demo.example\",\"userfullname\":\"John Doe\"");
+        // The stage list is loaded while the main thread waits; its failure alert must not wait for that thread.
+        var opening = Task.Run(() => Do("tap Leave Request"));
+        Assert.True(opening.Wait(TimeSpan.FromMinutes(1)), "the app hangs");
+        Assert.Contains("\"Oops! Unable to get record data. Please check your internet connection and try again.\"", opening.Result);
+    }
+
+    [Fact]
     public void RecordListFindsRecordsOfTheChosenStage()
     {
         Workflows();
