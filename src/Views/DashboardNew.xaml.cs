@@ -23,6 +23,7 @@ namespace ZalriTix.Views
         private readonly EncripDecrip crypt;
         public string IstrialExpired;
         private bool isNotFirstAppearing;
+        private bool isItemTapHandling;
         private string isAdmin;
         public string IsAdmin
         {
@@ -175,10 +176,11 @@ namespace ZalriTix.Views
         {
             try
             {
-                if (viewModel.IsBusy)
+                if (viewModel.IsBusy || isItemTapHandling)
                 {
                     return;
                 }
+                isItemTapHandling = true;
                 ((ListView)sender).SelectedItem = null;
                 PendingTasksList item = e.Item as PendingTasksList;
 
@@ -195,13 +197,13 @@ namespace ZalriTix.Views
                     navi.NavigateToRecDetailsPage(new RecordDetails(item.Dept_Name, item.GROUP_ID, item.Record_ID, item.Dept_ID) { Title = "# " + item.Record_ID });
                     await Task.Delay(2000);
                 }
-                viewModel.IsBusy = false;
             }
             catch (Exception)
             {
             }
             finally
             {
+                isItemTapHandling = false;
             }
         }
     }
