@@ -43,6 +43,8 @@ namespace ZalriTix.Views
             {
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
+                    try
+                    {
                     using (await MaterialDialog.Instance.LoadingDialogAsync(message: "Getting files from google drive... Please wait..."))
                     {
                         // A null result from the service is treated like an empty body, so nothing
@@ -91,6 +93,10 @@ namespace ZalriTix.Views
                                 GFiles.ItemsSource = list[0].Files;
                             }
                         }
+                    }
+                    }
+                    catch (Exception)
+                    {
                     }
                 });
             }
