@@ -77,9 +77,10 @@ namespace ZalriTix.Views
                     content.Add(new ByteArrayContent(file_data, 0, file_data.Length), "profile_pic", "hello1.jpg");
                     
                     
-                    // Only this JSON body is posted. The multipart content built above is never
+                    // Only the raw file bytes are posted. The multipart content built above is never
                     // sent.
-                    var requestContent = new StringContent(JObject.Parse("{'name':'"+ filename + "','description':'Uploaded with Welbevik','mimeType':'"+ mime_type + "'}").ToString(), Encoding.UTF8, "application/json");
+                    var requestContent = new ByteArrayContent(file_data, 0, file_data.Length);
+                    requestContent.Headers.TryAddWithoutValidation("Content-Type", mime_type);
 
                     var httpResponseMessage = await httpClient.PostAsync(url, requestContent);
                     // Throws on a non-success status, which the catch turns into "error".
@@ -117,8 +118,8 @@ namespace ZalriTix.Views
                 var myJsonObj = JObject.Parse(json);
 
 
-                // These JSON bytes are written to the request stream ahead of the file bytes, with
-                // no separator between the two.
+                // These JSON bytes are not written to the request stream; a media upload carries
+                // only the file bytes.
                 byte[] jsonBytes = System.Text.Encoding.UTF8.GetBytes(json);
 
                 var dict = new Dictionary<string, object>();
@@ -139,12 +140,11 @@ namespace ZalriTix.Views
                 var data = Encoding.UTF8.GetBytes(dict.ToString());
 
                 
-                // The length must equal the exact number of bytes written below: jsonBytes plus
-                // file_data. For example, 80 + 1000 gives 1080.
-                req.ContentLength = jsonBytes.Length + content.Length;
+                // The length must equal the exact number of bytes written below: file_data only.
+                // For example, 1000 gives 1000.
+                req.ContentLength = content.Length;
 
                 var dataStream = req.GetRequestStream();
-                dataStream.Write(jsonBytes, 0, jsonBytes.Length);
                 dataStream.Write(content, 0, content.Length);
                 dataStream.Close();
 
