@@ -2,6 +2,7 @@ using ZalriTix.Helpers;
 using Plugin.Geolocator;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 
@@ -28,7 +29,7 @@ namespace ZalriTix.Views
             if (LocDetails[0].Length > 0)
             {
                 var latlong = LocDetails[0].Split(',');
-                var center = new Position(Convert.ToDouble(latlong[0]), Convert.ToDouble(latlong[1]));
+                var center = new Position(Convert.ToDouble(latlong[0], CultureInfo.InvariantCulture), Convert.ToDouble(latlong[1], CultureInfo.InvariantCulture));
                 Pin pin = new Pin
                 {
                     Position = center,
