@@ -69,16 +69,18 @@ namespace ZalriTix.Views
                     string strClient= Preferences.Get("Client", string.Empty);
                     string strSavedFileName = words[words.Length - 1];
 
-                    // The name is stored before the upload, so the constructor will look for this
-                    // photo next time even if the upload or server call below fails, since all
-                    // exceptions are swallowed.
-                    Preferences.Set("MyPhoto", strSavedFileName);
+                    // The name is stored only after the upload succeeds, so the constructor looks
+                    // for this photo next time only if it was uploaded.
                     string remoteLocation = "UserPhotos/" + strClient + "/" + strSavedFileName;
-                    await UploadFile(imageData, remoteLocation);
+                    string uploadResult = await UploadFile(imageData, remoteLocation);
+                    if (uploadResult != "success")
+                    {
+                        return;
+                    }
+                    Preferences.Set("MyPhoto", strSavedFileName);
 
-                    // Runs only after UploadFile completes, but UploadFile reports failure by
-                    // return value, so the server is told of the photo even when the upload did
-                    // not succeed.
+                    // Runs only after UploadFile reports success, so the server is told of the
+                    // photo only when the upload succeeded.
                     await loginServ.UploadProfilePic(Preferences.Get("UserName", string.Empty), strClient, strSavedFileName);
 
 
