@@ -9,6 +9,7 @@ using Newtonsoft.Json.Linq;
 using Plugin.DownloadManager.Abstractions;
 using Plugin.FirebasePushNotification;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -186,13 +187,10 @@ namespace ZalriTix.ViewModels
                                                                     // stay aligned.
                                                                     if (dtPickerCntl.NullableDate != null)
                                                                     {
-                                                                        // Only the part before the first space is kept,
-                                                                        // which drops the time of day. It is parsed again
-                                                                        // and written with DateFormat, so the value sent has
-                                                                        // one fixed layout, whatever the layout of
-                                                                        // NullableDate.ToString().
-                                                                        DateTime date = System.DateTime.Parse((dtPickerCntl.NullableDate.ToString().Split(' '))[0]);
-                                                                        strDateVal = date.ToString(DateFormat);
+                                                                        // The date is written with DateFormat in the
+                                                                        // invariant culture, so the value sent has one
+                                                                        // fixed layout, whatever the device locale.
+                                                                        strDateVal = dtPickerCntl.NullableDate.Value.ToString(DateFormat, CultureInfo.InvariantCulture);
                                                                     }
                                                                     strMainSecFieldName = strMainSecFieldName + (dtPickerCntl.FieldName + "|!");
                                                                     strTableValueMain = strTableValueMain + (dtPickerCntl.TableNo + "|!");
@@ -574,8 +572,7 @@ namespace ZalriTix.ViewModels
                                                                 // slot.
                                                                 if (dtOTMCntl.NullableDate != null)
                                                                 {
-                                                                    DateTime date = System.DateTime.Parse((dtOTMCntl.NullableDate.ToString().Split(' '))[0]);
-                                                                    strDateVal = date.ToString(DateFormat);
+                                                                    strDateVal = dtOTMCntl.NullableDate.Value.ToString(DateFormat, CultureInfo.InvariantCulture);
                                                                 }
                                                                 OTMGridFieldName[otmCnt] = OTMGridFieldName[otmCnt] + dtOTMCntl.FieldName + "|!";
                                                                 OTMGridval[otmCnt] = OTMGridval[otmCnt] + strDateVal + "|!";

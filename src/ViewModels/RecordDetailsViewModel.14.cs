@@ -6,6 +6,7 @@ using ZalriTix.Services;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
@@ -160,13 +161,11 @@ namespace ZalriTix.ViewModels
                                                                     string formattedDate = "";
                                                                     if (dp.NullableDate != null)
                                                                     {
-                                                                        // Only the date part before the first space is
-                                                                        // parsed, then written in the form's DateFormat, so
-                                                                        // the server sees the same text the user sees. An
+                                                                        // The date is written in the form's DateFormat with
+                                                                        // the invariant culture, the layout it is stored in. An
                                                                         // empty picker still adds "|!", which keeps row
                                                                         // positions aligned.
-                                                                        DateTime dtChecked = DateTime.Parse(dp.NullableDate.ToString().Split(' ')[0]);
-                                                                        formattedDate = dtChecked.ToString(this.DateFormat);
+                                                                        formattedDate = dp.NullableDate.Value.ToString(this.DateFormat, CultureInfo.InvariantCulture);
                                                                     }
                                                                     fldValues = fldValues + formattedDate + "|!";
                                                                     break;

@@ -7,6 +7,7 @@ using DLToolkit.Forms.Controls;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Globalization;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -406,11 +407,10 @@ namespace ZalriTix.ViewModels
                                             string strdate = "";
                                             if (datePt.NullableDate.HasValue)
                                             {
-                                                // Only the date part before the first space is kept,
-                                                // then it is reformatted to DateFormat. Values
-                                                // coming back are parsed with the same DateFormat
-                                                // below.
-                                                strdate = DateTime.Parse(datePt.NullableDate.ToString().Split(' ')[0]).ToString(DateFormat);
+                                                // The date is written with DateFormat in the
+                                                // invariant culture. Values coming back are parsed
+                                                // with the same DateFormat below.
+                                                strdate = datePt.NullableDate.Value.ToString(DateFormat, CultureInfo.InvariantCulture);
                                             }
                                             fldValuesString = fldValuesString + strdate + "|!";
                                             break;
@@ -503,7 +503,7 @@ namespace ZalriTix.ViewModels
                                             string strdate = "";
                                             if (datePt.NullableDate.HasValue)
                                             {
-                                                strdate = DateTime.Parse(datePt.NullableDate.ToString().Split(' ')[0]).ToString(DateFormat);
+                                                strdate = datePt.NullableDate.Value.ToString(DateFormat, CultureInfo.InvariantCulture);
                                             }
                                             fldValuesString = fldValuesString + strdate + "|!";
                                             break;
@@ -668,7 +668,7 @@ namespace ZalriTix.ViewModels
                                                     // The value must match DateFormat exactly. Any other
                                                     // format throws and stops binding of the remaining
                                                     // rows.
-                                                    dt = DateTime.ParseExact(val, DateFormat, null);
+                                                    dt = DateTime.ParseExact(val, DateFormat, CultureInfo.InvariantCulture);
                                                     datePt.NullableDate = dt;
                                                 }
                                                 break;

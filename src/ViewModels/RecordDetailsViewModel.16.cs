@@ -3,6 +3,7 @@ using ZalriTix.Services;
 using ZalriTix.CustomControls;
 using ZalriTix.Models;
 using System;
+using System.Globalization;
 using System.Linq;
 using Xamarin.Forms;
 using System.ComponentModel;
@@ -63,11 +64,9 @@ namespace ZalriTix.ViewModels
                                         if (date != null)
                                         {
                                             date = ctrldate.NullableDate;
-                                            // Only the part before the first space is kept, so the
-                                            // time of day is dropped before reformatting with
-                                            // DateFormat.
-                                            var Cntrldt2 = DateTime.Parse(date.ToString().Split(' ')[0]);
-                                            strData = strData + (Cntrldt2).ToString(DateFormat) + "|!";
+                                            // The date is written with DateFormat in the invariant
+                                            // culture, which drops the time of day.
+                                            strData = strData + date.Value.ToString(DateFormat, CultureInfo.InvariantCulture) + "|!";
                                         }
                                         else
                                         {

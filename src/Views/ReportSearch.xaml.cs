@@ -4,6 +4,7 @@ using ZalriTix.ViewModels;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using Xamarin.Forms.Xaml;
@@ -195,12 +196,10 @@ namespace ZalriTix.Views
                                 strOperator.Append("<=|!");
                             }
                             // Date values are always sent as MM/dd/yyyy, whatever display format
-                            // the picker uses. The date part is taken from the DateTime's string
-                            // form by cutting at the first space and parsing it back, so the round
-                            // trip relies on the current culture formatting and parsing dates the
-                            // same way. An empty date still appends a bare "|!" so every list
-                            // keeps one slot per control.
-                            strfieldValue.Append(extdatepicker.NullableDate.HasValue ? DateTime.Parse(extdatepicker.NullableDate.ToString().Split(' ')[0]).ToString("MM/dd/yyyy") + "|!" : "|!");
+                            // the picker uses. The date is formatted with the invariant culture,
+                            // so slashes are used whatever the device locale. An empty date still
+                            // appends a bare "|!" so every list keeps one slot per control.
+                            strfieldValue.Append(extdatepicker.NullableDate.HasValue ? extdatepicker.NullableDate.Value.ToString("MM/dd/yyyy", CultureInfo.InvariantCulture) + "|!" : "|!");
                         }
                         else if (Cname.ToLower() == "extendedpicker")
                         {

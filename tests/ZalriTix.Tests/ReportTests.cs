@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO.Compression;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -93,6 +94,24 @@ public class ReportTests : Job
         Assert.Contains("label \" From Date - 11/15/2026, From Date - 12/02/2026\"", screen);
         Assert.Contains("| 1001 | John Doe | IT | Casual | 01/12/2026 |", screen);
         Assert.DoesNotContain("1002", screen);
+    }
+
+    [Fact]
+    public void DateFiltersGoWithSlashesWhateverThePhonesLanguage()
+    {
+        var culture = CultureInfo.DefaultThreadCurrentCulture;
+        CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+        try
+        {
+            LogIn("john", "John@123");
+            var screen = Do("tap Reports", "tap Leave Register", "set From_Date_Start 2026-11-15", "set From_Date_End 2026-12-02", "tap Search");
+            Assert.Contains("label \" From Date - 11/15/2026, From Date - 12/02/2026\"", screen);
+            Assert.Contains("| 1001 | John Doe | IT | Casual |", screen);
+        }
+        finally
+        {
+            CultureInfo.DefaultThreadCurrentCulture = culture;
+        }
     }
 
     [Fact]
