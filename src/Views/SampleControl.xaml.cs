@@ -79,12 +79,13 @@ namespace ZalriTix.Views
         public async void DownloadFile(string FileName)
         {
             var isDownloading = true;
+            IDownloadFile file = null;
             // Yielding first lets the click handler return before the download work is queued.
             await Task.Yield();
             await Task.Run(() =>
             {
                 var downloadManager = CrossDownloadManager.Current;
-                var file = downloadManager.CreateDownloadFile(FileName);
+                file = downloadManager.CreateDownloadFile(FileName);
                 downloadManager.Start(file, true);
 
                 // The loop polls status without any delay, keeping a worker thread busy until the
@@ -94,9 +95,9 @@ namespace ZalriTix.Views
                     isDownloading = IsDownloading(file);
                 }
             });
-            // After the loop exits the flag is always false, so the alert shows even when the
-            // download failed or was canceled.
-            if (!isDownloading)
+            // After the loop exits the flag is always false, so the alert shows only when the
+            // download actually completed.
+            if (!isDownloading && file != null && file.Status == DownloadFileStatus.COMPLETED)
             {
                 await DisplayAlert("Welbevik", "File downloaded", "OK");
             }
