@@ -61,9 +61,14 @@ namespace ZalriTix.Views
                 // key, e.g. "uploadedfiles/acme/Signature_bob_20240101093015123.png".
                 string awsfilepath = "uploadedfiles/" + strClient.Trim() + "/" + strFileName;
 
-                // The result string is not checked, so the record is updated and the page closes
-                // even when the upload reported a failure.
+                // The result string is checked so the record is only updated and the page only
+                // closes when the upload succeeded.
                 var uploadRes = await UploadFile(awsfilepath, streamImage);
+                if (uploadRes != "success")
+                {
+                    aiLoader.IsVisible = aiLoader.IsRunning = false;
+                    return;
+                }
                 await tracker.Track(strUsername, strClient, "Signature Updated", "User updated signature field");
 
                 // Only the file name is stored on the record; the folder is rebuilt from the

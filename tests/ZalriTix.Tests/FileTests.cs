@@ -122,6 +122,11 @@ public class FileTests : Job
 
         Assert.Contains("signaturepad SignPad strokes=0", Do("tap " + Sign));
         Assert.Contains("signaturepad SignPad strokes=1", Do("set SignPad 20,20 120,60"));
+        // A failed upload keeps the pad open and names no file.
+        Environment.SetEnvironmentVariable("ZALRITIX_S3", Backend.Url);   // a server that refuses the upload
+        try { Assert.Contains("SignaturePage", Do("tap Save")); }
+        finally { Environment.SetEnvironmentVariable("ZALRITIX_S3", Backend.S3Url); }
+        Assert.Empty(Keys("uploadedfiles/demo/Signature_admin_"));
         Assert.DoesNotContain("SignaturePage", Do("tap Save"));
         var png = S3(Assert.Single(Keys("uploadedfiles/demo/Signature_admin_")));
         var pixels = new MemoryStream();
