@@ -220,8 +220,8 @@ namespace ZalriTix.Views
         }
         /// <summary>
         /// Logs the scan, looks up the record for the ID, checks access, then opens the record or
-        /// shows an alert. The work runs as a main-thread callback, so exceptions inside it are not
-        /// caught by the try here.
+        /// shows an alert. The work runs as a main-thread callback, so exceptions inside it are
+        /// caught by the callback's own try.
         /// </summary>
         public void GetDetailsByQRID(string strID)
         {
@@ -229,6 +229,8 @@ namespace ZalriTix.Views
             {
                 Device.BeginInvokeOnMainThread(async () =>
                 {
+                    try
+                    {
                     await Task.Run(async () =>
                     {
                         await tracker.Track(Preferences.Get("UserName", string.Empty), Preferences.Get("Client", string.Empty), "QR Code Scanned", " ID - " + strID);
@@ -273,6 +275,10 @@ namespace ZalriTix.Views
                     }
                     else
                         await Application.Current.MainPage.DisplayAlert("Welbevik", "The record you are trying to access has moved and you no longer have permission to view this record. This might be due to another user in the same role completing the review. Please contact your Administrator if you think you are the only authorized user.", "OK");
+                    }
+                    catch (Exception ex)
+                    {
+                    }
                 });
             }
             catch (Exception ex)
