@@ -6,7 +6,7 @@ using Xunit;
 
 namespace ZalriTix.Tests;
 
-/// <summary>J14 (a record's files, Drive/OneDrive lists) and J15 (file, image and signature fields).</summary>
+/// <summary>A record's files (with the Drive/OneDrive lists) and the form's file, image and signature fields.</summary>
 public class FileTests : Job
 {
     // The icon glyphs the user taps: trash, download, versions (Files tab); a version's download; a file field's upload; the signature's edit.

@@ -6,7 +6,7 @@ using ZalriTix.Helpers;
 
 namespace ZalriTix.Tests;
 
-/// <summary>Reports (J18 table reports, J19 system reports, share as Excel) and ReportBuilder's table.</summary>
+/// <summary>Reports (table reports, system reports, share as Excel) and ReportBuilder's table.</summary>
 public class ReportTests : Job
 {
     public ReportTests(Backend backend) : base(backend) { }

@@ -3,7 +3,7 @@ using Xunit;
 
 namespace ZalriTix.Tests;
 
-/// <summary>Sign-in and account jobs (J1-J3, J21, J22) and the dashboard's trial and password checks (S2, S3).</summary>
+/// <summary>Sign-in and account jobs (login, sign-up, forgotten and changed password, logout) and the dashboard's trial and password checks.</summary>
 public class SignInTests : Job
 {
     public SignInTests(Backend backend) : base(backend) { }
@@ -17,7 +17,7 @@ public class SignInTests : Job
     string[] Login(string user, string pwd) => new[] { "set txtClientID demo", "set txtUsername " + user, "set txtPwd " + pwd, "tap Login" };
 
     [Fact]
-    public void J1_PasswordLogin()
+    public void PasswordLogin()
     {
         Backend.MarkPaid("demo");
         Start();
@@ -33,7 +33,7 @@ public class SignInTests : Job
     }
 
     [Fact]
-    public void J1_GoogleSignIn()
+    public void GoogleSignIn()
     {
         Backend.MarkPaid("demo");
         Start();
@@ -46,7 +46,7 @@ public class SignInTests : Job
     }
 
     [Fact]
-    public void J1_Office365SignInChoosesAmongClients()
+    public void Office365SignInChoosesAmongClients()
     {
         Backend.MarkPaid("demo");
         Post("signup", "{\"username\":\"ceo@other.example\",\"timezone\":\"00:00\",\"region\":\"us\"}");
@@ -60,7 +60,7 @@ public class SignInTests : Job
     }
 
     [Fact]
-    public void J1_RememberMePrefillsTheNextStartAndLogoutWithoutItForgets()
+    public void RememberMePrefillsTheNextStartAndLogoutWithoutItForgets()
     {
         Backend.MarkPaid("demo");
         Start();
@@ -77,7 +77,7 @@ public class SignInTests : Job
     }
 
     [Fact]
-    public void J2_EmailSignUpToTheTemplateLibrary()
+    public void EmailSignUpToTheTemplateLibrary()
     {
         Start();
         Assert.Contains("\"Oops! Missing email id.", Do("tap Sign Up", "tap Start Free Trail"));
@@ -93,7 +93,7 @@ public class SignInTests : Job
     }
 
     [Fact]
-    public void J2_AnOfficialAddressHoldingAFreeMailWordIsTaken()
+    public void AnOfficialAddressHoldingAFreeMailWordIsTaken()
     {
         Start();
         var screen = Do("tap Sign Up", "set txtSignUpEmail paola@orbit.example", "tap Start Free Trail", "answer Proceed");
@@ -102,7 +102,7 @@ public class SignInTests : Job
     }
 
     [Fact]
-    public void J2_GoogleSignUpToTheTemplateLibrary()
+    public void GoogleSignUpToTheTemplateLibrary()
     {
         Start();
         var google = new[] { "tap Sign Up with Google", "answer Proceed" };
@@ -117,7 +117,7 @@ public class SignInTests : Job
     }
 
     [Fact]
-    public void J3_ResetForgottenPassword()
+    public void ResetForgottenPassword()
     {
         Start();
         Assert.Contains("\"Please enter required values.\"", Do("tap Forgot Password", "set txtClientID demo", "tap Send"));
@@ -128,7 +128,7 @@ public class SignInTests : Job
     }
 
     [Fact]
-    public void J21_ChangePassword()
+    public void ChangePassword()
     {
         Backend.MarkPaid("demo");
         Start();
@@ -145,7 +145,7 @@ public class SignInTests : Job
     }
 
     [Fact]
-    public void J22_Logout()
+    public void Logout()
     {
         Backend.MarkPaid("demo");
         Start();
@@ -159,7 +159,7 @@ public class SignInTests : Job
     }
 
     [Fact]
-    public void S2_TrialEndedSendsBackToLoginButNotANewSignUp()
+    public void TrialEndedSendsBackToLoginButNotANewSignUp()
     {
         Start();
         var screen = Do(Login("john", "John@123").Prepend("set \"Remember Me\" on").ToArray());
@@ -174,7 +174,7 @@ public class SignInTests : Job
     }
 
     [Fact]
-    public void S3_PasswordChangedElsewhereLogsOutAtTheDashboard()
+    public void PasswordChangedElsewhereLogsOutAtTheDashboard()
     {
         Backend.MarkPaid("demo");
         Start();

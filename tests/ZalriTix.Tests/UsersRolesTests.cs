@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ZalriTix.Tests;
 
-/// <summary>J23 users and J24 roles, as demo's admin (demo's user limit of 3 is reached by its active users).</summary>
+/// <summary>Users and roles, as demo's admin (demo's user limit of 3 is reached by its active users).</summary>
 public class UsersRolesTests : Job
 {
     const string Trash = "\uf2ed";
@@ -27,7 +27,7 @@ public class UsersRolesTests : Job
     string Login(string user, string pwd) => (string)Api("login", new { client = "demo", username = user, password = pwd })["Table"][0]["Column1"];
 
     [Fact]
-    public void UsersJob()
+    public void UsersAreAddedEditedResetAndHeldToTheLicence()
     {
         Admin();
         var list = Do("tap Users");
@@ -63,7 +63,7 @@ public class UsersRolesTests : Job
     }
 
     [Fact]
-    public void RolesJob()
+    public void RolesAreAddedRefusedWhenTakenAndDeletedUnlessInUse()
     {
         Admin();
         var list = Do("tap Roles");
