@@ -763,7 +763,7 @@ namespace ZalriTix.Helpers
         /// is returned and nothing is added to the lists.
         /// </summary>
         public StackLayout CreateTextboxControl(FieldDetails fDetails, ref List<ExtendedMaterialTextField> txtCntl, ref List<object> AllControl,
-            bool? IsSetReadonly = null, string strValue = null)
+            bool? isEditable = null, string strValue = null)
         {
             try
             {
@@ -803,9 +803,9 @@ namespace ZalriTix.Helpers
                     IsVisible = false
                 };
 
-                // An explicit IsSetReadonly overrides the field setting. Without it the control is
+                // An explicit isEditable overrides the field setting. Without it the control is
                 // enabled exactly when Is_Enable is anything but "yes".
-                newTextbox.IsEnabled = IsSetReadonly ?? !fDetails.Is_Enable.ToLower().Equals("yes");
+                newTextbox.IsEnabled = isEditable ?? !fDetails.Is_Enable.ToLower().Equals("yes");
                 newTextbox.Behaviors.Add(new MaterialRequireValidationBehavior());
 
                 // The masked display applies only to an encrypted field loaded with a stored
@@ -905,7 +905,7 @@ namespace ZalriTix.Helpers
         }
 
         public ExtendedPicker CreateDropdownControl(FieldDetails fDetails, ref List<ExtendedPicker> pickerCntl, ref List<object> AllControl,
-            bool? IsSetReadonly = null, string strValue = null)
+            bool? isEditable = null, string strValue = null)
         {
             try
             {
@@ -922,7 +922,7 @@ namespace ZalriTix.Helpers
                     TextColor = Color.Black,
                     VerticalOptions = LayoutOptions.CenterAndExpand
                 };
-                pickerElement.IsEnabled = IsSetReadonly ?? !fDetails.Is_Enable.ToLower().Equals("yes");
+                pickerElement.IsEnabled = isEditable ?? !fDetails.Is_Enable.ToLower().Equals("yes");
                 pickerElement.IsRequired = fDetails.Mandatory.ToLower().Equals("yes");
                 pickerElement.Title = !string.IsNullOrEmpty(fDetails.Tooltip.ToString()) ? fDetails.Tooltip.ToString() : "Choose an item";
                 pickerElement.TableNo = fDetails.Table_No;
@@ -947,7 +947,7 @@ namespace ZalriTix.Helpers
         }
 
         public ExtendedMaterialSwitch CreateCheckboxControl(FieldDetails fDetails, ref List<ExtendedMaterialSwitch> checkboxCntl, ref List<object> AllControl, 
-            bool? IsSetReadonly = null, string strValue = null)
+            bool? isEditable = null, string strValue = null)
         {
             try
             {
@@ -958,7 +958,7 @@ namespace ZalriTix.Helpers
                     FieldName = fDetails.Field_Name,
                     FieldDispName = fDetails.Display_Name
                 };
-                returnobj.IsEnabled = IsSetReadonly ?? !fDetails.Is_Enable.ToLower().Equals("yes");
+                returnobj.IsEnabled = isEditable ?? !fDetails.Is_Enable.ToLower().Equals("yes");
                 returnobj.IsRequired = fDetails.Mandatory.ToLower().Equals("yes");
                 returnobj.HorizontalOptions = LayoutOptions.StartAndExpand;
                 returnobj.VerticalOptions = LayoutOptions.CenterAndExpand;
@@ -978,7 +978,7 @@ namespace ZalriTix.Helpers
         }
 
         public ExtendedButton CreateMultiCheckboxControl(FieldDetails fDetails, ref List<ExtendedButton> multiSelectPickerCntl, ref List<object> AllControl,
-            bool? IsSetReadonly = null, string strValue = null)
+            bool? isEditable = null, string strValue = null)
         {
             try
             {
@@ -997,7 +997,7 @@ namespace ZalriTix.Helpers
                 // Split always returns at least one element, so the real test is whether the first
                 // part is non-empty. Example: "a~b" shows as "a,b".
                 returnobj.Text = selValues.Length > 0 && selValues[0].ToString().Length > 0 ? string.Join(",", selValues) : "Choose an Item";
-                returnobj.IsEnabled = IsSetReadonly ?? !fDetails.Is_Enable.ToLower().Equals("yes");
+                returnobj.IsEnabled = isEditable ?? !fDetails.Is_Enable.ToLower().Equals("yes");
                 returnobj.IsRequired = fDetails.Mandatory.ToLower().Equals("yes");
                 returnobj.TableNo = fDetails.Table_No;
                 returnobj.Style = BtnStyle;
@@ -1063,7 +1063,7 @@ namespace ZalriTix.Helpers
         }
 
         public ExtendedTimePicker CreateTimePickerControl(FieldDetails fDetails, ref List<ExtendedTimePicker> timeCntl, ref List<object> AllControl,
-            bool? IsSetReadonly = null, string strValue = null)
+            bool? isEditable = null, string strValue = null)
         {
             try
             {
@@ -1073,7 +1073,7 @@ namespace ZalriTix.Helpers
                     FieldName = fDetails.Field_Name,
                     FieldDispName = fDetails.Display_Name
                 };
-                timePicker.IsEnabled = IsSetReadonly ?? !fDetails.Is_Enable.ToLower().Equals("yes");
+                timePicker.IsEnabled = isEditable ?? !fDetails.Is_Enable.ToLower().Equals("yes");
                 timePicker.IsRequired = fDetails.Mandatory.ToLower().Equals("yes");
                 timePicker.Format = "hh:mm tt";
                 timePicker.TableNo = fDetails.Table_No;
@@ -1097,7 +1097,7 @@ namespace ZalriTix.Helpers
         }
 
         public ExtendedDatePicker CreateDatePickerControl(FieldDetails fDetails, ref List<ExtendedDatePicker> dtPickerCntl, ref List<object> AllControl, string DateFormat,
-            bool? IsSetReadonly = null, string strValue = null)
+            bool? isEditable = null, string strValue = null)
         {
             try
             {
@@ -1116,7 +1116,7 @@ namespace ZalriTix.Helpers
                     FieldName = fDetails.Field_Name,
                     FieldDispName = fDetails.Display_Name
                 };
-                datepicker.IsEnabled = IsSetReadonly ?? !fDetails.Is_Enable.ToLower().Equals("yes");
+                datepicker.IsEnabled = isEditable ?? !fDetails.Is_Enable.ToLower().Equals("yes");
                 datepicker.IsRequired = fDetails.Mandatory.ToLower().Equals("yes");
                 datepicker.Placeholder = !string.IsNullOrEmpty(fDetails.Tooltip.ToString()) ? fDetails.Tooltip.ToString() : "Select Date";
                 datepicker.Format = DateFormat;
@@ -1129,7 +1129,7 @@ namespace ZalriTix.Helpers
                 {
                     FontFamily = (OnPlatform<string>)Application.Current.Resources["FontAwesomeSolid"],
                     Text = "\uF00D",
-                    IsEnabled = IsSetReadonly ?? !fDetails.Is_Enable.ToLower().Equals("yes"),
+                    IsEnabled = isEditable ?? !fDetails.Is_Enable.ToLower().Equals("yes"),
                     FontSize = 22,
                     IsVisible = fDetails.Visible?.ToLower() == "2" ? false : true,
                     VerticalOptions = LayoutOptions.CenterAndExpand
@@ -1182,7 +1182,7 @@ namespace ZalriTix.Helpers
         }
 
         public BindableRadioGroup CreateRadioButtonControl(FieldDetails fDetails, ref List<BindableRadioGroup> radioCntl, ref List<object> AllControl,
-            bool? IsSetReadonly = null, string strValue = null)
+            bool? isEditable = null, string strValue = null)
         {
             try
             {
@@ -1196,7 +1196,7 @@ namespace ZalriTix.Helpers
                     WidthRequest = 300,
                     FontSize = 18
                 };
-                radioElement.IsEnabled = IsSetReadonly ?? !fDetails.Is_Enable.ToLower().Equals("yes");
+                radioElement.IsEnabled = isEditable ?? !fDetails.Is_Enable.ToLower().Equals("yes");
                 radioElement.IsRequired = fDetails.Mandatory.ToLower().Equals("yes");
                 radioElement.TableNo = fDetails.Table_No;
                 radioElement.IsVisible = fDetails.Visible?.ToLower() == "2" ? false : true;
@@ -1233,7 +1233,7 @@ namespace ZalriTix.Helpers
         }
 
         public ExtendedEditor CreateMultilineTextboxControl(FieldDetails fDetails, ref List<ExtendedEditor> editorCntl, ref List<object> AllControl,
-            bool? IsSetReadonly = null, string strValue = null)
+            bool? isEditable = null, string strValue = null)
         {
             try
             {
@@ -1250,7 +1250,7 @@ namespace ZalriTix.Helpers
                     BackgroundColor = Material.GetResource<Color>("Material.Color.OnPrimary"),
                     Text = strFieldValue
                 };
-                editor.IsEnabled = IsSetReadonly ?? !fDetails.Is_Enable.ToLower().Equals("yes");
+                editor.IsEnabled = isEditable ?? !fDetails.Is_Enable.ToLower().Equals("yes");
                 editor.IsRequired = fDetails.Mandatory.ToLower().Equals("yes");
                 editor.TableNo = fDetails.Table_No;
                 editor.Visual = VisualMarker.Material;

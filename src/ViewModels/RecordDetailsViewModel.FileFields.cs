@@ -38,7 +38,7 @@ namespace ZalriTix.ViewModels
         #region UI Controls
 
         public MaterialCard CreateFileFieldControl(FieldDetails fDetails, ref List<ExtendedMaterialLabel> fileCntl, ref List<object> AllControl,
- bool IsSetReadonly, string strValue = null)
+ bool isEditable, string strValue = null)
         {
             try
             {
@@ -115,7 +115,7 @@ namespace ZalriTix.ViewModels
                 var _lblUploadFile = new MaterialLabel()
                 {
                     IsVisible = false,
-                    IsEnabled = IsSetReadonly,
+                    IsEnabled = isEditable,
 
                     Margin = new Thickness(10.0),
                     Text = "\uF574",
@@ -138,7 +138,7 @@ namespace ZalriTix.ViewModels
                 var _lblDownloadFile = new MaterialLabel()
                 {
                     IsVisible = false,
-                    IsEnabled = IsSetReadonly,
+                    IsEnabled = isEditable,
 
                     Margin = new Thickness(10.0),
                     Text = "\uF1F8",
@@ -192,9 +192,9 @@ namespace ZalriTix.ViewModels
                 iconStackLayout.Children.Add(_lblDeleteFile);
                 iconStackLayout.Children.Add(_lblDownloadFile);
 
-                // The upload and trailing icons appear only when IsSetReadonly is true. The
+                // The upload and trailing icons appear only when isEditable is true. The
                 // trailing icon also needs a file to be present.
-                if (IsSetReadonly)
+                if (isEditable)
                 {
                     _lblDownloadFile.IsVisible = strFileName != "No File";
                     _lblUploadFile.IsVisible = true;

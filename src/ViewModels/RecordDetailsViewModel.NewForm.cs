@@ -416,10 +416,10 @@ namespace ZalriTix.ViewModels
                                 String[] validValues = fDetails.Valid_Values.Split('~');
                                 String[] defaultValues = fDetails.Default_Values.Split('~');
 
-                                // A field is enabled only when Is_Enable equals "yes" in any case,
-                                // and anything else disables it. Here only the file control
-                                // receives this flag.
-                                bool Disabled = !(fDetails.Is_Enable.Equals("yes", StringComparison.CurrentCultureIgnoreCase));
+                                // Is_Enable "yes", in any case, locks a field, and anything else
+                                // leaves it editable. Here only the file control receives this
+                                // flag.
+                                bool isEditable = !(fDetails.Is_Enable.Equals("yes", StringComparison.CurrentCultureIgnoreCase));
 
                                 StackLayout stInput = new StackLayout() { Margin = new Thickness(10), HorizontalOptions = LayoutOptions.FillAndExpand, VerticalOptions = LayoutOptions.Start  };
 
@@ -471,7 +471,7 @@ namespace ZalriTix.ViewModels
 
                                         break;
                                     case "file":
-                                        stInput.Children.Add(CreateFileFieldControl(fDetails, ref fileCntl, ref AllSectionControls, Disabled));
+                                        stInput.Children.Add(CreateFileFieldControl(fDetails, ref fileCntl, ref AllSectionControls, isEditable));
                                         break;
                                     case "url":
                                         // URL fields share editorCntl with multiline text boxes.

@@ -58,10 +58,10 @@ namespace ZalriTix.ViewModels
                                 // be built.
                                 _ = fld.Valid_Values.Split('~');
                                 _ = fld.Default_Values.Split('~');
-                                // Any value other than "yes" in any letter case makes the field
-                                // read-only. It is passed on only to the file control; the other
+                                // Any value other than "yes" in any letter case leaves the field
+                                // editable. It is passed on only to the file control; the other
                                 // builders read the field themselves.
-                                bool isReadOnly = !fld.Is_Enable.ToLower().Equals("yes");
+                                bool isEditable = !fld.Is_Enable.ToLower().Equals("yes");
                                 StackLayout stackLayout = new StackLayout
                                 {
                                     HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -112,7 +112,7 @@ namespace ZalriTix.ViewModels
                                         stackLayout.Children.Add(cflowfns.CreateRadioButtonControl(fld, ref radioButtonCntl, ref AllSectionControls));
                                         break;
                                     case "file":
-                                        stackLayout.Children.Add(CreateFileFieldControl(fld, ref fileCntl, ref AllSectionControls, isReadOnly));
+                                        stackLayout.Children.Add(CreateFileFieldControl(fld, ref fileCntl, ref AllSectionControls, isEditable));
                                         break;
                                     case "image":
                                         // This hidden label holds the stored image value
@@ -171,8 +171,8 @@ namespace ZalriTix.ViewModels
                                         deleteImageControl.Tapped += DeleteImageInField_Tapped;
                                         _uploadImg.GestureRecognizers.Add(deleteImageControl);
 
-                                        // An enabled field ("yes") hides all three action icons.
-                                        // Any other value shows upload, download and delete.
+                                        // A locked field (Is_Enable "yes") hides all three action
+                                        // icons. Any other value shows upload, download and delete.
                                         if (fld.Is_Enable.ToLower().Equals("yes"))
                                         {
                                             downloadImg.IsVisible = _uploadImg2.IsVisible = false;

@@ -90,12 +90,12 @@ namespace ZalriTix.ViewModels
                             Models.FieldDetails tablefield = TableFields[i];
                             if (tablefield.Field_Name != null && tablefield.Field_Name.Length > 0)
                             {
-                                bool isreadonly = false;
+                                bool isEditable = false;
                                 // Is_Enable is read only when the whole form is editable. Any
-                                // value other than "yes" (any case) marks the field read-only.
+                                // value other than "yes" (any case) leaves the field editable.
                                 if (!IsReadonlyForm)
                                 {
-                                    isreadonly = !(tablefield.Is_Enable.ToLower().Equals("yes"));
+                                    isEditable = !(tablefield.Is_Enable.ToLower().Equals("yes"));
                                 }
 
                                 var validvalues = tablefield.Valid_Values.Split('~');
@@ -119,37 +119,37 @@ namespace ZalriTix.ViewModels
                                     case "textbox":
                                         if (tablefield.Data_Type.ToLower() == "date")
                                         {
-                                            mainLayout.Children.Add(cflowfns.CreateDatePickerControl(tablefield, ref dtPickerCntl, ref AllSectionControls, DateFormat, isreadonly, fieldValue));
+                                            mainLayout.Children.Add(cflowfns.CreateDatePickerControl(tablefield, ref dtPickerCntl, ref AllSectionControls, DateFormat, isEditable, fieldValue));
                                         }
                                         else if (tablefield.Data_Type.ToLower() == "time")
                                         {
-                                            mainLayout.Children.Add(cflowfns.CreateTimePickerControl(tablefield, ref timePickerCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                            mainLayout.Children.Add(cflowfns.CreateTimePickerControl(tablefield, ref timePickerCntl, ref AllSectionControls, isEditable, fieldValue));
                                         }
                                         else
                                         {
-                                            mainLayout.Children.Add(cflowfns.CreateTextboxControl(tablefield, ref txtCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                            mainLayout.Children.Add(cflowfns.CreateTextboxControl(tablefield, ref txtCntl, ref AllSectionControls, isEditable, fieldValue));
                                         }
                                         break;
                                     case "textboxmultiline":
-                                        mainLayout.Children.Add(cflowfns.CreateMultilineTextboxControl(tablefield, ref editorCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                        mainLayout.Children.Add(cflowfns.CreateMultilineTextboxControl(tablefield, ref editorCntl, ref AllSectionControls, isEditable, fieldValue));
                                         break;
                                     case "dropdownlist":
-                                        mainLayout.Children.Add(cflowfns.CreateDropdownControl(tablefield, ref pickerCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                        mainLayout.Children.Add(cflowfns.CreateDropdownControl(tablefield, ref pickerCntl, ref AllSectionControls, isEditable, fieldValue));
                                         break;
                                     case "checkbox":
-                                        mainLayout.Children.Add(cflowfns.CreateCheckboxControl(tablefield, ref checkboxCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                        mainLayout.Children.Add(cflowfns.CreateCheckboxControl(tablefield, ref checkboxCntl, ref AllSectionControls, isEditable, fieldValue));
                                         break;
                                     // Multi-select dropdowns and checkbox lists share one control
                                     // builder and one control list.
                                     case "ms-dropdownlist":
                                     case "checkboxlist":
-                                        mainLayout.Children.Add(cflowfns.CreateMultiCheckboxControl(tablefield, ref multiSelectPickerCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                        mainLayout.Children.Add(cflowfns.CreateMultiCheckboxControl(tablefield, ref multiSelectPickerCntl, ref AllSectionControls, isEditable, fieldValue));
                                         break;
                                     case "radiobuttonlist":
-                                        mainLayout.Children.Add(cflowfns.CreateRadioButtonControl(tablefield, ref radioButtonCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                        mainLayout.Children.Add(cflowfns.CreateRadioButtonControl(tablefield, ref radioButtonCntl, ref AllSectionControls, isEditable, fieldValue));
                                         break;
                                     case "file":
-                                        mainLayout.Children.Add(CreateFileFieldControl(tablefield, ref fileCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                        mainLayout.Children.Add(CreateFileFieldControl(tablefield, ref fileCntl, ref AllSectionControls, isEditable, fieldValue));
                                         break;
                                     case "url":
                                         mainLayout.Children.Add(cflowfns.CreateURLControl(tablefield, fieldValue, ref editorCntl, ref AllSectionControls));
@@ -304,11 +304,11 @@ namespace ZalriTix.ViewModels
                             {
                                 
 
-                                bool isreadonly = false;
+                                bool isEditable = false;
                                 if (!IsReadonlyForm)
                                 {
 
-                                    isreadonly = !(tablefield.Is_Enable.ToLower().Equals("yes"));
+                                    isEditable = !(tablefield.Is_Enable.ToLower().Equals("yes"));
 
                                 }
                                 var validvalues = tablefield.Valid_Values.Split('~');
@@ -328,35 +328,35 @@ namespace ZalriTix.ViewModels
                                     case "textbox":
                                         if (tablefield.Data_Type.ToLower() == "date")
                                         {
-                                            mainLayout.Children.Add(cflowfns.CreateDatePickerControl(tablefield, ref dtPickerCntl, ref AllSectionControls, DateFormat, isreadonly, fieldValue));
+                                            mainLayout.Children.Add(cflowfns.CreateDatePickerControl(tablefield, ref dtPickerCntl, ref AllSectionControls, DateFormat, isEditable, fieldValue));
                                         }
                                         else if (tablefield.Data_Type.ToLower() == "time")
                                         {
-                                            mainLayout.Children.Add(cflowfns.CreateTimePickerControl(tablefield, ref timePickerCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                            mainLayout.Children.Add(cflowfns.CreateTimePickerControl(tablefield, ref timePickerCntl, ref AllSectionControls, isEditable, fieldValue));
                                         }
                                         else
                                         {
-                                            mainLayout.Children.Add(cflowfns.CreateTextboxControl(tablefield, ref txtCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                            mainLayout.Children.Add(cflowfns.CreateTextboxControl(tablefield, ref txtCntl, ref AllSectionControls, isEditable, fieldValue));
                                         }
                                         break;
                                     case "textboxmultiline":
-                                        mainLayout.Children.Add(cflowfns.CreateMultilineTextboxControl(tablefield, ref editorCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                        mainLayout.Children.Add(cflowfns.CreateMultilineTextboxControl(tablefield, ref editorCntl, ref AllSectionControls, isEditable, fieldValue));
                                         break;
                                     case "dropdownlist":
-                                        mainLayout.Children.Add(cflowfns.CreateDropdownControl(tablefield, ref pickerCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                        mainLayout.Children.Add(cflowfns.CreateDropdownControl(tablefield, ref pickerCntl, ref AllSectionControls, isEditable, fieldValue));
                                         break;
                                     case "checkbox":
-                                        mainLayout.Children.Add(cflowfns.CreateCheckboxControl(tablefield, ref checkboxCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                        mainLayout.Children.Add(cflowfns.CreateCheckboxControl(tablefield, ref checkboxCntl, ref AllSectionControls, isEditable, fieldValue));
                                         break;
                                     case "ms-dropdownlist":
                                     case "checkboxlist":
-                                        mainLayout.Children.Add(cflowfns.CreateMultiCheckboxControl(tablefield, ref multiSelectPickerCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                        mainLayout.Children.Add(cflowfns.CreateMultiCheckboxControl(tablefield, ref multiSelectPickerCntl, ref AllSectionControls, isEditable, fieldValue));
                                         break;
                                     case "radiobuttonlist":
-                                        mainLayout.Children.Add(cflowfns.CreateRadioButtonControl(tablefield, ref radioButtonCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                        mainLayout.Children.Add(cflowfns.CreateRadioButtonControl(tablefield, ref radioButtonCntl, ref AllSectionControls, isEditable, fieldValue));
                                         break;
                                     case "file":
-                                        mainLayout.Children.Add(CreateFileFieldControl(tablefield, ref fileCntl, ref AllSectionControls, isreadonly, fieldValue));
+                                        mainLayout.Children.Add(CreateFileFieldControl(tablefield, ref fileCntl, ref AllSectionControls, isEditable, fieldValue));
                                         break;
                                     case "image":
                                         // This invisible label carries the stored image value and
@@ -436,7 +436,7 @@ namespace ZalriTix.ViewModels
 
                                         deletefile.GestureRecognizers.Add(deletefileGestureRecognizer);
 
-                                        if (isreadonly)
+                                        if (isEditable)
                                         {
                                             deletefile.IsVisible=imgfilename.Length > 1;
                                             fileupload.IsVisible = true;
@@ -518,11 +518,11 @@ namespace ZalriTix.ViewModels
                     for (int i = 0; i < AllFields.Count; i++)
                     {
                         Models.FieldDetails tablefield = AllFields[i];
-                        bool isreadonly = false;
+                        bool isEditable = false;
                         if (!IsReadonlyForm)
                         {
 
-                            isreadonly = !(tablefield.Is_Enable.ToLower().Equals("yes"));
+                            isEditable = !(tablefield.Is_Enable.ToLower().Equals("yes"));
 
                         }
                         var validvalues = tablefield.Valid_Values.Split('~');
@@ -541,7 +541,7 @@ namespace ZalriTix.ViewModels
                         switch (tablefield.Field_Type.ToLower())
                         {
                             case "largetextbox":
-                                mainLayout.Children.Add(cflowfns.CreateMultilineTextboxControl(tablefield, ref editorCntl, ref AllSectionControls, isreadonly, editvalue));
+                                mainLayout.Children.Add(cflowfns.CreateMultilineTextboxControl(tablefield, ref editorCntl, ref AllSectionControls, isEditable, editvalue));
                                 break;
                             case "htmleditor":
                                 // The editor starts with the stored text as its HTML content.
@@ -551,7 +551,7 @@ namespace ZalriTix.ViewModels
                                     FieldName = tablefield.Field_Name,
                                     HorizontalOptions = LayoutOptions.FillAndExpand,
                                     VerticalOptions = LayoutOptions.CenterAndExpand,
-                                    IsEnabled = isreadonly,
+                                    IsEnabled = isEditable,
                                     IsRequired = tablefield.Mandatory.ToLower().Equals("yes"),
                                     TableNo = tablefield.Table_No,
                                     IsVisible = (tablefield.Visible == null ? null : tablefield.Visible.ToLower()) != "2"

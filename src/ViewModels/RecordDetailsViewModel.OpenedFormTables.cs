@@ -35,8 +35,8 @@ namespace ZalriTix.ViewModels
                 List<List<object>> tblRows = new List<List<object>>();
                 List<Label> delCntl = new List<Label>();
                 // Reset before any row is built. BindTableContent sets this to true when any field
-                // in any row is read-only, and the add/delete decision below reads the result.
-                disableAddDelete = false;
+                // in any row is editable, and the add/delete decision below reads the result.
+                anyTableFieldEditable = false;
 
                 List<FieldDetails> fDetails = new List<FieldDetails>(); ;
                 // Null JSON values are skipped, so any property missing or null in the section
@@ -265,11 +265,11 @@ namespace ZalriTix.ViewModels
 
                     };
                     stackMainRep.Children.Add(rptTabl);
-                    // Add and delete are offered only when at least one row field was read-only
+                    // Add and delete are offered only when at least one row field was editable
                     // and the screen allows table add/delete. In every other case the delete icons
                     // are hidden. The check uses whatever value the row builds have left in
-                    // disableAddDelete by this point.
-                    if (disableAddDelete && ShowTblAddDelete)
+                    // anyTableFieldEditable by this point.
+                    if (anyTableFieldEditable && ShowTblAddDelete)
                     {
                         MaterialButton mAddRow = new MaterialButton
                         {
@@ -376,12 +376,12 @@ namespace ZalriTix.ViewModels
                         {
                             FieldDetails finfo = fDetails[j];
 
-                            bool isReadonly = false;
+                            bool isEditable = false;
 
-                            // On a read-only form, isReadonly stays false here.
+                            // On a read-only form, isEditable stays false here.
                             if (!IsReadonlyForm)
                             {
-                                isReadonly = finfo.Is_Enable.ToLower().Equals("yes") ? false : true;
+                                isEditable = finfo.Is_Enable.ToLower().Equals("yes") ? false : true;
                             }
 
                             string[] strDefaultValue = finfo.Valid_Values.Split('~');
@@ -421,11 +421,11 @@ namespace ZalriTix.ViewModels
                             // The label is added before the input control, so it appears above it.
                             stackcnt.Children.Add(cflowfns.CreateFieldLabel(finfo, "column"));
 
-                            if (isReadonly)
+                            if (isEditable)
                             {
-                                // One read-only field anywhere is enough to set the section-wide
+                                // One editable field anywhere is enough to set the section-wide
                                 // flag.
-                                disableAddDelete = true;
+                                anyTableFieldEditable = true;
                             }
 
                             switch (finfo.Field_Type.ToLower())
@@ -439,42 +439,42 @@ namespace ZalriTix.ViewModels
                                         // oCntl pointing at the list that holds the new control.
                                         List<ExtendedDatePicker> dtarr = oCntl.DtPickerOTMCntl;
 
-                                        stackcnt.Children.Add(cflowfns.CreateDatePickerControl(finfo, ref dtarr, ref tblRow, DateFormat, isReadonly, strText));
+                                        stackcnt.Children.Add(cflowfns.CreateDatePickerControl(finfo, ref dtarr, ref tblRow, DateFormat, isEditable, strText));
                                         oCntl.DtPickerOTMCntl = dtarr;
                                     }
                                     else if (finfo.Data_Type.ToLower() == "time")
                                     {
                                         List<ExtendedTimePicker> tmearr = oCntl.TimePickerOTMCntl;
 
-                                        stackcnt.Children.Add(cflowfns.CreateTimePickerControl(finfo, ref tmearr, ref tblRow, isReadonly, strText));
+                                        stackcnt.Children.Add(cflowfns.CreateTimePickerControl(finfo, ref tmearr, ref tblRow, isEditable, strText));
                                         oCntl.TimePickerOTMCntl = tmearr;
                                     }
                                     else
                                     {
                                         List<ExtendedMaterialTextField> txtarr = oCntl.TxtOTMCntl;
 
-                                        stackcnt.Children.Add(cflowfns.CreateTextboxControl(finfo, ref txtarr, ref tblRow, isReadonly, strText));
+                                        stackcnt.Children.Add(cflowfns.CreateTextboxControl(finfo, ref txtarr, ref tblRow, isEditable, strText));
                                         oCntl.TxtOTMCntl = txtarr;
                                     }
                                     break;
 
                                 case "textboxmultiline":
                                     List<ExtendedEditor> edtrarr = oCntl.EditorOTMCntl;
-                                    stackcnt.Children.Add(cflowfns.CreateMultilineTextboxControl(finfo, ref edtrarr, ref tblRow, isReadonly, strText));
+                                    stackcnt.Children.Add(cflowfns.CreateMultilineTextboxControl(finfo, ref edtrarr, ref tblRow, isEditable, strText));
                                     oCntl.EditorOTMCntl = edtrarr;
                                     break;
 
                                 case "dropdownlist":
                                     List<ExtendedPicker> pkrarr = oCntl.PickerOTMCntl;
 
-                                    stackcnt.Children.Add(cflowfns.CreateDropdownControl(finfo, ref pkrarr, ref tblRow, isReadonly, strText));
+                                    stackcnt.Children.Add(cflowfns.CreateDropdownControl(finfo, ref pkrarr, ref tblRow, isEditable, strText));
                                     oCntl.PickerOTMCntl = pkrarr;
                                     break;
 
                                 case "checkbox":
                                     List<ExtendedMaterialSwitch> chkarr = oCntl.CheckboxOTMCntl;
 
-                                    stackcnt.Children.Add(cflowfns.CreateCheckboxControl(finfo, ref chkarr, ref tblRow, isReadonly, strText));
+                                    stackcnt.Children.Add(cflowfns.CreateCheckboxControl(finfo, ref chkarr, ref tblRow, isEditable, strText));
                                     oCntl.CheckboxOTMCntl = chkarr;
                                     break;
 
@@ -482,7 +482,7 @@ namespace ZalriTix.ViewModels
                                 case "checkboxlist":
                                     List<ExtendedButton> mscbxarr = oCntl.MultiSelectPickerOTMCntl;
 
-                                    stackcnt.Children.Add(cflowfns.CreateMultiCheckboxControl(finfo, ref mscbxarr, ref tblRow, isReadonly, strText));
+                                    stackcnt.Children.Add(cflowfns.CreateMultiCheckboxControl(finfo, ref mscbxarr, ref tblRow, isEditable, strText));
                                     oCntl.MultiSelectPickerOTMCntl = mscbxarr;
 
                                     break;
@@ -490,14 +490,14 @@ namespace ZalriTix.ViewModels
                                 case "radiobuttonlist":
                                     List<BindableRadioGroup> rdbxarr = oCntl.RadioButtonOTMCntl;
 
-                                    stackcnt.Children.Add(cflowfns.CreateRadioButtonControl(finfo, ref rdbxarr, ref tblRow, isReadonly, strText));
+                                    stackcnt.Children.Add(cflowfns.CreateRadioButtonControl(finfo, ref rdbxarr, ref tblRow, isEditable, strText));
                                     oCntl.RadioButtonOTMCntl = rdbxarr;
 
                                     break;
 
                                 case "file":
                                     List<ExtendedMaterialLabel> flearr = oCntl.FileOTMCntl;
-                                    stackcnt.Children.Add(CreateFileFieldControl(finfo, ref flearr, ref tblRow, isReadonly, strText));
+                                    stackcnt.Children.Add(CreateFileFieldControl(finfo, ref flearr, ref tblRow, isEditable, strText));
                                     oCntl.FileOTMCntl = flearr;
                                     break;
 

@@ -42,7 +42,7 @@ namespace ZalriTix.ViewModels
                 List<OTMControls> otmCntlList = new List<OTMControls>();
                 List<List<object>> tblRows = new List<List<object>>();
                 List<xamForms.Label> delCntl = new List<xamForms.Label>();
-                disableAddDelete = false;
+                anyTableFieldEditable = false;
                 List<FieldDetails> fDetails = new List<FieldDetails>();
                 // Null values in the section JSON are skipped during deserialization rather than
                 // assigned, so those properties keep their defaults.
@@ -302,10 +302,10 @@ namespace ZalriTix.ViewModels
                     AllTblControls[otmID - 1] = tblRows;
                     tblStkLayout.Children.Add(rptDynamicTabl);
 
-                    // disableAddDelete was set to false at the start of this method, so only
+                    // anyTableFieldEditable was set to false at the start of this method, so only
                     // ShowTblAddDelete decides this here unless something changes it while the
                     // method runs.
-                    if (disableAddDelete || ShowTblAddDelete)
+                    if (anyTableFieldEditable || ShowTblAddDelete)
                     {
                         var btnAddNewRow = new xamForms.Button
                         {

@@ -147,7 +147,7 @@ namespace ZalriTix.ViewModels
                                         break;
                                     case "file":
                                         List<ExtendedMaterialLabel> btnFileControlValue = cntlList.FileOTMCntl;
-                                        // A file field is read-only unless Is_Enable is "yes",
+                                        // A file field is editable unless Is_Enable is "yes",
                                         // ignoring case.
                                         slFieldLayout.Children.Add(CreateFileFieldControl(fd, ref btnFileControlValue, ref lstCntrl, !fd.Is_Enable.ToLower().Equals("yes")));
                                         cntlList.FileOTMCntl = btnFileControlValue;

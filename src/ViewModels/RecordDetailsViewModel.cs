@@ -536,7 +536,7 @@ namespace ZalriTix.ViewModels
         private readonly INavigation _navigationService;
 
         public bool isbusy;
-        public bool disableAddDelete;
+        public bool anyTableFieldEditable;
         public bool isAttachmentMandatory;
 
         ObservableCollection<AttachmentFields> att;
