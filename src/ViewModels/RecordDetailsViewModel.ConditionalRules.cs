@@ -465,38 +465,38 @@ namespace ZalriTix.ViewModels
                             var Card = (ExtendedFrame)CardStack.Parent;
                             // Inside the card, child 2 of the first stack holds three labels in
                             // order, and child 0 holds the label that shows the file name.
-                            var lyout = (StackLayout)((StackLayout)Card.Children[0]).Children[2];
-                            var label1 = (Label)lyout.Children[0];
-                            var label2 = (Label)lyout.Children[1];
-                            var label3 = (Label)lyout.Children[2];
-                            var label4 = (ExtendedMaterialLabel)((StackLayout)Card.Children[0]).Children[0];
+                            var fileIconStack = (StackLayout)((StackLayout)Card.Children[0]).Children[2];
+                            var fileUploadIcon = (Label)fileIconStack.Children[0];
+                            var fileDownloadIcon = (Label)fileIconStack.Children[1];
+                            var fileDeleteIcon = (Label)fileIconStack.Children[2];
+                            var fileNameLabel = (ExtendedMaterialLabel)((StackLayout)Card.Children[0]).Children[0];
                             bool isvisible = false;
 
                             // On a read-only form the current state is treated as not editable,
-                            // whatever label1 currently shows.
+                            // whatever fileUploadIcon currently shows.
                             if (IsReadonlyForm == false)
                             {
-                                isvisible = label1.IsEnabled;
+                                isvisible = fileUploadIcon.IsEnabled;
                             }
 
-                            label2.IsVisible = true;
+                            fileDownloadIcon.IsVisible = true;
 
                             if (IsReadonly)
                             {
-                                label1.IsVisible = false;
-                                label3.IsVisible = false;
+                                fileUploadIcon.IsVisible = false;
+                                fileDeleteIcon.IsVisible = false;
                             }
                             else
                             {
-                                label1.IsVisible = isvisible;
+                                fileUploadIcon.IsVisible = isvisible;
 
                                 if (isvisible)
                                 {
-                                    label3.IsVisible = (label4.Text.ToLower() != "no file");
+                                    fileDeleteIcon.IsVisible = (fileNameLabel.Text.ToLower() != "no file");
                                 }
                                 else
                                 {
-                                    label3.IsVisible = false;
+                                    fileDeleteIcon.IsVisible = false;
                                 }
                             }
                             break;
@@ -534,39 +534,39 @@ namespace ZalriTix.ViewModels
 
                         case "Image":
                             var stmMain = (StackLayout)((ExtendedMaterialLabel)OutputControl).Parent;
-                            var Parent = (StackLayout)(stmMain.Children[1] as StackLayout);
-                            var HighlightedLabel = (Image)Parent.Children[0];
-                            var ButtonLabel = (Image)Parent.Children[1];
-                            var buttonDelete = (Image)Parent.Children[2];
+                            var imageIconStack = stmMain.Children[1] as StackLayout;
+                            var imageDeleteIcon = (Image)imageIconStack.Children[0];
+                            var imageDownloadIcon = (Image)imageIconStack.Children[1];
+                            var imageUploadIcon = (Image)imageIconStack.Children[2];
                             // Child 2 of the image stack holds the stored paths joined by '~'.
                             // More than one part after the split is what decides whether the
-                            // highlighted image is shown.
+                            // delete icon is shown.
                             var paths = ((ExtendedMaterialLabel)stmMain.Children[2]).Text.Split('~');
                             bool isVisible = false;
 
                             if (IsReadonlyForm == false)
                             {
-                                isVisible = buttonDelete.IsEnabled;
+                                isVisible = imageUploadIcon.IsEnabled;
                             }
 
                             if (IsReadonly)
                             {
-                                buttonDelete.IsVisible = false;
-                                ButtonLabel.IsVisible = false;
-                                HighlightedLabel.IsVisible = false;
+                                imageUploadIcon.IsVisible = false;
+                                imageDownloadIcon.IsVisible = false;
+                                imageDeleteIcon.IsVisible = false;
                             }
                             else
                             {
-                                buttonDelete.IsVisible = isVisible;
-                                ButtonLabel.IsVisible = isVisible;
+                                imageUploadIcon.IsVisible = isVisible;
+                                imageDownloadIcon.IsVisible = isVisible;
 
                                 if (isVisible)
                                 {
-                                    HighlightedLabel.IsVisible = (paths.Length > 1);
+                                    imageDeleteIcon.IsVisible = (paths.Length > 1);
                                 }
                                 else
                                 {
-                                    HighlightedLabel.IsVisible = false;
+                                    imageDeleteIcon.IsVisible = false;
                                 }
                             }
                             break;
@@ -579,18 +579,18 @@ namespace ZalriTix.ViewModels
                         case "Signature":
                             var CntMain = (StackLayout)((ExtendedMaterialLabel)OutputControl).Parent;
                             var layout2 = (StackLayout)CntMain.Children[1];
-                            var Deletebutton = (XF.Material.Forms.UI.MaterialLabel)layout2.Children[0];
-                            var SignButton = (XF.Material.Forms.UI.MaterialLabel)layout2.Children[1];
+                            var signIcon = (XF.Material.Forms.UI.MaterialLabel)layout2.Children[0];
+                            var signDeleteIcon = (XF.Material.Forms.UI.MaterialLabel)layout2.Children[1];
 
                             if (IsReadonlyForm)
                             {
                                 // On a read-only form both signature buttons stay hidden even when
                                 // the condition is false.
-                                Deletebutton.IsVisible = SignButton.IsVisible = false;
+                                signIcon.IsVisible = signDeleteIcon.IsVisible = false;
                             }
                             else
                             {
-                                Deletebutton.IsVisible = SignButton.IsVisible = !IsReadonly;
+                                signIcon.IsVisible = signDeleteIcon.IsVisible = !IsReadonly;
                             }
                             break;
                     }

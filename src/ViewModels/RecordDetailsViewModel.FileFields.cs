@@ -109,9 +109,9 @@ namespace ZalriTix.ViewModels
                     ClassId = "file",
                 };
 
-                // The order of the icon children is fixed: upload, delete, download. The delete
-                // and download handlers look up the icons by index, 1 and 2, so reordering them
-                // breaks those lookups.
+                // The order of the icon children is fixed: upload, download, delete. The delete
+                // handler looks up the icons by index, 1 and 2, so reordering them breaks those
+                // lookups.
                 var _lblUploadFile = new MaterialLabel()
                 {
                     IsVisible = false,
@@ -124,7 +124,7 @@ namespace ZalriTix.ViewModels
                     FontSize = 25,
                 };
 
-                var _lblDeleteFile = new MaterialLabel()
+                var _lblDownloadFile = new MaterialLabel()
                 {
                     IsVisible = false,
 
@@ -135,7 +135,7 @@ namespace ZalriTix.ViewModels
                     FontSize = 25,
                 };
 
-                var _lblDownloadFile = new MaterialLabel()
+                var _lblDeleteFile = new MaterialLabel()
                 {
                     IsVisible = false,
                     IsEnabled = isEditable,
@@ -178,8 +178,8 @@ namespace ZalriTix.ViewModels
                 // Each gesture is attached to the icon label shown here. The handlers use
                 // sender.Parent.Parent to reach the card's stack layout.
                 _lblUploadFile.GestureRecognizers.Add(take_gestureUpload);
-                _lblDownloadFile.GestureRecognizers.Add(take_gestureDelete);
-                _lblDeleteFile.GestureRecognizers.Add(take_gestureDownload);
+                _lblDeleteFile.GestureRecognizers.Add(take_gestureDelete);
+                _lblDownloadFile.GestureRecognizers.Add(take_gestureDownload);
 
                
                 var iconStackLayout = new StackLayout()
@@ -189,18 +189,18 @@ namespace ZalriTix.ViewModels
                 };
 
                 iconStackLayout.Children.Add(_lblUploadFile);
-                iconStackLayout.Children.Add(_lblDeleteFile);
                 iconStackLayout.Children.Add(_lblDownloadFile);
+                iconStackLayout.Children.Add(_lblDeleteFile);
 
                 // The upload and trailing icons appear only when isEditable is true. The
                 // trailing icon also needs a file to be present.
                 if (isEditable)
                 {
-                    _lblDownloadFile.IsVisible = strFileName != "No File";
+                    _lblDeleteFile.IsVisible = strFileName != "No File";
                     _lblUploadFile.IsVisible = true;
                 }
 
-                _lblDeleteFile.IsVisible = strFileName != "No File";
+                _lblDownloadFile.IsVisible = strFileName != "No File";
 
                 fileCardStackLayout.Children.Add(_lblfileDetails);
                 fileCardStackLayout.Children.Add(_lblfileValues);

@@ -135,7 +135,7 @@ namespace ZalriTix.ViewModels
                                         // A placeholder picture is shown until an image is
                                         // uploaded or loaded.
                                         Image imgctl = new Image { HeightRequest = 150, WidthRequest = 120, Source = "default_profile.png", BackgroundColor = Color.FromHex("#F2F2F2") };
-                                        Image _uploadImg = new Image { Source = "ic_delete_red.png", HeightRequest = 20, WidthRequest = 20, IsVisible = false, Margin = new Thickness(15) };
+                                        Image deleteImg = new Image { Source = "ic_delete_red.png", HeightRequest = 20, WidthRequest = 20, IsVisible = false, Margin = new Thickness(15) };
                                         Image downloadImg = new Image
                                         {
                                             Source = "ic_download.png",
@@ -144,7 +144,7 @@ namespace ZalriTix.ViewModels
                                             IsVisible = false,
                                             Margin = new Thickness(15)
                                         };
-                                        Image _uploadImg2 = new Image
+                                        Image uploadImg = new Image
                                         {
                                             Source = "ic_upload.png",
                                             HeightRequest = 20,
@@ -161,7 +161,7 @@ namespace ZalriTix.ViewModels
                                             UploadImageFieldControl = (Image)s;
                                             _ = _navigationService.PushModalAsync(new FileUploader(this, "image", EncStatus, EncKey));
                                         };
-                                        _uploadImg2.GestureRecognizers.Add(uploadImageControl);
+                                        uploadImg.GestureRecognizers.Add(uploadImageControl);
 
                                         TapGestureRecognizer downloadImageControl = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
                                         downloadImageControl.Tapped += ImageFileFieldDownload_Tapped;
@@ -169,25 +169,25 @@ namespace ZalriTix.ViewModels
 
                                         TapGestureRecognizer deleteImageControl = new TapGestureRecognizer { NumberOfTapsRequired = 1 };
                                         deleteImageControl.Tapped += DeleteImageInField_Tapped;
-                                        _uploadImg.GestureRecognizers.Add(deleteImageControl);
+                                        deleteImg.GestureRecognizers.Add(deleteImageControl);
 
                                         // A locked field (Is_Enable "yes") hides all three action
                                         // icons. Any other value shows upload, download and delete.
                                         if (fld.Is_Enable.ToLower().Equals("yes"))
                                         {
-                                            downloadImg.IsVisible = _uploadImg2.IsVisible = false;
-                                            _uploadImg.IsVisible = false;
+                                            downloadImg.IsVisible = uploadImg.IsVisible = false;
+                                            deleteImg.IsVisible = false;
                                         }
                                         else
                                         {
-                                            downloadImg.IsVisible = _uploadImg2.IsVisible = true;
-                                            _uploadImg.IsVisible = true;
+                                            downloadImg.IsVisible = uploadImg.IsVisible = true;
+                                            deleteImg.IsVisible = true;
                                         }
 
                                         StackLayout horz = new StackLayout();
-                                        horz.Children.Add(_uploadImg);
+                                        horz.Children.Add(deleteImg);
                                         horz.Children.Add(downloadImg);
-                                        horz.Children.Add(_uploadImg2);
+                                        horz.Children.Add(uploadImg);
                                         StackLayout addImgControl = horz;
                                         // A Visible value of "2", in any case, hides the image
                                         // row. A null Visible leaves it shown.

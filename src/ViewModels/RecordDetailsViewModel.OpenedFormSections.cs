@@ -194,9 +194,9 @@ namespace ZalriTix.ViewModels
                     uploaded_lbl.Text = split[1];
                     field_lbl.Text = UploadedFileFieldDetails;
                     StackLayout grid = (StackLayout)parent.Children[2];
-                    Label ImgName = (Label)grid.Children[1];
+                    Label downloadIcon = (Label)grid.Children[1];
                     ((Label)grid.Children[2]).IsVisible = true;
-                    ImgName.IsVisible = true;
+                    downloadIcon.IsVisible = true;
                 }
             }
             catch (Exception ex)
@@ -234,9 +234,9 @@ namespace ZalriTix.ViewModels
                     StackLayout grid = (StackLayout)parent.Children[1];
                     // In the icon stack, child 0 is the delete icon and child 1 is the download
                     // icon. Both are shown once an image exists.
-                    Image ImgName = (Image)grid.Children[1];
+                    Image downloadIcon = (Image)grid.Children[1];
                     ((Image)grid.Children[0]).IsVisible = true;
-                    ImgName.IsVisible = true;
+                    downloadIcon.IsVisible = true;
                     ExtendedMaterialLabel img_lbl = parent.Children[2] as ExtendedMaterialLabel;
                     // The hidden label keeps the full '~' string rather than only the file name.
                     img_lbl.Text = UploadedImageFieldDetails;
@@ -266,8 +266,8 @@ namespace ZalriTix.ViewModels
                     setImageControl.Source = ImageSource.FromStream(() => commfns.GetStreamFromUrl(strImageURL));
                     StackLayout grid = (StackLayout)parent.Children[1];
                     // Only the icon at child 1 of the icon stack is made visible here.
-                    Label ImgName = (Label)grid.Children[1];
-                    ImgName.IsVisible = true;
+                    Label deleteIcon = (Label)grid.Children[1];
+                    deleteIcon.IsVisible = true;
                     ExtendedMaterialLabel sign_lbl = parent.Children[2] as ExtendedMaterialLabel;
                     sign_lbl.Text = SignFieldDetails;
 
