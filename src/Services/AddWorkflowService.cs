@@ -41,7 +41,7 @@ namespace ZalriTix.Services
                         Param.Add("key", cryptographer.Encrypt(strUsername, Config.API));
                         var jsonString = new StringContent(Param.ToString(), Encoding.UTF8, "application/json");
                         HttpResponseMessage response = await client.PostAsync(new Uri(Get_URL), jsonString);
-                        string result1 = (await response.Content.ReadAsStringAsync()).ToString();
+                        string result1 = await response.Content.ReadAsStringAsync();
                         if (response.IsSuccessStatusCode)
                         {
                             // The body is parsed twice: first to unwrap a JSON string value, then
@@ -84,7 +84,7 @@ namespace ZalriTix.Services
                     Param.Add("key", cryptographer.Encrypt(strUsername, Config.API));
                     var jsonString = new StringContent(Param.ToString(), Encoding.UTF8, "application/json");
                     HttpResponseMessage response = await client.PostAsync(new Uri(Get_URL), jsonString);
-                    string result1 = (await response.Content.ReadAsStringAsync()).ToString();
+                    string result1 = await response.Content.ReadAsStringAsync();
                     if (response.IsSuccessStatusCode)
                     {
                         // The reply must be a JSON string; any other shape fails the string

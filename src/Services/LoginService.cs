@@ -72,7 +72,7 @@ namespace ZalriTix.Services
                         // On a success status, the body is parsed and then turned back into text
                         // below. An empty or malformed body throws here and the method returns
                         // null.
-                        dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        dynamic json1 = JsonConvert.DeserializeObject(responseBody, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
                         if (validate.ValidateJSON(json1.ToString()))
                         {
@@ -125,7 +125,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         var responseBody = await response.Content.ReadAsStringAsync();
-                        dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString());
+                        dynamic json1 = JsonConvert.DeserializeObject(responseBody);
 
 
                         if (validate.ValidateJSON(json1.ToString()))
@@ -136,7 +136,7 @@ namespace ZalriTix.Services
                         }
                         // Re-parses the raw body so the text is returned in Json.NET's formatted
                         // form.
-                        return JsonConvert.DeserializeObject(responseBody.ToString()).ToString();
+                        return JsonConvert.DeserializeObject(responseBody).ToString();
                     }
                     return "error";
                 }
@@ -176,7 +176,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         var responseBody = await response.Content.ReadAsStringAsync();
-                        dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        dynamic json1 = JsonConvert.DeserializeObject(responseBody, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
                         if (validate.ValidateJSON(json1.ToString()))
                         {
@@ -229,7 +229,7 @@ namespace ZalriTix.Services
                         var responseBody = await response.Content.ReadAsStringAsync();
                         // The response is returned without any bracket stripping, so callers see
                         // arrays as arrays.
-                        object json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        object json1 = JsonConvert.DeserializeObject(responseBody, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
                         return json1;
                     }
@@ -274,7 +274,7 @@ namespace ZalriTix.Services
                         var responseBody = await response.Content.ReadAsStringAsync();
                         // Returns the parsed token tree, or null on any failure, as
                         // CheckRecordAccess does.
-                        object json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        object json1 = JsonConvert.DeserializeObject(responseBody, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                         return json1;
                     }
 
@@ -317,7 +317,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         var responseBody = await response.Content.ReadAsStringAsync();
-                        dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        dynamic json1 = JsonConvert.DeserializeObject(responseBody, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
                         return json1?.ToString();
                     }
@@ -358,7 +358,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         var responseBody = await response.Content.ReadAsStringAsync();
-                        dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        dynamic json1 = JsonConvert.DeserializeObject(responseBody, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
                         return json1?.ToString();
                     }
@@ -398,7 +398,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         var responseBody = await response.Content.ReadAsStringAsync();
-                        dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        dynamic json1 = JsonConvert.DeserializeObject(responseBody, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
                         return json1;
                     }
@@ -508,7 +508,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         var responseBody = await response.Content.ReadAsStringAsync();
-                        dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        dynamic json1 = JsonConvert.DeserializeObject(responseBody, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
                         return json1?.ToString();
                     }
@@ -550,7 +550,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         var responseBody = await response.Content.ReadAsStringAsync();
-                        dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        dynamic json1 = JsonConvert.DeserializeObject(responseBody, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
                         return json1?.ToString();
                     }
@@ -597,7 +597,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         var responseBody = await response.Content.ReadAsStringAsync();
-                        dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        dynamic json1 = JsonConvert.DeserializeObject(responseBody, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
                         return json1?.ToString();
                     }
@@ -638,7 +638,7 @@ namespace ZalriTix.Services
                         if (response.IsSuccessStatusCode)
                         {
                             var responseBody = await response.Content.ReadAsStringAsync();
-                            dynamic json1 = JsonConvert.DeserializeObject(responseBody.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                            dynamic json1 = JsonConvert.DeserializeObject(responseBody, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
                             // Strips outer brackets unconditionally, then maps the result to
                             // ClientRegion. A multi-element array fails to map and ends in the

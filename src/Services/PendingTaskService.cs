@@ -58,7 +58,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         string ress = await response.Content.ReadAsStringAsync();
-                        dynamic apires = JsonConvert.DeserializeObject(ress.ToString());
+                        dynamic apires = JsonConvert.DeserializeObject(ress);
                         // The body is parsed twice: the first pass unwraps a JSON string literal,
                         // so the backend must send the task list as a quoted JSON string. If it
                         // sent a bare array, apires would be a JArray and this overload call would
@@ -105,7 +105,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         string ress = await response.Content.ReadAsStringAsync();
-                        dynamic apires = JsonConvert.DeserializeObject(ress.ToString());
+                        dynamic apires = JsonConvert.DeserializeObject(ress);
                         // Any success status counts as logged out; the body is parsed but not
                         // inspected, so malformed JSON still throws and yields false.
                         return true;
@@ -149,7 +149,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         string ress = await response.Content.ReadAsStringAsync();
-                        dynamic apires = JsonConvert.DeserializeObject(ress.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        dynamic apires = JsonConvert.DeserializeObject(ress, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                         // Returning dynamic into Task<string> only works when the parsed body is a
                         // JSON string; an object or array body makes the conversion throw, which
                         // the catch turns into "error".
@@ -191,7 +191,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         string ress = await response.Content.ReadAsStringAsync();
-                        dynamic apires = JsonConvert.DeserializeObject(ress.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        dynamic apires = JsonConvert.DeserializeObject(ress, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                         // Same rule as the trial check: the body must be a JSON string, otherwise
                         // the result becomes "error".
                         return apires;
@@ -238,7 +238,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         string ress = await response.Content.ReadAsStringAsync();
-                        dynamic apires = JsonConvert.DeserializeObject(ress.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        dynamic apires = JsonConvert.DeserializeObject(ress, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                         // Callers get either the parsed JSON token or the literal string "error",
                         // so they must check the runtime type before use.
                         return apires;
@@ -285,7 +285,7 @@ namespace ZalriTix.Services
                         // As with the task list, this expects the body to be a JSON string whose
                         // content is the user array; apires.ToString() then yields that inner
                         // text.
-                        dynamic apires = JsonConvert.DeserializeObject(ress.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        dynamic apires = JsonConvert.DeserializeObject(ress, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                         // Stripping one leading '[' and one trailing ']' turns a single-element
                         // array into a lone object. With two or more users the remaining text is
                         // not one object, deserialization throws, and the method returns null.

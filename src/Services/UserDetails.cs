@@ -52,7 +52,7 @@ namespace ZalriTix.Services
                             // The body is parsed into an untyped object so each caller can read
                             // whatever shape its endpoint returns; null-valued properties are
                             // dropped while deserializing.
-                            return JsonConvert.DeserializeObject<object>(content.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                            return JsonConvert.DeserializeObject<object>(content, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                         }
                         else
                         {
@@ -126,7 +126,7 @@ namespace ZalriTix.Services
                         // The response is parsed twice: the first pass yields a value that the
                         // second pass deserializes into the typed role list. This assumes the
                         // server returns the list as a JSON-encoded string inside the body.
-                        dynamic json = JsonConvert.DeserializeObject<object>(content.ToString());
+                        dynamic json = JsonConvert.DeserializeObject<object>(content);
                         var responseJson = JsonConvert.DeserializeObject<List<UserRolesListModel>>(json, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                         return responseJson;
                     }
@@ -316,7 +316,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         var content = await response.Content.ReadAsStringAsync();
-                        dynamic json = JsonConvert.DeserializeObject<object>(content.ToString());
+                        dynamic json = JsonConvert.DeserializeObject<object>(content);
                         var responseJson = JsonConvert.DeserializeObject<List<RolesListModel>>(json, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                         return responseJson;
                     }

@@ -33,7 +33,7 @@ namespace ZalriTix.Services
                     if (response.IsSuccessStatusCode)
                     {
                         var content = await response.Content.ReadAsStringAsync();
-                        var responseJson = JsonConvert.DeserializeObject<object>(content.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
+                        var responseJson = JsonConvert.DeserializeObject<object>(content, new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                         return responseJson;
                     }
                     else

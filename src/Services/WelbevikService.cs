@@ -56,7 +56,7 @@ namespace ZalriTix.Services
                             // JValue), so callers of every method that forwards here receive that
                             // dynamic token. A body that is a quoted JSON string comes back as a
                             // JValue holding the raw text, not a parsed object.
-                            var jsonString = JsonConvert.DeserializeObject((await response.Content.ReadAsStringAsync()).ToString(), new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
+                            var jsonString = JsonConvert.DeserializeObject(await response.Content.ReadAsStringAsync(), new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
                             return jsonString;
                         }
                         else
@@ -97,7 +97,7 @@ namespace ZalriTix.Services
                     {
                         if (response.IsSuccessStatusCode)
                         {
-                            var jsonString = JsonConvert.DeserializeObject<dynamic>((await response.Content.ReadAsStringAsync()).ToString());
+                            var jsonString = JsonConvert.DeserializeObject<dynamic>(await response.Content.ReadAsStringAsync());
                             // The backend returns a JSON string whose content is itself JSON, so
                             // the first pass unwraps the string and this second pass parses the
                             // list from it. A non-string first result makes this call throw, and
@@ -301,7 +301,7 @@ namespace ZalriTix.Services
                             // The body is decoded twice: this pass unwraps the JSON string the
                             // backend sends, and the next pass turns its text into the version
                             // list.
-                            var jsonString = JsonConvert.DeserializeObject<dynamic>((await response.Content.ReadAsStringAsync()).ToString());
+                            var jsonString = JsonConvert.DeserializeObject<dynamic>(await response.Content.ReadAsStringAsync());
                             return JsonConvert.DeserializeObject<List<AttachmentFields>>(jsonString, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
 
                         }
@@ -350,7 +350,7 @@ namespace ZalriTix.Services
                         {
                             // Same two-step decode as the other list calls: the outer JSON string
                             // is unwrapped here and parsed into comments on the next line.
-                            var jsonString = JsonConvert.DeserializeObject<dynamic>((await response.Content.ReadAsStringAsync()).ToString());
+                            var jsonString = JsonConvert.DeserializeObject<dynamic>(await response.Content.ReadAsStringAsync());
                             return JsonConvert.DeserializeObject<List<CommentFields>>(jsonString, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
 
                         }
@@ -409,7 +409,7 @@ namespace ZalriTix.Services
                             // The backend wraps the uniqueness result in a JSON string, so it is
                             // deserialized to string. A body that is not a JSON string throws
                             // here, and the catch returns "error".
-                            string jsonResult = (await response.Content.ReadAsStringAsync()).ToString();
+                            string jsonResult = await response.Content.ReadAsStringAsync();
 
 
                             // Callers compare against literal strings. "error" covers both a
@@ -717,7 +717,7 @@ namespace ZalriTix.Services
                 // The outcome is classified only by the exception text: any message containing
                 // "denied", in any case, maps to "access denied", and everything else maps to
                 // "error".
-                if (ex.Message.ToString().ToLower().Contains("denied"))
+                if (ex.Message.ToLower().Contains("denied"))
                 {
                      return "access denied";
                 }
@@ -884,7 +884,7 @@ namespace ZalriTix.Services
                             // Unwraps the outer JSON string. The next line parses the inventory
                             // list from it, and any shape mismatch falls through to the catch and
                             // returns null.
-                            var jsonString = JsonConvert.DeserializeObject<dynamic>((await response.Content.ReadAsStringAsync()).ToString());
+                            var jsonString = JsonConvert.DeserializeObject<dynamic>(await response.Content.ReadAsStringAsync());
                             return JsonConvert.DeserializeObject<List<InventoryListModel>>(jsonString, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
 
                         }
@@ -1014,7 +1014,7 @@ namespace ZalriTix.Services
                     {
                         if (response.IsSuccessStatusCode)
                         {
-                            string jsonResult = (await response.Content.ReadAsStringAsync()).ToString();
+                            string jsonResult = await response.Content.ReadAsStringAsync();
 
                             // The backend returns the uniqueness verdict as a JSON string. "error"
                             // stands for failed transport or a failed decode.
@@ -1067,7 +1067,7 @@ namespace ZalriTix.Services
                 {
                     if (response.IsSuccessStatusCode)
                     {
-                        string jsonResult = (await response.Content.ReadAsStringAsync()).ToString();
+                        string jsonResult = await response.Content.ReadAsStringAsync();
 
                         return JsonConvert.DeserializeObject<string>(jsonResult);
                     }
@@ -1126,7 +1126,7 @@ namespace ZalriTix.Services
                     {
                         if (response.IsSuccessStatusCode)
                         {
-                            string jsonResult = (await response.Content.ReadAsStringAsync()).ToString();
+                            string jsonResult = await response.Content.ReadAsStringAsync();
 
                             // The export reply is a JSON string. Its content is passed through to
                             // the caller untouched.
@@ -1179,7 +1179,7 @@ namespace ZalriTix.Services
                     {
                         if (response.IsSuccessStatusCode)
                         {
-                            string jsonResult = (await response.Content.ReadAsStringAsync()).ToString();
+                            string jsonResult = await response.Content.ReadAsStringAsync();
 
                             return JsonConvert.DeserializeObject<string>(jsonResult);
                         }
@@ -1222,7 +1222,7 @@ namespace ZalriTix.Services
                 {
                     if (response.IsSuccessStatusCode)
                     {
-                        var jsonResult = (await response.Content.ReadAsStringAsync()).ToString();
+                        var jsonResult = await response.Content.ReadAsStringAsync();
 
                         return JsonConvert.DeserializeObject<dynamic>(jsonResult);
                     }
