@@ -137,7 +137,7 @@ namespace ZalriTix
                 base.OnResume();
                 // The login check, tracking and trial re-check on resume run only on iOS; other
                 // platforms keep whatever page is showing.
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     if (Preferences.Get("IsLoggedIn", false) == true && !string.IsNullOrEmpty(Preferences.Get("Region", "")))
                     {

@@ -14,7 +14,7 @@ namespace ZalriTix.Helpers
 
             if (status == PermissionStatus.Denied)
             {
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     var title = $"{permission} Permission";
                     var question = $"To use this feature the {permission} permission is required. Please go into Settings and turn on {permission} for the app.";

@@ -225,7 +225,7 @@ namespace ZalriTix.ViewModels
                     // On iOS the file is opened through the platform share/view service, using the
                     // text after the last '.' as the type. Other platforms only report the
                     // download location.
-                    if (Device.RuntimePlatform == "iOS")
+                    if (Device.RuntimePlatform == Device.iOS)
                     {
                         commfns.ShowToast("The file " + attach.File_Name + " has been downloaded successfully", attach.File_Name);
 

@@ -46,7 +46,7 @@ namespace ZalriTix.ViewModels
                     // RecordDetails is serialized back to text and parsed again as an object. A
                     // missing "Table4" key makes the indexer return null, and ToString then throws
                     // into the catch below.
-                    files = ((JObject)JObject.Parse(RecordDetails.ToString()))["Table4"].ToString();
+                    files = JObject.Parse(RecordDetails.ToString())["Table4"].ToString();
                     // With NullValueHandling.Ignore, null JSON properties leave the matching
                     // AttachmentFields members at their defaults.
                     Att1 = JsonConvert.DeserializeObject<List<AttachmentFields>>(files, new JsonSerializerSettings

@@ -803,7 +803,7 @@ namespace ZalriTix.ViewModels
                 RepeaterView dynamicTeam = (RepeaterView)cflowfns.FindOTMTableByID(intOTM, AllOTMTables);
                 // Field definitions for a table are stored under the key "Table" + (Index + 2).
                 // For example, table index 0 reads "Table2".
-                JToken token = ((JObject)JObject.Parse(FieldDetails.ToString()))["Table" + (dynamicTeam.Index + 2).ToString()];
+                JToken token = JObject.Parse(FieldDetails.ToString())["Table" + (dynamicTeam.Index + 2).ToString()];
 
                 List<FieldDetails> FieldDetailstbl = new List<FieldDetails>();
                 FieldDetailstbl = JsonConvert.DeserializeObject<List<FieldDetails>>(token.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });

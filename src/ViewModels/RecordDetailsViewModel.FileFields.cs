@@ -383,7 +383,7 @@ namespace ZalriTix.ViewModels
                                 }
                                 // On iOS the file is opened right away. Elsewhere the user is told
                                 // it went to the download folder.
-                                if (Device.RuntimePlatform == "iOS")
+                                if (Device.RuntimePlatform == Device.iOS)
                                 {
                                     commfns.ShowToast("The file " + strFileName + " has been downloaded successfully", strFileName);
                                     commfns.ViewFile(strFileName);
@@ -529,7 +529,7 @@ namespace ZalriTix.ViewModels
                                            acknowledgeText: "OK");
                                     return;
                                 }
-                                if (Device.RuntimePlatform == "iOS")
+                                if (Device.RuntimePlatform == Device.iOS)
                                 {
                                     commfns.ShowToast("The file " + strFileName + " has been downloaded successfully", strFileName);
                                     commfns.ViewFile(strFileName);

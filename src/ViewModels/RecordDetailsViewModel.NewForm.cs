@@ -69,7 +69,7 @@ namespace ZalriTix.ViewModels
 
                             // Only iOS opens the file after download. Other platforms just report
                             // that it went to the download folder.
-                            if (Device.RuntimePlatform == "iOS")
+                            if (Device.RuntimePlatform == Device.iOS)
                             {
                                 commfns.ShowToast("The file has been downloaded successfully", fileName);
                                 commfns.ViewFile(fileName);
@@ -277,7 +277,7 @@ namespace ZalriTix.ViewModels
                         {
                             Text = "No Table Sections",
                             TextColor = Material.GetResource<Color>("Material.Color.PrimaryVariant"),
-                            FontFamily =  (string)Material.GetResource<OnPlatform<string>>("FontFamily.MuliRegular"),
+                            FontFamily =  Material.GetResource<OnPlatform<string>>("FontFamily.MuliRegular"),
                             FontSize = 20,
                             HorizontalOptions = LayoutOptions.CenterAndExpand,
                             VerticalOptions = LayoutOptions.CenterAndExpand,

@@ -76,9 +76,9 @@ namespace ZalriTix.ViewModels
 
                         //-- CONTROLS
 
-                        MaterialLabel mdlUserFrom = new MaterialLabel() { FontSize = 16, Text = cf.User_Name, FontFamily = (string)Material.GetResource<OnPlatform<string>>("FontFamily.MuliMedium") };
-                        MaterialLabel mdlComment = new MaterialLabel() { FontSize = 16, FontFamily = (string)Material.GetResource<OnPlatform<string>>("FontFamily.MuliMedium") };
-                        MaterialLabel mdlDate = new MaterialLabel() { FontSize = 13, FontFamily = (string)Material.GetResource<OnPlatform<string>>("FontFamily.MuliRegular") };
+                        MaterialLabel mdlUserFrom = new MaterialLabel() { FontSize = 16, Text = cf.User_Name, FontFamily = Material.GetResource<OnPlatform<string>>("FontFamily.MuliMedium") };
+                        MaterialLabel mdlComment = new MaterialLabel() { FontSize = 16, FontFamily = Material.GetResource<OnPlatform<string>>("FontFamily.MuliMedium") };
+                        MaterialLabel mdlDate = new MaterialLabel() { FontSize = 13, FontFamily = Material.GetResource<OnPlatform<string>>("FontFamily.MuliRegular") };
                         mdlComment.Text = cf.Comments;
                         mdlUserFrom.Text = cf.User_Name;
                         mdlDate.Text = cf.Date;

@@ -380,7 +380,7 @@ namespace ZalriTix.ViewModels
                         {
                             VerticalOptions = LayoutOptions.CenterAndExpand,
                             FontSize = 18,
-                            FontFamily = (string)Material.GetResource<OnPlatform<string>>("FontFamily.MuliRegular")
+                            FontFamily = Material.GetResource<OnPlatform<string>>("FontFamily.MuliRegular")
                         };
                         // The row title comes from the bound item plus the repeater, passed as the
                         // converter parameter. The title can therefore depend on the row's

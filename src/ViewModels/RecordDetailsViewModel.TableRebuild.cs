@@ -200,7 +200,7 @@ namespace ZalriTix.ViewModels
                             VerticalOptions = xamForms.LayoutOptions.Center,
                             Padding = new xamForms.Thickness(5, 0),
                             Text = "\uF1F8",
-                            FontFamily = (string)(xamForms.OnPlatform<string>)xamForms.Application.Current.Resources["FontAwesomeSolid"],
+                            FontFamily = (xamForms.OnPlatform<string>)xamForms.Application.Current.Resources["FontAwesomeSolid"],
                             TextColor = xamForms.Color.Red,
                             FontSize = 25,
                             IsVisible = ShowTblAddDelete

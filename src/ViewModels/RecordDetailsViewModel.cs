@@ -377,7 +377,7 @@ namespace ZalriTix.ViewModels
                                     strcheck[3] = pcode[i] == eachinvtdata.Product_Code ? "1" : "0";
                                 }
 
-                                for (int j = 0; j < 4; j++)
+                                for (int j = 0; j < strcheck.Length; j++)
                                 {
                                     if (strcheck[j] == "0")
                                     {
