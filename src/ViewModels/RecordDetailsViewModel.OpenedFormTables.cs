@@ -384,8 +384,8 @@ namespace ZalriTix.ViewModels
                                 isEditable = finfo.Is_Enable.ToLower().Equals("yes") ? false : true;
                             }
 
-                            string[] strDefaultValue = finfo.Valid_Values.Split('~');
-                            string[] strValidValue = finfo.Default_Values.Split('~');
+                            string[] strValidValue = finfo.Valid_Values.Split('~');
+                            string[] strDefaultValue = finfo.Default_Values.Split('~');
 
                             StackLayout stackcnt = new StackLayout
                             {

@@ -716,12 +716,11 @@ namespace ZalriTix.ViewModels
                                     {
                                         var txt = result.value;
                                         var edr = (BindableRadioGroup)cntlObj;
-                                        string[] ArrayOfpaymeMethods = new string[edr.Items.Count];
-                                        ArrayOfpaymeMethods = edr.ItemsSource.Cast<string>().ToArray();
+                                        string[] itemTexts = edr.ItemsSource.Cast<string>().ToArray();
                                         // The radio selection is the position of the returned text
                                         // among the items. Array.IndexOf gives -1 when the text is
                                         // not among them, and that -1 is assigned.
-                                        edr.SelectedIndex = Array.IndexOf(ArrayOfpaymeMethods, txt);
+                                        edr.SelectedIndex = Array.IndexOf(itemTexts, txt);
                                         break;
                                     }
                             }
