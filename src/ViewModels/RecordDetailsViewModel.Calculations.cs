@@ -805,7 +805,7 @@ namespace ZalriTix.ViewModels
                 // For example, table index 0 reads "Table2".
                 JToken token = JObject.Parse(FieldDetails.ToString())["Table" + (dynamicTeam.Index + 2).ToString()];
 
-                List<FieldDetails> FieldDetailstbl = new List<FieldDetails>();
+                List<FieldDetails> FieldDetailstbl;
                 FieldDetailstbl = JsonConvert.DeserializeObject<List<FieldDetails>>(token.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
 
                 string AltFieldName = "";

@@ -707,7 +707,7 @@ namespace ZalriTix.ViewModels
                 // and leaves strApprovalValue empty.
                 if ((jtblTableValue.ToArray()).Count() != 0)
                 {
-                    List<RD> fieldDetails = new List<RD>();
+                    List<RD> fieldDetails;
                     fieldDetails = JsonConvert.DeserializeObject<List<RD>>(jtblTableValue.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                     if (fieldDetails != null && fieldDetails.Count > 0)
                     {

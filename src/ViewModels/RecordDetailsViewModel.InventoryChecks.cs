@@ -52,7 +52,7 @@ namespace ZalriTix.ViewModels
 
                             JToken Fieldsdetails = information[sectionTableno];
 
-                            List<FieldDetails> FieldDetails = new List<FieldDetails>();
+                            List<FieldDetails> FieldDetails;
 
                             //EmpNo
                             FieldDetails = JsonConvert.DeserializeObject<List<FieldDetails>>(Fieldsdetails.ToString(), new JsonSerializerSettings

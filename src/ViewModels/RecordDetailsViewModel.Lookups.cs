@@ -29,7 +29,7 @@ namespace ZalriTix.ViewModels
                 // positions after its zero-based index, so index 0 reads "Table2".
                 JObject jsonData = JObject.Parse(FieldDetails.ToString());
                 var resultData = jsonData["Table" + (tblDesignDataIndex + 2)];
-                List<FieldDetails> fOTMDetails = new List<FieldDetails>();
+                List<FieldDetails> fOTMDetails;
                 fOTMDetails = JsonConvert.DeserializeObject<List<FieldDetails>>(resultData.ToString(), new JsonSerializerSettings
                 {
                     NullValueHandling = NullValueHandling.Ignore

@@ -288,7 +288,7 @@ namespace ZalriTix.ViewModels
             try
             {
 
-                var List_ColumnDetails = new List<Models.FieldDetails>();
+                List<Models.FieldDetails> List_ColumnDetails;
                 List_ColumnDetails = JsonConvert.DeserializeObject<List<Models.FieldDetails>>(SecData.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });
                 if (List_ColumnDetails != null && List_ColumnDetails.Count > 0)
                 {

@@ -38,7 +38,7 @@ namespace ZalriTix.ViewModels
                 // in any row is editable, and the add/delete decision below reads the result.
                 anyTableFieldEditable = false;
 
-                List<FieldDetails> fDetails = new List<FieldDetails>(); ;
+                List<FieldDetails> fDetails;
                 // Null JSON values are skipped, so any property missing or null in the section
                 // definition keeps its default value in FieldDetails.
                 fDetails = JsonConvert.DeserializeObject<List<FieldDetails>>(SecData.ToString(), new JsonSerializerSettings { NullValueHandling = NullValueHandling.Ignore });

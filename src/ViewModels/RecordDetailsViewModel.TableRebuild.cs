@@ -43,7 +43,7 @@ namespace ZalriTix.ViewModels
                 List<List<object>> tblRows = new List<List<object>>();
                 List<xamForms.Label> delCntl = new List<xamForms.Label>();
                 anyTableFieldEditable = false;
-                List<FieldDetails> fDetails = new List<FieldDetails>();
+                List<FieldDetails> fDetails;
                 // Null values in the section JSON are skipped during deserialization rather than
                 // assigned, so those properties keep their defaults.
                 fDetails = JsonConvert.DeserializeObject<List<FieldDetails>>(SecData.ToString(), new JsonSerializerSettings
