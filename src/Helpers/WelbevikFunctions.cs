@@ -787,8 +787,8 @@ namespace ZalriTix.Helpers
                     IsRequired = fDetails.Mandatory.ToLower().Equals("yes"),
                     MinValue = fDetails.Min_Range,
                     MaxValue = fDetails.Max_Range,
-                    MaxLength = string.IsNullOrEmpty(Convert.ToString(fDetails.Max_Length)) ? (int)MaterialTextField.MaxLengthProperty.DefaultValue : Convert.ToInt32(fDetails.Max_Length),
-                    IsRoundoff = fDetails.Round_Off.ToString().ToLower() == "true" ? true: false,
+                    MaxLength = string.IsNullOrEmpty(fDetails.Max_Length) ? (int)MaterialTextField.MaxLengthProperty.DefaultValue : Convert.ToInt32(fDetails.Max_Length),
+                    IsRoundoff = fDetails.Round_Off.ToLower() == "true",
                     TableNo = fDetails.Table_No,
                     IsVisible = fDetails.Visible?.ToLower() == "2" ? false: true
                 };
@@ -811,7 +811,7 @@ namespace ZalriTix.Helpers
                 // The masked display applies only to an encrypted field loaded with a stored
                 // value. The stored ciphertext is kept in EncryptedText, and Password input hides
                 // it.
-                if(fDetails.Is_Encrypted?.ToString().ToLower() == "true" && strValue!=null)
+                if(fDetails.Is_Encrypted?.ToLower() == "true" && strValue!=null)
                 {
                     txtEncImg.Text = "\uF06E";
                     txtEncImg.IsVisible =  fDetails.Visible?.ToLower() == "2" ? false: true;
@@ -827,12 +827,12 @@ namespace ZalriTix.Helpers
                 
                 // A formula default replaces the stored value. For decimal types the switch below
                 // overwrites Text again from strFieldValue, ignoring the formula.
-                newTextbox.Text = fDetails.Formula?.ToString().Length > 0 ? GetDefaultValueFromFormula(fDetails.Formula,"") : strFieldValue;
+                newTextbox.Text = fDetails.Formula?.Length > 0 ? GetDefaultValueFromFormula(fDetails.Formula,"") : strFieldValue;
                 if(fDetails.Is_Currency.ToLower() == "true")
                 {
                     newTextbox.LeadingIcon = BindCurrencySymbol(fDetails.Currency == null? "": fDetails.Currency)+ ".png";
                 }
-                newTextbox.IsEncrypt = fDetails.Is_Encrypted?.ToString().ToLower() == "true" ? true: false;
+                newTextbox.IsEncrypt = fDetails.Is_Encrypted?.ToLower() == "true";
                 switch (fDetails.Data_Type.ToLower())
                 {
                     case "decimal 2 digits":
@@ -1146,7 +1146,7 @@ namespace ZalriTix.Helpers
                     // A stored value is parsed with the form's date format, and a formula default
                     // is produced in that same format so it parses back. Parse failures are
                     // swallowed, leaving the date unset.
-                    returnobj.NullableDate = DateTime.ParseExact((strFieldValue.Length > 0 ? strFieldValue : (fDetails.Formula?.ToString().Length > 0 ? GetDefaultValueFromFormula(fDetails.Formula,DateFormat) : strFieldValue)), DateFormat, CultureInfo.InvariantCulture);
+                    returnobj.NullableDate = DateTime.ParseExact((strFieldValue.Length > 0 ? strFieldValue : (fDetails.Formula?.Length > 0 ? GetDefaultValueFromFormula(fDetails.Formula,DateFormat) : strFieldValue)), DateFormat, CultureInfo.InvariantCulture);
                 }
                 catch { }
 

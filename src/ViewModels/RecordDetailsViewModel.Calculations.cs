@@ -823,14 +823,14 @@ namespace ZalriTix.ViewModels
                         // flag.
                         if (isAllTbl == true)
                         {
-                            if (FArr.Footer?.ToString() == "1")
+                            if (FArr.Footer == "1")
                             {
                                 FooterAdd = true;
                             }
                         }
                         else if (strOutputFieldName == FArr.Field_Name.ToString())
                         {
-                            if (FArr.Footer?.ToString() == "1")
+                            if (FArr.Footer == "1")
                             {
                                 FooterAdd = true;
                             }

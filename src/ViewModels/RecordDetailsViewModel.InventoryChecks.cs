@@ -76,7 +76,7 @@ namespace ZalriTix.ViewModels
                                         {
                                             if (f.Field_Type.ToLower() == "hidden" || f.Field_Type.ToLower() == "textbox")
                                             {
-                                                if (f.Field_Name.ToString().ToLower() == "employee_no")
+                                                if (f.Field_Name.ToLower() == "employee_no")
                                                 {
                                                     if (IsAddNew)
                                                     {

@@ -55,7 +55,7 @@ namespace ZalriTix.ViewModels
 
                             // Footer fields get a handler that recalculates the column total every
                             // time the text changes in this row.
-                            if (fld.Footer?.ToString() == "1")
+                            if (fld.Footer == "1")
                             {
                                 var ctrl = cflowfns.FindElementByFieldInOTM(fld.Field_Name, otmID - 1, rowIndex, AllTblControls, AllSectionControls);
                                 (ctrl as ExtendedMaterialTextField).TextUpdated += (s, ev) =>

@@ -202,7 +202,7 @@ namespace ZalriTix.ViewModels
                         {
                             string strFooter = fd.Footer.ToString();
                             string strFieldID = fd.Field_ID;
-                            if (strFooter == "1" && fd.Field_Type.ToString().ToLower() != "hidden")
+                            if (strFooter == "1" && fd.Field_Type.ToLower() != "hidden")
                             {
                                 StackLayout slFieldLayout = new StackLayout()
                                 {

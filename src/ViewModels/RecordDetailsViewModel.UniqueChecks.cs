@@ -109,7 +109,7 @@ namespace ZalriTix.ViewModels
                                         // Only fields whose Unique text reads "yes", in any case,
                                         // are sent for checking. A null Unique throws and returns
                                         // "error".
-                                        if (fld1.Unique.ToString().ToLower() == "yes")
+                                        if (fld1.Unique.ToLower() == "yes")
                                         {
                                             // Gathers the control for this field from every row of
                                             // the group, so all row values go to the server in one
@@ -469,7 +469,7 @@ namespace ZalriTix.ViewModels
                                                     await BindLookupFunctionOTM(newCtrl, fld.Field_Name, fld.Default_Values, fld.Flag?.ToString(), 0);
                                                 }
 
-                                                if (fld.Footer?.ToString() == "1")
+                                                if (fld.Footer == "1")
                                                 {
                                                     ((ExtendedMaterialTextField)cflowfns.FindElementByFieldInOTM(fld.Field_Name, otmID - 1, 0, AllTblControls, AllSectionControls)).TextUpdated += delegate (object s, EventArgs e)
                                                     {
