@@ -82,7 +82,16 @@ namespace ZalriTix.ViewModels
                     {
                         try
                         {
-                            if (NewPwd == RetypeNewPwd)
+                            // The backend takes no current password, so it is checked here
+                            // against the one kept at login, as the page's field check does.
+                            if (OldPwd != (await Xamarin.Essentials.SecureStorage.GetAsync("Password") ?? string.Empty))
+                            {
+                                await MaterialDialog.Instance.AlertAsync(
+                                      "Not a valid current Password",
+                                      "Welbevik Alert",
+                                      "OK");
+                            }
+                            else if (NewPwd == RetypeNewPwd)
                             {
                                 using (await MaterialDialog.Instance.LoadingDialogAsync(
                                   "Updating Password... Please wait.."))
