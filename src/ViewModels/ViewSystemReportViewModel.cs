@@ -100,13 +100,14 @@ namespace ZalriTix.ViewModels
                     await GetExcelFileURL();
                 }
             });
-            // The search popup opens on a background thread as soon as the page is created, so the
-            // user picks criteria before any report runs.
+            // The search popup opens as soon as the page is created, so the user picks criteria
+            // before any report runs. The internet check runs on a background thread; the popup
+            // and the busy flag are handled on the main thread.
             Task.Run(async () =>
             {
                 if (commFunction.DoIHaveInternet())
                 {
-                  await OpenSearchcriteria();
+                  await MainThread.InvokeOnMainThreadAsync(OpenSearchcriteria);
                 }
             });
         }
