@@ -24,7 +24,7 @@ namespace ZalriTix.ViewModels
         /// results into fValues. Each value is followed by "|!". Name, table-number and value
         /// strings are appended in step, so the Nth entry of each one describes the same field. All
         /// of this runs inside one try block, so any exception leaves fValues as it was before the
-        /// call.
+        /// call and is passed on to the caller.
         /// </summary>
         public void GetFieldValues()
         {
@@ -808,9 +808,10 @@ namespace ZalriTix.ViewModels
             }
             catch (Exception)
             {
-                // Any failure while reading controls or tables ends up here. Only IsBusy is
-                // cleared, and fValues is not updated by this call.
+                // Any failure while reading controls or tables ends up here. IsBusy is cleared and
+                // the failure goes on to the caller, so nothing is saved from a partial read.
                 IsBusy = false;
+                throw;
             }
         }
     }
