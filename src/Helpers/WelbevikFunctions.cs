@@ -990,10 +990,9 @@ namespace ZalriTix.Helpers
                     FieldName = fDetails.Field_Name,
                     FieldDispName = fDetails.Display_Name
                 };
-                // ClassId holds the "~"-joined selection that the mandatory check reads. It is
-                // taken from strValue only, so a default-only value shows as button text but
-                // counts as unselected.
-                returnobj.ClassId = strValue ?? "";
+                // ClassId holds the "~"-joined selection that the mandatory check, the chooser and
+                // the save read. It is the same value as the button text, default or stored.
+                returnobj.ClassId = strFieldValue;
                 // Split always returns at least one element, so the real test is whether the first
                 // part is non-empty. Example: "a~b" shows as "a,b".
                 returnobj.Text = selValues.Length > 0 && selValues[0].ToString().Length > 0 ? string.Join(",", selValues) : "Choose an Item";

@@ -40,6 +40,8 @@ public class RecordFormTests : FormJob
         Assert.Equal("Casual", Value(rec, "Leave_Type"));
         Assert.Equal("2026-12-04", Value(rec, "To_Date"));
         Assert.Equal("3", Value(rec, "Days"));
+        // A multi-select field left at its default value stores that value.
+        Assert.Equal("Word", Value(rec, "Skills"));
         Assert.Equal("Taxi", rec.GetProperty("r").GetProperty("Tables").GetProperty("G1")[0].GetProperty("G1_Item").GetString());
     }
 
